@@ -1,0 +1,12 @@
+namespace NetworkHandler 
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class Enums
+	{
+		public Enums()
+		{
+		}
+	}
+}

@@ -1,0 +1,225 @@
+using System;
+using System.Threading;
+
+using Spider.Components;
+
+namespace Spider
+{
+	/// <summary>
+	/// Search results are reported through OnItemFound on background threads, so handlers that
+	/// touch Windows Forms controls must marshal to the UI thread.
+	/// </summary>
+	public class SearchManager
+	{
+		private bool active=false;
+		public bool IsActive
+		{
+			get
+			{
+				return active;
+			}
+		}
+
+		private string strCurrentSearch;
+		private PacketInfo packetToAnalyze;
+
+		public DatabaseManager dbm;
+
+		private SEARCHTYPE stype=SEARCHTYPE.AND;
+
+		/// <summary>
+		/// -1 means no limit. Sizes are compared in megabytes.
+		/// </summary>
+		private int intMinSize=-1;
+		public int MinSize
+		{
+			get
+			{
+				return intMinSize;
+			}
+			set
+			{
+				intMinSize=value;
+			}
+		}
+
+		private int intMaxSize=-1;
+		public int MaxSize
+		{
+			get
+			{
+				return intMaxSize;
+			}
+			set
+			{
+				intMaxSize=value;
+			}
+		}
+
+		private string strSearchNetwork="All Networks";
+
+		public string SearchNetowrk
+		{
+			get
+			{
+				return strSearchNetwork;
+			}
+			set
+			{
+				strSearchNetwork=value;
+			}
+		}
+
+		public event ItemFoundEventHandler OnItemFound;
+
+		public delegate void ItemFoundEventHandler(PacketInfo packet);
+
+		public SearchManager()
+		{
+		}
+
+		public void StartSearch(string search)
+		{
+			active=true;
+			this.strCurrentSearch=search;
+			Thread t=new Thread(new ThreadStart(BeginSearching));
+			t.Name="BeginSearhThread-*"+search+"*";
+			t.IsBackground=true;
+			t.Start();
+		}
+
+		private void BeginSearching()
+		{
+			PacketInfoCollection result=dbm.SearchPackets(strCurrentSearch);
+
+			int intResultCount=result.Count;
+			for(int k=0;k<intResultCount;k++)
+			{
+				// Checked before each result so StopSearch ends delivery of the rest.
+				if(!active)return;
+				if(OnItemFound!=null)OnItemFound(result[k]);
+			}
+		}
+
+		public void StopSearch()
+		{
+			active=false;
+			this.strCurrentSearch=null;
+			packetToAnalyze=null;
+		}
+
+		private void BeginAnalyzePacket()
+		{
+			if(packetToAnalyze!=null && strCurrentSearch!=null && active)
+			{
+				// Splits on single spaces. Doubled spaces give empty words, which match every
+				// title.
+				string[] splitted=strCurrentSearch.Split(' ');
+				string strPacketTitle=packetToAnalyze.strTitle;
+				int intHavingWords=0;
+
+				foreach(string s in splitted)
+				{
+					// Case-insensitive substring match, so "cat" also matches "concatenate".
+					if(strPacketTitle.ToUpper().IndexOf(s.ToUpper())!=-1)
+						intHavingWords++;
+				}
+
+				//check network
+				if(strSearchNetwork!="All Networks" && packetToAnalyze.strNetwork!=strSearchNetwork)
+					return;
+				//check size
+				if(intMinSize!=-1)
+				{
+					try
+					{
+						int intTotalSize=0;
+						string strRawSize="";
+						// "2G" gives 2048, "700M" gives 700, and "512K" gives 0 after integer
+						// division. A size with no G, M or K counts as 0, and one that fails to
+						// parse drops the packet.
+						if(packetToAnalyze.strSize.IndexOf("G")!=-1)
+						{
+							strRawSize=packetToAnalyze.strSize.Replace("G","");
+							intTotalSize=int.Parse(strRawSize)*1024;
+
+						}
+						else if(packetToAnalyze.strSize.IndexOf("M")!=-1)
+						{
+							strRawSize=packetToAnalyze.strSize.Replace("M","");
+							intTotalSize=int.Parse(strRawSize);
+						}
+						else if(packetToAnalyze.strSize.IndexOf("K")!=-1)
+						{
+							strRawSize=packetToAnalyze.strSize.Replace("K","");
+							intTotalSize=int.Parse(strRawSize)/1024;
+						}
+
+						if(intTotalSize<intMinSize)return;
+					}
+					catch{return;}
+				}
+
+				//check size
+				if(intMaxSize!=-1)
+				{
+					try
+					{
+						int intTotalSize=0;
+						string strRawSize="";
+						if(packetToAnalyze.strSize.IndexOf("G")!=-1)
+						{
+							strRawSize=packetToAnalyze.strSize.Replace("G","");
+							intTotalSize=int.Parse(strRawSize)*1024;
+
+						}
+						else if(packetToAnalyze.strSize.IndexOf("M")!=-1)
+						{
+							strRawSize=packetToAnalyze.strSize.Replace("M","");
+							intTotalSize=int.Parse(strRawSize);
+						}
+						else if(packetToAnalyze.strSize.IndexOf("K")!=-1)
+						{
+							strRawSize=packetToAnalyze.strSize.Replace("K","");
+							intTotalSize=int.Parse(strRawSize)/1024;
+						}
+
+						if(intTotalSize>intMaxSize)return;
+					}
+					catch{return;}
+				}
+
+				// OR needs one matching word. Otherwise every word must match.
+				if(stype==SEARCHTYPE.OR)
+				{
+					if(intHavingWords>=1)
+					{if(OnItemFound!=null)OnItemFound(packetToAnalyze);return;}
+				}
+					
+
+				else if(intHavingWords==splitted.Length)
+				{if(OnItemFound!=null)OnItemFound(packetToAnalyze);}
+			}
+		}
+
+		public void AnalyzePacket(PacketInfo packet)
+		{
+			if(strCurrentSearch!=null)
+			{
+				// Ignored unless a search is running.
+				packetToAnalyze=packet;
+				Thread t=new Thread(new ThreadStart(BeginAnalyzePacket));
+				t.Name="BeginToAnalyzeThread-*"+strCurrentSearch+"*";
+
+				t.IsBackground=true;
+				t.Start();
+			}
+		}
+
+		public enum SEARCHTYPE
+		{
+			AND,
+			OR
+		}
+	}
+}
