@@ -96,9 +96,9 @@ namespace Registration
 					Guid oGUID = Guid.NewGuid();
 					string temp = oGUID.ToString();
 					string[] split = temp.Split(new Char [] {'-'});
-					strPCode = split[1] + "-" + split[2] + "-" + split[3];
+					strPCode = (split[1] + "-" + split[2] + "-" + split[3]).ToUpper();
 					
-					bytPV = System.Text.Encoding.ASCII.GetBytes(strPCode.ToUpper());
+					bytPV = System.Text.Encoding.ASCII.GetBytes(strPCode);
 					oReg.SetValue(strPV, bytPV);
 				}
 				else strPCode = System.Text.Encoding.ASCII.GetString(bytPV);

@@ -59,6 +59,45 @@ namespace TabBarPlus
 			}
 		}
 
+		public TabBar()
+		{
+			InitializeComponent();
+			SetStyle(ControlStyles.DoubleBuffer, true);
+			SetStyle(ControlStyles.UserPaint, true);
+			SetStyle(ControlStyles.ResizeRedraw, true);
+
+			XPSelectionFill = Color.FromArgb(78,198,214,239);
+			XPSelectionFillDark = Color.FromArgb(100,151,180,225);
+			XPSelectionBorder = Color.FromArgb(49,106,197);
+			BackColor = Color.FromArgb(90, 125, 222);
+
+			intSelectedTabIndex = -1;
+			intCloseImageIndex = -1;
+
+			tabs = new TabCollection();
+			tabs.OnTabAdded += new TabEventHandler(tabs_OnTabAdded);
+			tabs.OnTabRemoved += new TabEventHandler(tabs_OnTabRemoved);
+
+			tabpane = new TabPane(tabs, imagelist, bFitAllOnPane);
+			tabpane.Location = new Point(0, 0);
+			Controls.Add(tabpane);
+
+			Size = new Size(300, 42);
+			SizeChanged += new EventHandler(TabBar_SizeChanged);
+			TabBar_SizeChanged(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// The pane spans the top row less the arrows' room; the title of the selected tab shows
+		/// below it.
+		/// </summary>
+		private void TabBar_SizeChanged(object sender, EventArgs e)
+		{
+			tabpane.Size = new Size(Math.Max(0, Width - 30), 20);
+			arrow1Rect = new Rectangle(Width - 27, 3, 9, 14);
+			arrow2Rect = new Rectangle(Width - 13, 3, 9, 14);
+		}
+
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing )

@@ -1,0 +1,5 @@
+namespace TabBarPlus
+{
+	public delegate void TabEventHandler(int index);
+	public delegate void TabCloseButtonClick(int index);
+}
