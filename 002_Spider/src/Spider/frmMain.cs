@@ -12,7 +12,7 @@ namespace Spider
 	/// The main window: creates the managers, joins their events to the pages and shows each page
 	/// under a tab of the TabBar.
 	/// </summary>
-	public class frmMain : System.Windows.Forms.Form
+	public partial class frmMain : System.Windows.Forms.Form
 	{
 		#region Vars
 		private SettingsManager settingsManager;

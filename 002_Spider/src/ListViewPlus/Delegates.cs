@@ -1,0 +1,4 @@
+namespace ListViewPlus
+{
+	public delegate void ListViewItemEventHandler(object sender, ListViewItemEventArgs e);
+}

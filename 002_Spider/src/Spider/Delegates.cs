@@ -1,0 +1,6 @@
+using XDCCHandler;
+
+namespace Spider
+{
+	public delegate void FilterPacketEventHandler(Pack pack);
+}

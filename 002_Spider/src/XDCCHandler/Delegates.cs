@@ -1,0 +1,6 @@
+namespace XDCCHandler
+{
+	public delegate void XDCCBotEventHandler(XDCCBot xdccbot);
+	public delegate void XDCCBotsClearingEventHandler();
+	public delegate void XDCCBotsClearedEventHandler();
+}
