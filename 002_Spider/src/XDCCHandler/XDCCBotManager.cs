@@ -111,8 +111,8 @@ namespace XDCCHandler
 		{
 			sender = container;
 			xdccbots = new XDCCBotCollection();
-			xdccbots.OnXDCCBotAdded+=new XDCCHandler.XDCCBot.XDCCBotHandler(xdccbots_OnXDCCBotAdded);
-			xdccbots.OnXDCCBotRemoved+=new XDCCHandler.XDCCBot.XDCCBotHandler(xdccbots_OnXDCCBotRemoved);
+			xdccbots.OnXDCCBotAdded+=new XDCCHandler.XDCCBotEventHandler(xdccbots_OnXDCCBotAdded);
+			xdccbots.OnXDCCBotRemoved+=new XDCCHandler.XDCCBotEventHandler(xdccbots_OnXDCCBotRemoved);
 		}
 		
 		public static bool IsXDCCBotMessage(string message)
