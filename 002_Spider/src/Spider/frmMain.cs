@@ -58,6 +58,19 @@ namespace Spider
 			profileManager = new ProfileManager();
 
 			AddPage("Home", pnlHome);
+			// [networks]
+
+			// [database]
+
+			// [bots]
+
+			// [downloads]
+
+			// [fserves]
+
+			// [search]
+
+			// [rest]
 
 			ApplySettings();
 		}
@@ -170,7 +183,13 @@ namespace Spider
 			{
 				e.Cancel = true;
 				PlaceInTray();
+				return;
 			}
+			// [closing networks]
+
+			// [closing downloads]
+
+			// [closing rest]
 		}
 
 		private void frmMain_Resize(object sender, EventArgs e)
