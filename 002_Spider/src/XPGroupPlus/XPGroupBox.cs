@@ -45,7 +45,7 @@ namespace XPGroupPlus
 			SetStyle(ControlStyles.UserPaint, true);
 			SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 			SetStyle(ControlStyles.ResizeRedraw, true);
-			this.BackColor = Color.FromArgb(214, 223, 247);
+			this.BackColor = Color.FromArgb(239, 243, 255);
 		}
 
 		protected override void Dispose( bool disposing )
@@ -75,7 +75,7 @@ namespace XPGroupPlus
 			g.DrawString(strCaptionText, captionFont, new SolidBrush(Color.FromArgb(33, 93, 198)), 8, 5);
 
 			Rectangle rectBody = new Rectangle(0, intCaptionHeight, Width - 1, Height - intCaptionHeight - 1);
-			g.FillRectangle(new SolidBrush(Color.FromArgb(239, 243, 255)), rectBody);
+			g.FillRectangle(new SolidBrush(BackColor), rectBody);
 			g.DrawRectangle(new Pen(Color.White), rectBody);
 
 			brCaption.Dispose();
@@ -93,14 +93,14 @@ namespace XPGroupPlus
 			SetStyle(ControlStyles.UserPaint, true);
 			SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 			SetStyle(ControlStyles.ResizeRedraw, true);
-			this.BackColor = Color.FromArgb(214, 223, 247);
+			this.BackColor = Color.FromArgb(239, 243, 255);
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g = e.Graphics;
 			Rectangle rectBody = new Rectangle(0, 0, Width - 1, Height - 1);
-			g.FillRectangle(new SolidBrush(Color.FromArgb(239, 243, 255)), rectBody);
+			g.FillRectangle(new SolidBrush(BackColor), rectBody);
 			g.DrawRectangle(new Pen(Color.White), rectBody);
 		}
 	}
