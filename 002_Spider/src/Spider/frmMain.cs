@@ -70,7 +70,7 @@ namespace Spider
 
 			// [search]
 
-			// [rest]
+			InitializeRest();
 
 			ApplySettings();
 		}

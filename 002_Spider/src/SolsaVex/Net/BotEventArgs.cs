@@ -1,0 +1,22 @@
+namespace SolsaVex.Net
+{
+	using System;
+
+	/// <summary>
+	/// Carries the bot whose state changed.
+	/// </summary>
+	public class BotEventArgs : EventArgs
+	{
+		BotHandler bhBot;
+
+		public BotHandler Bot
+		{
+			get { return bhBot; }
+		}
+
+		public BotEventArgs(BotHandler bot)
+		{
+			bhBot = bot;
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace SolsaVex.Net
+{
+	public delegate void BotEventHandler(object sender, BotEventArgs e);
+}
