@@ -78,13 +78,12 @@ namespace Spider
 			try
 				{
 				cnn.Open();
-				// CloseConnection ties the connection to the reader. When rows exist it returns
-				// before closing the reader, so the connection stays open until it is collected.
+				// CloseConnection ties the connection to the reader, so closing the reader
+				// closes it, also when rows exist.
 				OleDbDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);	
-				if(myReader.HasRows)
-					return true;
-				else
-					myReader.Close();	
+				bool bDownloaded = myReader.HasRows;
+				myReader.Close();	
+				return bDownloaded;
 				}
 			catch(Exception)
 				{					

@@ -60,7 +60,7 @@ namespace Spider
 			AddPage("Home", pnlHome);
 			// [networks]
 
-			// [database]
+			InitializeDatabase();
 
 			// [bots]
 
