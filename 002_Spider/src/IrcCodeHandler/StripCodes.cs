@@ -35,6 +35,9 @@ namespace IrcCodeHandler
 
 			int firstPosition = 0;
 			
+			// Five spaces pad the end, so a colour code near the end still has five characters to
+			// probe; they are cut off again below.
+			text += "     ";
 			int totalLength = text.Length;
 
 			string strTemp = text;
@@ -52,10 +55,8 @@ namespace IrcCodeHandler
 				if(firstPosition == -1)
 					break;
 
-				// The five-character Substring needs at least six characters after the marker.
-				// Colour codes within that distance of the end keep their digits, and only the
-				// marker is dropped at the end.
-				if(firstPosition + 1 + intCodeLength < totalLength)
+				// The five-character Substring needs five characters after the marker.
+				if(firstPosition + 1 + intCodeLength <= totalLength)
 				{
 
 					sub = text.Substring((firstPosition + 1), 5);
@@ -136,7 +137,7 @@ namespace IrcCodeHandler
 
 			// Drops every remaining marker, including those whose digits were removed.
 			strTemp = strTemp.Replace(((char)3).ToString(), "");
-			return strTemp;
+			return strTemp.Substring(0, strTemp.Length - 5);
 		}
 	}
 }

@@ -9,4 +9,9 @@ namespace NetworkHandler
 		{
 		}
 	}
+
+	/// <summary>
+	/// Who a line of arrived data is meant for.
+	/// </summary>
+	public enum DATARECIEVER {NETWORK,CHANNEL,USER}
 }

@@ -6,10 +6,7 @@ using System.Data;
 using System.Threading;
 using System.Collections;
 using SocketDotNet;
-using RegistrationModuleDotNet;
 using XDCCHandler;
-using DBHandler;
-using FServeHandler;
 
 namespace NetworkHandler
 {
@@ -937,7 +934,7 @@ namespace NetworkHandler
 
 			/// <summary>
 			/// Parses a bot's "sending" notice by word position. For "*** Sending you pack ...",
-			/// word 4 is the pack number and word 7, minus its last character, is the size. For
+			/// word 4 is the pack number and word 8, minus its last character, is the size. For
 			/// "*** Sending you your queued pack ...", no pack number is kept and word 8 is used
 			/// instead. A notice matching neither prefix, such as the "** Sending" form passed in
 			/// by the dispatcher, leaves Message, PackNunmber and Size null and IsResumable false.
@@ -952,7 +949,7 @@ namespace NetworkHandler
 				{
 					string[] msg = message.Split(' ');
 					strPackNunmber = msg[4];
-					strSize = msg[7].Remove(msg[7].Length - 1,1);
+					strSize = msg[8].Remove(msg[8].Length - 1,1);
 					strMessage = message;
 
 					// The transfer counts as resumable if "RESUME" appears anywhere in the notice,
@@ -1012,11 +1009,15 @@ namespace NetworkHandler
 		/// <summary>
 		/// Limit on how far the auto-join sequence advances through the saved channel list.
 		/// </summary>
-		private const int MAX_CHANNELS = 20;
+		public static int MAX_CHANNELS = 20;
 		/// <summary>
 		/// Reconnect attempts before NetworkReconnectTimedout is raised.
 		/// </summary>
-		private const int MAX_RETRIES = 30;
+		public static int MAX_RETRIES = 30;
+		/// <summary>
+		/// Milliseconds between reconnect attempts, taken by each new network.
+		/// </summary>
+		public static int RECONNECT_INTERVAL = 60000;
 
 		private NETWORK_STATUS networkstatus = NETWORK_STATUS.IDLE;
 		private ServerInfo serverinfo;
@@ -1048,7 +1049,7 @@ namespace NetworkHandler
 		/// to 0 by NetworkConnect.
 		/// </summary>
 		private int intChannelJoinIndex = 0;
-		private int intReconnectInterval = 60000;
+		private int intReconnectInterval = RECONNECT_INTERVAL;
 		/// <summary>
 		/// Next alternative nick to try. It only ever increases.
 		/// </summary>
@@ -1221,7 +1222,7 @@ namespace NetworkHandler
 		/// <summary>
 		/// Occurs when a disconnection from a network happens.
 		/// </summary>
-		public event NetworkEventHandler OnNetworkDisonnected
+		public event NetworkEventHandler OnNetworkDisconnected
 		{
 			add
 			{
@@ -1708,7 +1709,7 @@ namespace NetworkHandler
 
 			if(NetworkConnected != null)
 			{
-				NetworkConnected(this,new NetworkEventArgs(serverinfo.Name,serverinfo.Name,serverinfo.Port));
+				NetworkConnected(this,new NetworkEventArgs(serverinfo.Name,serverinfo.Host,serverinfo.Port));
 			}
 		}
 
@@ -1789,7 +1790,7 @@ namespace NetworkHandler
 
 			if(NetworkDisconnected != null)
 			{
-				NetworkDisconnected(this,new NetworkEventArgs(serverinfo.Name,serverinfo.Name,serverinfo.Port));
+				NetworkDisconnected(this,new NetworkEventArgs(serverinfo.Name,serverinfo.Host,serverinfo.Port));
 			}
 		}
 

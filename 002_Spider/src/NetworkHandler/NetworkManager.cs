@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Resources;
 using System.Collections;
 using System.Runtime.Serialization.Formatters.Soap;
-using IRCNetwork;
-using NoticeManager;
 
 namespace NetworkHandler
 {
@@ -60,6 +58,11 @@ namespace NetworkHandler
 		public event ServerEventHandler OnServerUpdated;
 
 		public event Network.NetworkDCCFileAcceptMessageEventHandler OnDCCFileAcceptMessage;
+		public event Network.NetworkFServeChatMessageEventHandler OnDCCFServeChatMessage;
+		public event Network.ErrorNoSuchNickEventHandler ErrorNoSuchNick;
+		public event Network.ReplyWhoIsIdleEventHandler ReplyWhoIsIdle;
+		public event Network.ReplyEndOfWhoIsEventHandler ReplyEndOfWhoIs;
+		public event Network.ReplyWhoIsChannelsEventHandler ReplyWhoIsChannels;
 
 		public ServerList servers;
 		public event EventHandler OnNetworksCleared;
@@ -365,6 +368,9 @@ namespace NetworkHandler
 			string network = "";
 			// A link with no host is ignored.
 			if (server == "") return;
+			// A link may name a port after the host ("irc://host:port/channel").
+			int port = 6667;
+			if (server.IndexOf(':') != -1) { port = int.Parse(server.Substring(server.IndexOf(':') + 1)); server = server.Substring(0, server.IndexOf(':')); }
 			// Hosts starting with "irc" or "us" take the second label as the network name, so
 			// "irc.example.net" gives "example". Any other host drops its last label only, so
 			// "chat.example.net" gives "chat.example".
@@ -381,9 +387,8 @@ namespace NetworkHandler
 			    network = server.Replace(str, "");
 			}
 
-			// The channel name gets a "#" prefixed without checking for one, so a link path that
-			// already holds "#" would give "##".
-			ChannelInfo cinfoTemp = new ChannelInfo("#" + chanpreserv, "n/a", true);
+			// The channel name gets one "#", also when the link path already holds it.
+			ChannelInfo cinfoTemp = new ChannelInfo("#" + chanpreserv.TrimStart('#'), "n/a", true);
 			// The server list is indexed here by host name, while the other lookups go through
 			// GetServerInfoByNetwork.
 			ServerInfo sinfoTemp = servers[server];
@@ -405,8 +410,8 @@ namespace NetworkHandler
 			}
 			else
 			{
-				// Links carry no port, so the default IRC port 6667 is used.
-				sinfoTemp = new ServerInfo(network, server, 6667, true);
+				// Without a port in the link the default IRC port 6667 is used.
+				sinfoTemp = new ServerInfo(network, server, port, true);
 				if (chanpreserv != "") sinfoTemp.Channels.Add(cinfoTemp);
 				// The entry is passed to both Add and AddServerInfo.
 				servers.Add(sinfoTemp);
@@ -445,7 +450,7 @@ namespace NetworkHandler
 		/// <param name="message">Message to send.</param>
 		/// <param name="nick">Nickname of bot.</param>
 		/// <param name="tid">TID of transfer.</param>
-		public void ResumeXDCCPack(string network, string message, string nick, int tid)
+		public void ResumeXDCCPack(string network, string message, int tid, string nick)
 		{
 			Network n = networks[network];
 			if (n != null)
@@ -456,6 +461,18 @@ namespace NetworkHandler
 					arrTRequests.Add(new TRequest(nick, network, tid));
 				n.SendText(message);
 			}
+		}
+		/// <summary>
+		/// Sends an FServe trigger to a nick on a connected network.
+		/// </summary>
+		/// <param name="network">Network the FServe is on.</param>
+		/// <param name="trigger">The trigger.</param>
+		/// <param name="nick">Nick of the FServe.</param>
+		/// <param name="channel">Channel the nick is in.</param>
+		public void TriggerFServe(string network, string trigger, string nick, string channel)
+		{
+			Network n = networks[network];
+			if (n != null) n.TriggerFServe(trigger, nick, channel);
 		}
 		/// <summary>
 		/// Gets a list of connected networks.
@@ -545,7 +562,7 @@ namespace NetworkHandler
 				n.OnBytesStatusChange += new EventHandler(n_OnBytesStatusChange);
 				n.OnDurationTick += new EventHandler(n_OnDurationTick);
 				n.OnNetworkConnected += new Network.NetworkEventHandler(n_OnNetworkConnected);
-				n.OnNetworkDisonnected += new Network.NetworkEventHandler(n_OnNetworkDisonnected);
+				n.OnNetworkDisconnected += new Network.NetworkEventHandler(n_OnNetworkDisonnected);
 				n.OnNetworkReconnecting += new Network.NetworkEventHandler(n_OnNetworkReconnecting);
 				n.OnNetworkReconnectTimedout += new EventHandler(n_OnNetworkReconnectTimedout);
 				n.OnDCCFileSendMessage += new Network.NetworkDCCFileSendMessageEventHandler(n_OnDCCFileSendMessage);
@@ -553,11 +570,15 @@ namespace NetworkHandler
 				n.OnDCCFileAcceptMessage += new Network.NetworkDCCFileAcceptMessageEventHandler(n_OnDCCFileAcceptMessage);
 				n.OnNetworkErrorOccured += new Network.NetworkErrorOccuredEventHandler(OnErrorOccuring);
 				n.OnNetworkNoticeReceived += new Network.NetworkNoticeEventHandler(n_OnNetworkNoticeReceived);
-				n.Connect();
-				// The network is added to the pending set only after Connect returns. If Connect
-				// raised the connected event synchronously, n_OnNetworkConnected would not find it
-				// here and the network would never be moved into 'networks'.
+				n.OnDCCFServeChatMessage += new Network.NetworkFServeChatMessageEventHandler(n_OnDCCFServeChatMessage);
+				n.ErrorNoSuchNick += new Network.ErrorNoSuchNickEventHandler(n_ErrorNoSuchNick);
+				n.ReplyWhoIsIdle += new Network.ReplyWhoIsIdleEventHandler(n_ReplyWhoIsIdle);
+				n.ReplyEndOfWhoIs += new Network.ReplyEndOfWhoIsEventHandler(n_ReplyEndOfWhoIs);
+				n.ReplyWhoIsChannels += new Network.ReplyWhoIsChannelsEventHandler(n_ReplyWhoIsChannels);
+				// The network is added to the pending set before Connect, which connects on another
+				// thread: n_OnNetworkConnected must find it there to move it into 'networks'.
 				tmpnetworks.Add(n);
+				n.Connect();
 			}
 		}
 		/// <summary>
@@ -921,6 +942,31 @@ namespace NetworkHandler
 			currentsent = 0;
 			Network n = networks[network];
 			if (n != null) n.GetBytesStatus(out totalrec, out currentrec, out totalsent, out currentsent);
+		}
+
+		void n_OnDCCFServeChatMessage(object sender, Network.FServeChatMessageEventArgs e)
+		{
+			if (OnDCCFServeChatMessage != null) OnDCCFServeChatMessage(sender, e);
+		}
+
+		void n_ErrorNoSuchNick(object sender, Network.ErrorNoSuchNickEventArgs e)
+		{
+			if (ErrorNoSuchNick != null) ErrorNoSuchNick(sender, e);
+		}
+
+		void n_ReplyWhoIsIdle(object sender, Network.ReplyWhoIsIdleEventArgs e)
+		{
+			if (ReplyWhoIsIdle != null) ReplyWhoIsIdle(sender, e);
+		}
+
+		void n_ReplyEndOfWhoIs(object sender, Network.ReplyEndOfWhoIsEventArgs e)
+		{
+			if (ReplyEndOfWhoIs != null) ReplyEndOfWhoIs(sender, e);
+		}
+
+		void n_ReplyWhoIsChannels(object sender, Network.ReplyWhoIsChannelsEventArgs e)
+		{
+			if (ReplyWhoIsChannels != null) ReplyWhoIsChannels(sender, e);
 		}
 
 		void n_OnXDCCAdReceived(object sender, Network.XDCCAdReceivedEventArgs e)

@@ -147,9 +147,8 @@ namespace NetworkHandler
 		public RPL_WHOISIDLE(string server, string command, string recipient, string nick, int secondsidle, long signontime, string message, string line)
 		{
 			serverInfo = new ServerInformation(server, command, recipient);
-			// Sign-on value is read as a Windows file time (100 ns ticks since 1601), so a Unix
-			// seconds count such as 1000000000 lands about 100 seconds after 1601.
-			dtSignOnTime = DateTime.FromFileTime(signontime);
+			// The sign-on value is a Unix time: seconds since 1970 (UTC).
+			dtSignOnTime = new DateTime(1970, 1, 1).AddSeconds(signontime).ToLocalTime();
 			strNick = nick;
 			intSecondsIdle = secondsidle;
 		}
@@ -874,8 +873,8 @@ namespace NetworkHandler
 
 			string[] strcut2 = strcut[0].Trim().Split(' ');
 
-			// Each guard is one higher than the index it reads, so a field is filled only when at
-			// least one more token follows it; the last token before the colon is never taken.
+			// Each guard but the nick's is one higher than the index it reads; the nick is the last
+			// token before the colon.
 			if(strcut2.Length > 1)
 				server = strcut2[0];
 
@@ -885,7 +884,7 @@ namespace NetworkHandler
 			if(strcut2.Length > 3)
 				user = strcut2[2];
 
-			if(strcut2.Length > 4)
+			if(strcut2.Length > 3)
 				nick = strcut2[3];
 
 			return new RPL_WHOISCHANNELS(server, command, user, nick, channelslist, line);
@@ -981,7 +980,7 @@ namespace NetworkHandler
 			if(strcut2.Length > 3)
 				user = strcut2[2];
 
-			if(strcut2.Length > 4)
+			if(strcut2.Length > 3)
 				nick = strcut2[3];
 
 
@@ -1026,7 +1025,7 @@ namespace NetworkHandler
 			if(strcut2.Length > 3)
 				user = strcut2[2];
 
-			if(strcut2.Length > 4)
+			if(strcut2.Length > 3)
 				nick = strcut2[3];
 
 
