@@ -58,7 +58,7 @@ namespace Spider
 			profileManager = new ProfileManager();
 
 			AddPage("Home", pnlHome);
-			// [networks]
+			InitializeNetworks();
 
 			// [database]
 
@@ -185,7 +185,7 @@ namespace Spider
 				PlaceInTray();
 				return;
 			}
-			// [closing networks]
+			CloseNetworks();
 
 			// [closing downloads]
 
