@@ -177,6 +177,14 @@ namespace Spider.Tests
 				Assert.Equal("op", strEndOfWhoIsNick);
 				Assert.Equal(new DateTime(2001, 9, 9, 1, 46, 40, DateTimeKind.Utc).ToLocalTime(), dtSignOn);
 
+				// Leaving: our own PART takes the channel away.
+				nm.LeaveChannel("Local", "#spider");
+				peer.Expect("PART #spider");
+				peer.Send(":spider_!u@h PART #spider :bye");
+				for(int i = 0; i < 50 && nm.GetChannelStatus("Local", "#spider") != "Not Joined"; i++)
+					Thread.Sleep(100);
+				Assert.Equal("Not Joined", nm.GetChannelStatus("Local", "#spider"));
+
 				nm.DisconnectAllNetworks();
 				peer.Expect("QUIT");
 				peer.Close();

@@ -2739,7 +2739,7 @@ namespace NetworkHandler
 
 		/// <summary>
 		/// Removes only the first matching entry and decrements the total only if the user was
-		/// found, so the count stays in step with the lists.
+		/// found, so the count stays in step with the lists. Our own PART removes the channel.
 		/// </summary>
 		private void ProcessPartMessage(PART msgpart)
 		{
@@ -2747,6 +2747,14 @@ namespace NetworkHandler
 			
 			if(currentChannel == null)
 			{
+				return;
+			}
+
+			if(msgpart.UserInformation.Nick == strNick)
+			{
+				intTotalUsers -= currentChannel.Users.Count;
+				intTotalChannels--;
+				channels.Remove(currentChannel);
 				return;
 			}
 

@@ -365,6 +365,10 @@ namespace Spider
 				item.Text = text;
 			}
 			item.ToolTipText = text;
+			// The item widens to the control only as far as its (new) text needs.
+			Graphics g = gvNetworks.CreateGraphics();
+			item.TextWidth = (int)g.MeasureString(text, item.Font).Width;
+			g.Dispose();
 			item.WidthOffset = gvNetworks.Width - item.Bounds.X - 20;
 		}
 
