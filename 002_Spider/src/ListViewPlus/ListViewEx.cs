@@ -678,8 +678,9 @@ public class ListViewEx : ListView
 		protected override void OnPaint (PaintEventArgs e)
 		{
 			// Painting is skipped while the item collection is being cleared, so rows are not
-			// drawn from items that are being removed.
-			if(this.bItemsClearing){
+			// drawn from items that are being removed. Without the native header (no user32, as
+			// under Mono) nothing can be measured: the base control draws the rows as text.
+			if(this.bItemsClearing || hHeader==IntPtr.Zero){
 				return;
 			}
 			Graphics g=e.Graphics;
@@ -1149,7 +1150,7 @@ if(this.Items.Count>0){
 		#region Item Removed Event Handler
 		/// <summary>
 		/// Removing an item shifts the indices of every item after it, so all group memberships are
-		/// rebuilt from scratch. Each item's GroupIndex must be a valid index into mGroups.
+		/// rebuilt from scratch. An item with GroupIndex -1 belongs to no group and is skipped.
 		/// </summary>
 		private void mItems_ItemRemoved (object sender, ListViewItemEventArgs e)
 		{
@@ -1160,7 +1161,9 @@ if(this.Items.Count>0){
 			foreach(Item i in this.mItems){
 				int gIndex=i.GroupIndex;
 				int index=i.Index;
-				mGroups[gIndex].Items.Add(index);
+				if(gIndex!=-1){
+					mGroups[gIndex].Items.Add(index);
+				}
 			}
 		}
 		#endregion

@@ -413,21 +413,40 @@ namespace ListViewPlus
 			}
 		}
 		ListViewEx parent;
+		// Mono's ListViewItemCollection(owner) keeps a list of its own that the control never
+		// shows, so every call goes to the owner's own Items (on .NET both are the same list).
+		ListView.ListViewItemCollection ownerItems;
 		public ItemCollection (ListViewEx owner):base(owner)
 		{
 			parent = owner;
+			ownerItems = ((ListView)owner).Items;
+		}
+
+		public new Item this[int index]
+		{
+			get { return ownerItems[index] as Item; }
+		}
+
+		public new int Count
+		{
+			get { return ownerItems.Count; }
+		}
+
+		public new IEnumerator GetEnumerator()
+		{
+			return ownerItems.GetEnumerator();
 		}
 
 		public void Add(Item Lvi)
 		{
-			base.Add (Lvi as ListViewItem);
+			ownerItems.Add (Lvi as ListViewItem);
 			// Index is read after the add, so it is the item's position in the owning list.
 			if(lep_ItemAdded!=null)lep_ItemAdded(this,new ListViewItemEventArgs(Lvi,Lvi.Index));		
 		}
 
 		public void AddRange(Item[] Lvi)
 		{
-			base.AddRange (Lvi);
+			ownerItems.AddRange (Lvi);
 			// Events are raised after the whole range is in, so each reported Index is final.
 			foreach(Item x in Lvi)
 			{
@@ -439,7 +458,7 @@ namespace ListViewPlus
 		{
 			// Captured first because a removed item no longer has a position in the list.
 			int idx = Lvi.Index;
-			base.Remove ( Lvi );
+			ownerItems.Remove ( Lvi );
 			if(lep_ItemRemoved!=null)lep_ItemRemoved(this,new ListViewItemEventArgs(Lvi,idx));				
 		}
 
@@ -447,7 +466,7 @@ namespace ListViewPlus
 		{
 			// Raised before the base clear, so handlers can still walk the items.
 			if(eventItemsClearing!=null)eventItemsClearing(this,new EventArgs());
-			base.Clear();
+			ownerItems.Clear();
 			if(eventItemsCleared!=null)eventItemsCleared(this,new EventArgs());
 		}
 
@@ -455,7 +474,7 @@ namespace ListViewPlus
 		{
 			// Fetched before removal. If the entry is not an Item, the event carries null.
 			Item Lvi = this[index] as Item;
-			base.RemoveAt(index);
+			ownerItems.RemoveAt(index);
 			if(lep_ItemRemoved!=null)lep_ItemRemoved(this,new ListViewItemEventArgs(Lvi,index));				
 		}
 	}

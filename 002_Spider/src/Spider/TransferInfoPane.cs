@@ -161,7 +161,8 @@ namespace Spider
 			// 
 			this.imageList1.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;
 			this.imageList1.ImageSize = new System.Drawing.Size(48, 48);
-			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			// Image 0 (no file) comes as a bitmap: Mono cannot write an ImageListStreamer into a .resx.
+			this.imageList1.Images.Add(((System.Drawing.Image)(resources.GetObject("imageList1.Image0"))));
 			this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
 			// 
 			// lblInactiveText
@@ -245,8 +246,18 @@ namespace Spider
 						iLarge.Dispose();
 						break;
 					case 48: // Default
-						Icon iExtraLarge = APIFunctions.GetFileIcon(strExtension, false);
 						rIcon = new System.Drawing.Rectangle(rPaint.X + (rPaint.Width / 2 - 24), rPaint.Y + (rPaint.Height / 2 - 24), 48, 48);
+						Icon iExtraLarge;
+						try
+						{
+							iExtraLarge = APIFunctions.GetFileIcon(strExtension, false);
+						}
+						catch(DllNotFoundException)
+						{
+							// No shell32 here (Linux): the no-file image stands in for the file's icon.
+							g.DrawImage(this.imageList1.Images[0], rIcon);
+							break;
+						}
 						g.DrawIcon(iExtraLarge, rIcon);
 						iExtraLarge.Dispose();
 						break;

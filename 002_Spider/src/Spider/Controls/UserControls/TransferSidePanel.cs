@@ -199,6 +199,8 @@ namespace Spider.Controls.UserControls
 			// 
 			// lnkStart
 			// 
+			// The links are centred on their line: Mono's LinkLabel offsets bottom-aligned (and, in
+			// taller boxes, centred) text twice and clips it, so only the tops of the letters showed.
 			this.lnkStart.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.lnkStart.Image = ((System.Drawing.Image)(resources.GetObject("lnkStart.Image")));
 			this.lnkStart.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
@@ -209,7 +211,7 @@ namespace Spider.Controls.UserControls
 			this.lnkStart.TabIndex = 0;
 			this.lnkStart.TabStop = true;
 			this.lnkStart.Text = "Start Transfer";
-			this.lnkStart.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkStart.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkStart, "This attempts to start the selected transfer.");
 			this.lnkStart.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkStart_LinkClicked);
 			// 
@@ -225,7 +227,7 @@ namespace Spider.Controls.UserControls
 			this.lnkPause.TabIndex = 2;
 			this.lnkPause.TabStop = true;
 			this.lnkPause.Text = "Pause Transfer";
-			this.lnkPause.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkPause.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkPause, "This attempts to pause the selected transfer.");
 			this.lnkPause.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkPause_LinkClicked);
 			// 
@@ -241,7 +243,7 @@ namespace Spider.Controls.UserControls
 			this.lnkCancel.TabIndex = 3;
 			this.lnkCancel.TabStop = true;
 			this.lnkCancel.Text = "Cancel Transfer";
-			this.lnkCancel.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkCancel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkCancel, "This attempts to cancel the selected transfer.");
 			this.lnkCancel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkCancel_LinkClicked);
 			// 
@@ -257,7 +259,7 @@ namespace Spider.Controls.UserControls
 			this.lnkCancelAll.TabIndex = 4;
 			this.lnkCancelAll.TabStop = true;
 			this.lnkCancelAll.Text = "Cancel All Transfers";
-			this.lnkCancelAll.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkCancelAll.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkCancelAll, "This attempts to cancell all the transfers.");
 			this.lnkCancelAll.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkCancelAll_LinkClicked);
 			// 
@@ -273,7 +275,7 @@ namespace Spider.Controls.UserControls
 			this.lnkClearCompleted.TabIndex = 5;
 			this.lnkClearCompleted.TabStop = true;
 			this.lnkClearCompleted.Text = "Clear Completed";
-			this.lnkClearCompleted.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkClearCompleted.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkClearCompleted, "This attempts to clear all the completed transfers.");
 			this.lnkClearCompleted.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkClearCompleted_LinkClicked);
 			// 
@@ -289,7 +291,7 @@ namespace Spider.Controls.UserControls
 			this.lnkRequest.TabIndex = 7;
 			this.lnkRequest.TabStop = true;
 			this.lnkRequest.Text = "Request a packet";
-			this.lnkRequest.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkRequest.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkRequest, "Manually request a packet once you know where/how to get it.");
 			this.lnkRequest.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkRequest_LinkClicked);
 			// 
@@ -305,7 +307,7 @@ namespace Spider.Controls.UserControls
 			this.lnkPreview.TabIndex = 11;
 			this.lnkPreview.TabStop = true;
 			this.lnkPreview.Text = "Preview Transfer";
-			this.lnkPreview.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkPreview.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkPreview, "This attempts to preview the selected transfer.");
 			this.lnkPreview.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel2_LinkClicked);
 			// 
@@ -324,13 +326,14 @@ namespace Spider.Controls.UserControls
 			this.lnkWhatsThisRequest.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.lnkWhatsThisRequest.Image = ((System.Drawing.Image)(resources.GetObject("lnkWhatsThisRequest.Image")));
 			this.lnkWhatsThisRequest.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
-			this.lnkWhatsThisRequest.Location = new System.Drawing.Point(80, 264);
+			// The bottom 16 pixels of the old 32-high box, top-aligned, for the same reason as lnkStart.
+			this.lnkWhatsThisRequest.Location = new System.Drawing.Point(80, 280);
 			this.lnkWhatsThisRequest.Name = "lnkWhatsThisRequest";
-			this.lnkWhatsThisRequest.Size = new System.Drawing.Size(88, 32);
+			this.lnkWhatsThisRequest.Size = new System.Drawing.Size(88, 16);
 			this.lnkWhatsThisRequest.TabIndex = 6;
 			this.lnkWhatsThisRequest.TabStop = true;
 			this.lnkWhatsThisRequest.Text = "What is this?";
-			this.lnkWhatsThisRequest.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
+			this.lnkWhatsThisRequest.TextAlign = System.Drawing.ContentAlignment.TopLeft;
 			this.lnkWhatsThisRequest.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkWhatsThisRequest_LinkClicked);
 			// 
 			// label2
