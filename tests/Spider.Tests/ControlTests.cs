@@ -1,0 +1,56 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+using ListViewPlus;
+using Spider.Controls.UserControls;
+
+namespace Spider.Tests
+{
+	public class ControlTests
+	{
+		[Fact]
+		public void RowsAddedAndRemovedThroughListViewExReachTheList()
+		{
+			using(new WorkFolder())
+			{
+				ListViewEx lvw = new ListViewEx();
+				lvw.Columns.Add("Title", 100, HorizontalAlignment.Left);
+				lvw.Columns.Add("Progress", 100, HorizontalAlignment.Left);
+				Item first = new Item(new string[] { "first", "done" });
+				Item second = new Item("second");
+				ProgressSubItem progress = new ProgressSubItem(second, "45%");
+				second.SubItems.Add(progress);
+				lvw.Items.Add(first);
+				lvw.Items.AddRange(new Item[] { second, new Item(new string[] { "third", "" }) });
+
+				ListView.ListViewItemCollection shown = ((ListView)lvw).Items;
+				Assert.Equal(3, shown.Count);
+				Assert.Same(second, lvw.Items[1]);
+				Assert.Same(progress, shown[1].SubItems[1]);
+
+				// Rows in no group are removed without a group to rebuild.
+				lvw.Items.Remove(first);
+				lvw.Items.RemoveAt(0);
+				Assert.Single(shown);
+				Assert.Equal("third", lvw.Items[0].Text);
+				lvw.Items.Clear();
+				Assert.Empty(shown);
+			}
+		}
+
+		[Fact]
+		public void TransferPanesLoadTheirResourcesAndPaintWithoutShellIcons()
+		{
+			TransferSidePanel side = new TransferSidePanel();
+			TransferInfoPane info = new TransferInfoPane();
+			info.HideInactiveText();
+			info.Extension = ".avi";
+			Bitmap bmp = new Bitmap(info.Width, info.Height);
+			info.DrawToBitmap(bmp, new Rectangle(0, 0, info.Width, info.Height));
+			// The icon box keeps the no-file image, drawn over the Info colour.
+			Assert.Equal(SystemColors.Info.ToArgb(), bmp.GetPixel(12, 20).ToArgb());
+			side.DrawToBitmap(new Bitmap(side.Width, side.Height), new Rectangle(0, 0, side.Width, side.Height));
+		}
+	}
+}
