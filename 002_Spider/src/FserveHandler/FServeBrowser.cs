@@ -1088,7 +1088,9 @@ namespace FserveHandler
         public void GoToRoot()
         {
             // strCurrentDirectory is null until the server first reports a directory, and Split on
-            // null throws here.
+            // null throws here. The root becomes the selected directory, so its "[\]" reply
+            // brings the listing.
+            this.strSelectedDirectory = @"\";
             string[] broken = this.strCurrentDirectory.Split('\\');
             foreach (string sd in broken)
             {

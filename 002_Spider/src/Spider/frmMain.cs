@@ -66,7 +66,7 @@ namespace Spider
 
 			// [downloads]
 
-			// [fserves]
+			InitializeFServes();
 
 			// [search]
 

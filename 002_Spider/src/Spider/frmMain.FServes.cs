@@ -1,0 +1,380 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+using FserveHandler;
+using ListViewPlus;
+
+namespace Spider
+{
+	/// <summary>
+	/// File servers: the FServes page lists each server caught from its ad; a triggered server's
+	/// DCC CHAT opens a browser tab of its own, listing folders and files.
+	/// </summary>
+	public partial class frmMain
+	{
+		#region FServes Vars
+		private FServeManager fserveManager;
+		private System.Windows.Forms.Panel pnlFServes;
+		private System.Windows.Forms.ListView lvFServes;
+		private System.Windows.Forms.Panel pnlFServesBar;
+		private System.Windows.Forms.Button btnTriggerFServe;
+		private ArrayList arrFServeBrowsers = new ArrayList();
+		private delegate void FServeCreateInvoker(FServe fserve);
+		#endregion
+
+		#region FServes page
+		private void InitializeFServes()
+		{
+			fserveManager = new FServeManager();
+			fserveManager.OnFServeCreate += new FServeManager.FServeManagerEventHandler(fserveManager_OnFServeCreate);
+
+			this.pnlFServes = new System.Windows.Forms.Panel();
+			this.lvFServes = new System.Windows.Forms.ListView();
+			this.pnlFServesBar = new System.Windows.Forms.Panel();
+			this.btnTriggerFServe = new System.Windows.Forms.Button();
+			// 
+			// lvFServes
+			// 
+			this.lvFServes.Columns.Add("Nick", 110, HorizontalAlignment.Left);
+			this.lvFServes.Columns.Add("Network", 90, HorizontalAlignment.Left);
+			this.lvFServes.Columns.Add("Channels", 110, HorizontalAlignment.Left);
+			this.lvFServes.Columns.Add("Trigger", 160, HorizontalAlignment.Left);
+			this.lvFServes.Columns.Add("Sends", 60, HorizontalAlignment.Left);
+			this.lvFServes.Columns.Add("Queues", 60, HorizontalAlignment.Left);
+			this.lvFServes.Columns.Add("Note", 180, HorizontalAlignment.Left);
+			this.lvFServes.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.lvFServes.FullRowSelect = true;
+			this.lvFServes.HideSelection = false;
+			this.lvFServes.MultiSelect = false;
+			this.lvFServes.Name = "lvFServes";
+			this.lvFServes.View = System.Windows.Forms.View.Details;
+			this.lvFServes.DoubleClick += new System.EventHandler(this.lvFServes_DoubleClick);
+			// 
+			// btnTriggerFServe
+			// 
+			this.btnTriggerFServe.Location = new System.Drawing.Point(4, 4);
+			this.btnTriggerFServe.Name = "btnTriggerFServe";
+			this.btnTriggerFServe.Size = new System.Drawing.Size(90, 23);
+			this.btnTriggerFServe.Text = "Trigger";
+			this.btnTriggerFServe.Click += new System.EventHandler(this.btnTriggerFServe_Click);
+			// 
+			// pnlFServesBar
+			// 
+			this.pnlFServesBar.Controls.Add(this.btnTriggerFServe);
+			this.pnlFServesBar.Dock = System.Windows.Forms.DockStyle.Top;
+			this.pnlFServesBar.Height = 31;
+			this.pnlFServesBar.Name = "pnlFServesBar";
+			// 
+			// pnlFServes
+			// 
+			this.pnlFServes.Controls.Add(this.lvFServes);
+			this.pnlFServes.Controls.Add(this.pnlFServesBar);
+			this.pnlFServes.Name = "pnlFServes";
+
+			AddPage("FServes", pnlFServes);
+		}
+
+		/// <summary>
+		/// Arrives on the network's socket thread: the row is added on the UI thread.
+		/// </summary>
+		private void fserveManager_OnFServeCreate(FServe fs)
+		{
+			if(this.InvokeRequired)
+				this.BeginInvoke(new FServeCreateInvoker(AddFServeItem), new object[] {fs});
+			else
+				AddFServeItem(fs);
+		}
+
+		private void AddFServeItem(FServe fs)
+		{
+			ListViewItem item = new ListViewItem(fs.Nick);
+			item.Tag = fs;
+			item.SubItems.Add(fs.Network);
+			item.SubItems.Add(string.Join(" ", fs.Channels));
+			item.SubItems.Add(fs.DefaultTrigger);
+			StatusSubItem sends = new StatusSubItem();
+			sends.CurrentSends = fs.CurrSends;
+			sends.TotalSends = fs.TotalSends;
+			sends.Text = fs.CurrSends + "/" + fs.TotalSends;
+			item.SubItems.Add(sends);
+			StatusSubItem queues = new StatusSubItem();
+			queues.CurrentQueues = fs.CurrQueues;
+			queues.TotalQueues = fs.TotalQueues;
+			queues.Text = fs.CurrQueues + "/" + fs.TotalQueues;
+			item.SubItems.Add(queues);
+			item.SubItems.Add(fs.Note);
+			lvFServes.Items.Add(item);
+		}
+
+		private void btnTriggerFServe_Click(object sender, EventArgs e)
+		{
+			if(lvFServes.SelectedItems.Count > 0)
+				TriggerFServe((FServe)lvFServes.SelectedItems[0].Tag);
+		}
+
+		private void lvFServes_DoubleClick(object sender, EventArgs e)
+		{
+			btnTriggerFServe_Click(sender, e);
+		}
+
+		/// <summary>
+		/// Sends the server's trigger on its network; the DCC CHAT it answers with opens the browser
+		/// (OpenFServeBrowser).
+		/// </summary>
+		private void TriggerFServe(FServe fs)
+		{
+			// [fserve trigger] joined by the lead: NetworkManager's TriggerFServe
+		}
+		#endregion
+
+		#region FServe browser tabs
+		/// <summary>
+		/// Opens a browser tab on the DCC CHAT a file server offered and connects to it. Call on the
+		/// UI thread.
+		/// </summary>
+		public void OpenFServeBrowser(string ip, int port, string nick, string network, string trigger)
+		{
+			FServeBrowser browser = new FServeBrowser(ip, port, nick, network);
+			browser.Trigger = trigger;
+			FServeBrowserPage page = new FServeBrowserPage(this, browser);
+			arrFServeBrowsers.Add(browser);
+			AddPage(nick, page);
+			browser.Connect();
+		}
+
+		/// <summary>
+		/// The open browser of a file server, or null.
+		/// </summary>
+		private FServeBrowser FindFServeBrowser(string nick, string network)
+		{
+			foreach(FServeBrowser browser in arrFServeBrowsers)
+			{
+				if(browser.Nick == nick && browser.Network == network)
+					return browser;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Asks the server for a file of the folder shown.
+		/// </summary>
+		private void GetFServeFile(FServeBrowser browser, string directory, FServeBrowser.FServeFile file)
+		{
+			browser.GetFile(directory, file.strFileName);
+		}
+
+		/// <summary>
+		/// The server's own notice that a file waits in its queue.
+		/// </summary>
+		private void FServeRemotelyQueued(FServeBrowser browser, string file, int slot)
+		{
+			// [fserve queued] joined by the lead: DownloadManager's ProcessFileTransferRemotelyQueued
+		}
+
+		/// <summary>
+		/// The session is closed and the browser asks to be triggered again.
+		/// </summary>
+		private void FServeReconnectionRequest(FServeBrowser browser, string triggermessage)
+		{
+			// [fserve reconnect] joined by the lead: the trigger goes to the network again
+		}
+
+		/// <summary>
+		/// One browser tab: the folder shown, its folders and files, and the session's status.
+		/// </summary>
+		private class FServeBrowserPage : System.Windows.Forms.Panel
+		{
+			private frmMain main;
+			private FServeBrowser browser;
+			private System.Windows.Forms.Panel pnlBar;
+			private System.Windows.Forms.Label lblDirectory;
+			private System.Windows.Forms.Button btnOpen;
+			private System.Windows.Forms.Button btnRoot;
+			private System.Windows.Forms.Button btnGet;
+			private System.Windows.Forms.ListView lvListing;
+			private System.Windows.Forms.Label lblStatus;
+			private delegate void TextInvoker(string text);
+			private delegate void ListingInvoker(FServeBrowser.FServeBrowserDirectoryEventArgs e);
+
+			public FServeBrowserPage(frmMain main, FServeBrowser browser)
+			{
+				this.main = main;
+				this.browser = browser;
+				InitializeComponent();
+				browser.OnDirectoryListingComplete += new FServeBrowser.FServeBrowserDirectoryHandler(browser_OnDirectoryListingComplete);
+				browser.OnStatusChanged += new FServeBrowser.FServeBrowserStatusHandler(browser_OnStatusChanged);
+				browser.OnRemotelyQueued += new FServeBrowser.FServeRemptelyQueuedHandler(browser_OnRemotelyQueued);
+				browser.OnReconnectionRequest += new FServeBrowser.FServeBrowserReconnectHandler(browser_OnReconnectionRequest);
+			}
+
+			private void InitializeComponent()
+			{
+				this.pnlBar = new System.Windows.Forms.Panel();
+				this.lblDirectory = new System.Windows.Forms.Label();
+				this.btnOpen = new System.Windows.Forms.Button();
+				this.btnRoot = new System.Windows.Forms.Button();
+				this.btnGet = new System.Windows.Forms.Button();
+				this.lvListing = new System.Windows.Forms.ListView();
+				this.lblStatus = new System.Windows.Forms.Label();
+				// 
+				// btnOpen
+				// 
+				this.btnOpen.Location = new System.Drawing.Point(4, 4);
+				this.btnOpen.Size = new System.Drawing.Size(75, 23);
+				this.btnOpen.Text = "Open";
+				this.btnOpen.Click += new System.EventHandler(this.btnOpen_Click);
+				// 
+				// btnRoot
+				// 
+				this.btnRoot.Location = new System.Drawing.Point(83, 4);
+				this.btnRoot.Size = new System.Drawing.Size(75, 23);
+				this.btnRoot.Text = "Root";
+				this.btnRoot.Click += new System.EventHandler(this.btnRoot_Click);
+				// 
+				// btnGet
+				// 
+				this.btnGet.Location = new System.Drawing.Point(162, 4);
+				this.btnGet.Size = new System.Drawing.Size(75, 23);
+				this.btnGet.Text = "Get";
+				this.btnGet.Click += new System.EventHandler(this.btnGet_Click);
+				// 
+				// lblDirectory
+				// 
+				this.lblDirectory.Location = new System.Drawing.Point(245, 8);
+				this.lblDirectory.Size = new System.Drawing.Size(400, 18);
+				this.lblDirectory.Text = "";
+				// 
+				// pnlBar
+				// 
+				this.pnlBar.Controls.Add(this.btnOpen);
+				this.pnlBar.Controls.Add(this.btnRoot);
+				this.pnlBar.Controls.Add(this.btnGet);
+				this.pnlBar.Controls.Add(this.lblDirectory);
+				this.pnlBar.Dock = System.Windows.Forms.DockStyle.Top;
+				this.pnlBar.Height = 31;
+				// 
+				// lvListing
+				// 
+				this.lvListing.Columns.Add("Name", 300, HorizontalAlignment.Left);
+				this.lvListing.Columns.Add("Type", 80, HorizontalAlignment.Left);
+				this.lvListing.Columns.Add("Size", 90, HorizontalAlignment.Left);
+				this.lvListing.Dock = System.Windows.Forms.DockStyle.Fill;
+				this.lvListing.FullRowSelect = true;
+				this.lvListing.HideSelection = false;
+				this.lvListing.MultiSelect = false;
+				this.lvListing.View = System.Windows.Forms.View.Details;
+				this.lvListing.DoubleClick += new System.EventHandler(this.lvListing_DoubleClick);
+				// 
+				// lblStatus
+				// 
+				this.lblStatus.Dock = System.Windows.Forms.DockStyle.Bottom;
+				this.lblStatus.Height = 20;
+				this.lblStatus.Text = "";
+				// 
+				// FServeBrowserPage
+				// 
+				this.Controls.Add(this.lvListing);
+				this.Controls.Add(this.pnlBar);
+				this.Controls.Add(this.lblStatus);
+			}
+
+			#region Browser events (socket and timer threads)
+			private void browser_OnDirectoryListingComplete(object sender, FServeBrowser.FServeBrowserDirectoryEventArgs e)
+			{
+				this.BeginInvoke(new ListingInvoker(ShowListing), new object[] {e});
+			}
+
+			private void browser_OnStatusChanged(object sender, FServeBrowser.FServeBrowserStatusEventArgs e)
+			{
+				// The idle report comes every second while nothing arrives: it would hide the rest.
+				if(e.Status != FServeBrowser.CURRENT_STATUS.IDLE && this.IsHandleCreated)
+					this.BeginInvoke(new TextInvoker(ShowStatus), new object[] {e.Message});
+			}
+
+			private void browser_OnRemotelyQueued(object sender, FServeBrowser.FServeRemotelyQueuedEventArgs e)
+			{
+				main.FServeRemotelyQueued(browser, e.File, e.Slot);
+				this.BeginInvoke(new TextInvoker(ShowStatus), new object[] {"Queued " + e.File + " in slot " + e.Slot});
+			}
+
+			private void browser_OnReconnectionRequest(object sender, FServeBrowser.FServeBrowserReconnectEventArgs e)
+			{
+				main.FServeReconnectionRequest(browser, e.TriggerMessage);
+				this.BeginInvoke(new TextInvoker(ShowStatus), new object[] {"Session closed: triggering again..."});
+			}
+			#endregion
+
+			private void ShowStatus(string text)
+			{
+				lblStatus.Text = text;
+			}
+
+			private void ShowListing(FServeBrowser.FServeBrowserDirectoryEventArgs e)
+			{
+				lblDirectory.Text = e.Directory;
+				lvListing.BeginUpdate();
+				lvListing.Items.Clear();
+				foreach(FServeBrowser.FServeFolder folder in e.Folders)
+				{
+					ListViewItem item = new ListViewItem(folder.strFolderName);
+					item.SubItems.Add("Folder");
+					item.SubItems.Add("");
+					item.Tag = folder;
+					lvListing.Items.Add(item);
+				}
+				foreach(FServeBrowser.FServeFile file in e.Files)
+				{
+					ListViewItem item = new ListViewItem(file.strFileName);
+					item.SubItems.Add(file.strFileExtension);
+					item.SubItems.Add(file.strFileSize);
+					item.Tag = file;
+					lvListing.Items.Add(item);
+				}
+				lvListing.EndUpdate();
+			}
+
+			private string Folder
+			{
+				get{ return lblDirectory.Text; }
+			}
+
+			private void btnOpen_Click(object sender, EventArgs e)
+			{
+				if(lvListing.SelectedItems.Count == 0)
+					return;
+				object tag = lvListing.SelectedItems[0].Tag;
+				if(tag is FServeBrowser.FServeFolder)
+				{
+					string dir = Folder.TrimEnd('\\') + @"\" + ((FServeBrowser.FServeFolder)tag).strFolderName;
+					browser.GoToDirectory(dir);
+				}
+				else
+				{
+					btnGet_Click(sender, e);
+				}
+			}
+
+			private void lvListing_DoubleClick(object sender, EventArgs e)
+			{
+				btnOpen_Click(sender, e);
+			}
+
+			private void btnRoot_Click(object sender, EventArgs e)
+			{
+				if(browser.CurrentDirectory != null)
+					browser.GoToRoot();
+			}
+
+			private void btnGet_Click(object sender, EventArgs e)
+			{
+				if(lvListing.SelectedItems.Count == 0 || !(lvListing.SelectedItems[0].Tag is FServeBrowser.FServeFile))
+					return;
+				FServeBrowser.FServeFile file = (FServeBrowser.FServeFile)lvListing.SelectedItems[0].Tag;
+				main.GetFServeFile(browser, Folder, file);
+				ShowStatus("Asked for " + file.strFileName);
+			}
+		}
+		#endregion
+	}
+}
