@@ -196,6 +196,7 @@ namespace Spider
 			private System.Windows.Forms.Label lblStatus;
 			private delegate void TextInvoker(string text);
 			private delegate void ListingInvoker(FServeBrowser.FServeBrowserDirectoryEventArgs e);
+			private delegate void QueuedInvoker(string file, int slot);
 
 			public FServeBrowserPage(frmMain main, FServeBrowser browser)
 			{
@@ -282,32 +283,42 @@ namespace Spider
 			#region Browser events (socket and timer threads)
 			private void browser_OnDirectoryListingComplete(object sender, FServeBrowser.FServeBrowserDirectoryEventArgs e)
 			{
-				this.BeginInvoke(new ListingInvoker(ShowListing), new object[] {e});
+				main.BeginInvoke(new ListingInvoker(ShowListing), new object[] {e});
 			}
 
 			private void browser_OnStatusChanged(object sender, FServeBrowser.FServeBrowserStatusEventArgs e)
 			{
 				// The idle report comes every second while nothing arrives: it would hide the rest.
-				if(e.Status != FServeBrowser.CURRENT_STATUS.IDLE && this.IsHandleCreated)
-					this.BeginInvoke(new TextInvoker(ShowStatus), new object[] {e.Message});
+				if(e.Status != FServeBrowser.CURRENT_STATUS.IDLE && main.IsHandleCreated)
+					main.BeginInvoke(new TextInvoker(ShowStatus), new object[] {e.Message});
 			}
 
 			private void browser_OnRemotelyQueued(object sender, FServeBrowser.FServeRemotelyQueuedEventArgs e)
 			{
-				main.FServeRemotelyQueued(browser, e.File, e.Slot);
-				this.BeginInvoke(new TextInvoker(ShowStatus), new object[] {"Queued " + e.File + " in slot " + e.Slot});
+				main.BeginInvoke(new QueuedInvoker(ShowQueued), new object[] {e.File, e.Slot});
 			}
 
 			private void browser_OnReconnectionRequest(object sender, FServeBrowser.FServeBrowserReconnectEventArgs e)
 			{
-				main.FServeReconnectionRequest(browser, e.TriggerMessage);
-				this.BeginInvoke(new TextInvoker(ShowStatus), new object[] {"Session closed: triggering again..."});
+				main.BeginInvoke(new TextInvoker(ShowReconnecting), new object[] {e.TriggerMessage});
 			}
 			#endregion
 
 			private void ShowStatus(string text)
 			{
 				lblStatus.Text = text;
+			}
+
+			private void ShowQueued(string file, int slot)
+			{
+				main.FServeRemotelyQueued(browser, file, slot);
+				ShowStatus("Queued " + file + " in slot " + slot);
+			}
+
+			private void ShowReconnecting(string triggermessage)
+			{
+				main.FServeReconnectionRequest(browser, triggermessage);
+				ShowStatus("Session closed: triggering again...");
 			}
 
 			private void ShowListing(FServeBrowser.FServeBrowserDirectoryEventArgs e)
