@@ -7,6 +7,7 @@ using System.Threading;
 using System.Collections;
 using SocketDotNet;
 using XDCCHandler;
+using FserveHandler;
 
 namespace NetworkHandler
 {
@@ -2102,6 +2103,10 @@ namespace NetworkHandler
 										if(XDCCBotManager.IsXDCCBotMessage(msg.Message))
 										{
 											ProcessXDCCAdMessage(msg);
+										}
+										else if(FServeManager.IsFServeMessage(msg.Message))
+										{
+											ProcessFServeAdMessage(msg);
 										}
 									}
 

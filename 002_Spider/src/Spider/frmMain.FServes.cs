@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using FserveHandler;
 using ListViewPlus;
+using NetworkHandler;
 
 namespace Spider
 {
@@ -21,6 +22,8 @@ namespace Spider
 		private System.Windows.Forms.Button btnTriggerFServe;
 		private ArrayList arrFServeBrowsers = new ArrayList();
 		private delegate void FServeCreateInvoker(FServe fserve);
+		private delegate void FServeAdInvoker(string nick, string channel, string network, string ad);
+		private delegate void FServeChatInvoker(string ip, int port, string nick, string network, string trigger);
 		#endregion
 
 		#region FServes page
@@ -28,6 +31,8 @@ namespace Spider
 		{
 			fserveManager = new FServeManager();
 			fserveManager.OnFServeCreate += new FServeManager.FServeManagerEventHandler(fserveManager_OnFServeCreate);
+			networkManager.OnFServeAdReceived += new Network.NetworkFServeAdMessageReceivedHandler(networkManager_OnFServeAdReceived);
+			networkManager.OnDCCFServeChatMessage += new Network.NetworkFServeChatMessageEventHandler(networkManager_OnDCCFServeChatMessage);
 
 			this.pnlFServes = new System.Windows.Forms.Panel();
 			this.lvFServes = new System.Windows.Forms.ListView();
@@ -73,6 +78,28 @@ namespace Spider
 			this.pnlFServes.Name = "pnlFServes";
 
 			AddPage("FServes", pnlFServes);
+		}
+
+		/// <summary>
+		/// A file server's ad in a channel, from the network's socket thread.
+		/// </summary>
+		private void networkManager_OnFServeAdReceived(object sender, Network.FServeAdReceivedEventArgs e)
+		{
+			this.BeginInvoke(new FServeAdInvoker(ProcessFServeAd), new object[] {e.Nick, e.Channel, e.Network, e.FServeAd});
+		}
+
+		private void ProcessFServeAd(string nick, string channel, string network, string ad)
+		{
+			if(settingsManager.Settings.ListenForFileServerAdvertisements)
+				fserveManager.ProcessFServeAdMessage(nick, channel, network, ad);
+		}
+
+		/// <summary>
+		/// The DCC CHAT a triggered server offers opens its browser.
+		/// </summary>
+		private void networkManager_OnDCCFServeChatMessage(object sender, Network.FServeChatMessageEventArgs e)
+		{
+			this.BeginInvoke(new FServeChatInvoker(OpenFServeBrowser), new object[] {e.IP, e.Port, e.Nick, e.Network, e.Trigger});
 		}
 
 		/// <summary>
@@ -124,7 +151,7 @@ namespace Spider
 		/// </summary>
 		private void TriggerFServe(FServe fs)
 		{
-			// [fserve trigger] joined by the lead: NetworkManager's TriggerFServe
+			networkManager.TriggerFServe(fs.Network, fs.DefaultTrigger, fs.Nick, fs.Channels[0]);
 		}
 		#endregion
 
@@ -177,7 +204,8 @@ namespace Spider
 		/// </summary>
 		private void FServeReconnectionRequest(FServeBrowser browser, string triggermessage)
 		{
-			// [fserve reconnect] joined by the lead: the trigger goes to the network again
+			if(triggermessage != null)
+				networkManager.SendMessageToNetwork(browser.Network, triggermessage);
 		}
 
 		/// <summary>
