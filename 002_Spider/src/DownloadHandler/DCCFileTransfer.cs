@@ -965,7 +965,7 @@ namespace DownloadHandler
 
             DateTime dtNow = DateTime.Now;
             lBytesReceived += intBytesReceived;
-            dbTempKBReceived += (intBytesReceived/1024);
+            dbTempKBReceived += (intBytesReceived/1024.0);
             dbKBytesReceived = (lBytesReceived/1024);
             
             TimeSpan diffDT = dtNow - dtStartTime;
@@ -1008,7 +1008,11 @@ namespace DownloadHandler
                 strKBytesReceivedOverKBytesTotal = dbKBytesReceived.ToString() + "KB/" + dbKBytesTotal.ToString() + "KB";
             }
 
-            long lPercentCompleted = (lBytesReceived * 100) / lBytesTotal;
+            long lPercentCompleted = 0;
+            if (lBytesTotal > 0)
+            {
+                lPercentCompleted = (lBytesReceived * 100) / lBytesTotal;
+            }
             intPercentCompleted = (int)lPercentCompleted;
             strProgress = lPercentCompleted + "%";
 

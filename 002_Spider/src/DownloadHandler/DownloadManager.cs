@@ -29,7 +29,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				ak -= new DCCFileTransferRequestEventHandler(value);
+				ak -= value;
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				al -= new DCCFileTransferRequestResumeEventHandler(value);
+				al -= value;
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				am -= new DCCFileTransferAddedEventHandler(value);
+				am -= value;
 			}
 		}
 	
@@ -68,7 +68,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				an -= new DCCFileTransferStatusChangeEventHandler(value);
+				an -= value;
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				ao -= new DCCUnauthorizedFileTransferEventHandler(value);
+				ao -= value;
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				ap -= new EventHandler(value);
+				ap -= value;
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				aq -= new HistoryEventHandler(value);
+				aq -= value;
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				at -= new HistoryEventHandler(value);
+				at -= value;
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				au -= new QueueEventHandler(value);
+				au -= value;
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				av -= new QueueEventHandler(value);
+				av -= value;
 			}
 		}
 
@@ -159,7 +159,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				aw -= new RequestTimeOutEventHandler(value);
+				aw -= value;
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace DownloadHandler
 			}
 			remove
 			{
-				ax -= new RemoveRemoteQueueHandler(value);
+				ax -= value;
 			}
 		}
 

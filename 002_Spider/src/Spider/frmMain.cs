@@ -64,7 +64,7 @@ namespace Spider
 
 			// [bots]
 
-			// [downloads]
+			InitializeDownloads();
 
 			// [fserves]
 
@@ -187,7 +187,7 @@ namespace Spider
 			}
 			// [closing networks]
 
-			// [closing downloads]
+			CloseDownloads();
 
 			// [closing rest]
 		}
