@@ -44,9 +44,15 @@ namespace Spider.Tests
 					sck.Send(data, pos, Math.Min(512, data.Length - pos), SocketFlags.None);
 					Thread.Sleep(3);
 				}
-				sck.ReceiveTimeout = 5000;
+				sck.ReceiveTimeout = 2000;
 				byte[] ack = new byte[4];
-				while(sck.Receive(ack) > 0)
+				try
+				{
+					while(sck.Receive(ack) > 0)
+					{
+					}
+				}
+				catch
 				{
 				}
 				sck.Close();
@@ -82,7 +88,7 @@ namespace Spider.Tests
 		/// </summary>
 		private static byte[] ReadWhenComplete(string file, int length)
 		{
-			for(int i=0; i<100 && new FileInfo(file).Length < length; i++)
+			for(int i=0; i<100 && (!File.Exists(file) || new FileInfo(file).Length < length); i++)
 				Thread.Sleep(50);
 			return File.ReadAllBytes(file);
 		}
@@ -166,6 +172,23 @@ namespace Spider.Tests
 				dm.ProcessDCCFileAccept("bot", "file.bin", sender.Port, part.Length, "net", requested.TransferID);
 				Assert.True(finished.WaitOne(5000));
 				Assert.Equal(data, ReadWhenComplete(folder + "\\file.bin", data.Length));
+			}
+		}
+
+		[Fact]
+		public void SendOfUnknownSizeIsWrittenWithoutFailing()
+		{
+			using(WorkFolder wf = new WorkFolder())
+			{
+				string folder = Path.Combine(wf.Path, "dl");
+				byte[] data = MakeData(3000);
+				DownloadManager dm = NewManager(folder, 3);
+				dm.ProcessFileRequest("bot", "net", "odd.bin", "Odd", 3, "", "???", "", SERVER_TYPE.XDCC);
+
+				DCCSender sender = new DCCSender(data, 0);
+				dm.StartDCCFileTransfer("bot", "odd.bin", "127.0.0.1", sender.Port, 0, "net", requested.TransferID);
+				Assert.Equal(data, ReadWhenComplete(folder + "\\odd.bin", data.Length));
+				Assert.NotNull(strLastSpeed);
 			}
 		}
 
