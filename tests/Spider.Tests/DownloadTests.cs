@@ -84,7 +84,7 @@ namespace Spider.Tests
 		}
 
 		/// <summary>
-		/// The finished transfer is reported before its file is closed: wait for the last bytes.
+		/// A transfer of unknown size never says it is complete: wait for the last bytes.
 		/// </summary>
 		private static byte[] ReadWhenComplete(string file, int length)
 		{
@@ -141,7 +141,7 @@ namespace Spider.Tests
 				dm.StartDCCFileTransfer("bot", "pack one.bin", "127.0.0.1", sender.Port, data.Length, "net", requested.TransferID);
 				Assert.True(finished.WaitOne(5000));
 
-				Assert.Equal(data, ReadWhenComplete(folder + "\\pack_one.bin", data.Length));
+				Assert.Equal(data, File.ReadAllBytes(folder + "\\pack_one.bin"));
 				// Chunks under 1 KB still make a speed.
 				Assert.NotEqual("0.0 KB/s", strLastSpeed);
 				Assert.Contains("Pack One", File.ReadAllText("History.xml"));
@@ -171,7 +171,7 @@ namespace Spider.Tests
 
 				dm.ProcessDCCFileAccept("bot", "file.bin", sender.Port, part.Length, "net", requested.TransferID);
 				Assert.True(finished.WaitOne(5000));
-				Assert.Equal(data, ReadWhenComplete(folder + "\\file.bin", data.Length));
+				Assert.Equal(data, File.ReadAllBytes(folder + "\\file.bin"));
 			}
 		}
 

@@ -1066,6 +1066,7 @@ namespace DownloadHandler
 					StopTimers();
 					strStatusMessage = "Completed";
                     bCompleted = true;
+                    fsFileTransfer.Close(); //The whole file is on disk before anyone hears it is complete
                     if (OnTransferComplete != null)
                     {
                         OnTransferComplete(this, new DCCFileTransferCompleteEventArgs(strFileName, strNick, strTitle, intTimesResumed, strSpeed, strDefaultDirectory, dtStartDT, dtDoneDT, intTransferID, strSize, strNetwork, strTrigger, stServerType, lBytesTotal));
