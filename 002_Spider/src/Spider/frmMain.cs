@@ -64,7 +64,7 @@ namespace Spider
 
 			// [bots]
 
-			// [downloads]
+			InitializeDownloads();
 
 			InitializeFServes();
 
@@ -187,7 +187,7 @@ namespace Spider
 			}
 			CloseNetworks();
 
-			// [closing downloads]
+			CloseDownloads();
 
 			// [closing rest]
 		}
