@@ -685,15 +685,13 @@ namespace DownloadHandler
 			}
 			else
 			{
-				// In this branch tid is 0, so the lookup finds something only if a queued transfer
-				// has TransferID 0. Otherwise Nick stays null and nothing happens.
-				this.GetFileTransferFromQueue(tid, ref dccFileTrans);
+				// A SEND without a transfer id (a file server's) is matched by its nick and a
+				// queued title that the file name holds. Without a match Nick stays null and
+				// nothing happens.
+				this.GetFileTransferFromQueue(nick, fname, ref dccFileTrans);
 				if(dccFileTrans.Nick != null)
 				{
 					dccFileTrans.DCCFileTransferDetails(ip, port, fname, fsize);
-					// This subscribes OnFileTransferComplete again on top of the subscription
-					// added when the transfer was created or loaded.
-					dccFileTrans.OnTransferComplete += new DownloadHandler.DCCFileTransfer.DCCFileTransferCompleteEventHandler(this.OnFileTransferComplete);
 					if(dccFileTrans.CanResume())
 					{
 						string resumemessage = dccFileTrans.GetResumeMessage();

@@ -188,7 +188,7 @@ namespace Spider
 		/// </summary>
 		private void GetFServeFile(FServeBrowser browser, string directory, FServeBrowser.FServeFile file)
 		{
-			browser.GetFile(directory, file.strFileName);
+			downloadManager.ProcessFileRequest(browser.Nick, browser.Network, file.strFileName, file.strFileName, 0, directory, file.strFileSize, browser.Trigger, DownloadHandler.SERVER_TYPE.FSERVE);
 		}
 
 		/// <summary>
@@ -196,7 +196,7 @@ namespace Spider
 		/// </summary>
 		private void FServeRemotelyQueued(FServeBrowser browser, string file, int slot)
 		{
-			// [fserve queued] joined by the lead: DownloadManager's ProcessFileTransferRemotelyQueued
+			downloadManager.ProcessFileTransferRemotelyQueued(browser.Nick, file, slot);
 		}
 
 		/// <summary>

@@ -167,6 +167,7 @@ namespace Spider
 				return;
 			settingsManager.SaveSettings();
 			ApplySettings();
+			ApplyDownloadSettings();
 		}
 		#endregion
 
