@@ -270,10 +270,8 @@ namespace XDCCHandler
 		//3 = server additional info
 		private void ProcessMessage(string nick, string network, string message, int type, bool create)
 		{
-			// When create is true a new bot is added without checking for an existing one, so a
-			// repeated "++ XDCC" or "XDCC SERVER ACTIVE" line adds the same nick again and raises
-			// the created event and server counters each time.
-			if (create)
+			// A bot already known on this network is not created again.
+			if (create && !XDCCBotExists(nick, network))
 				CreateXDCCBot(nick, network);
 			
 			XDCCBot xdccbot;
@@ -287,11 +285,10 @@ namespace XDCCHandler
 			{
 				//pack advertisement
 				Match mpm;
-				// The pack number must follow a '#', the download count ends at the first 'x', the
-				// bracketed text goes to the third field and the rest of the line to the fourth;
-				// note that the bracket content is passed to Pack as the filename and the trailing
-				// text as the size.
-				string regpack = @"#(\d+)\s+(.+?)x\s+?\[(.+?)\]\s+(.+)";
+				// The pack number must follow a '#', the download count ends at the first 'x' (it
+				// may stand in brackets, "[2x]"), the bracketed text goes to the third field and the
+				// rest of the line to the fourth; Pack takes them as size and title.
+				string regpack = @"#(\d+)\s+\[?(.+?)x\]?\s+?\[(.+?)\]\s+(.+)";
 				mpm = Regex.Match(message, regpack);
 				if (mpm.Success)
 				{
@@ -456,7 +453,7 @@ namespace XDCCHandler
 					else
 					{
 						//++ Snagged.[Some_Artist_-_02_-_Some_Track.mp3].Offered.[1] times, used.[159.3M]throughput.
-						regpack = @"\+\+.+?Snagged.\[(.+?)\].+?Offered.\[(\d+)\].+?Offered.\[(\d+\.?\d*\w+)\]";
+						regpack = @"\+\+.+?Snagged.\[(.+?)\].+?Offered.\[(\d+)\].+?used.\[(\d+\.?\d*\w+)\]";
 						mpm = Regex.Match(message, regpack);
 						if (mpm.Success)
 						{

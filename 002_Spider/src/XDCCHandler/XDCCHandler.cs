@@ -377,8 +377,8 @@ namespace XDCCHandler
 
 		#region Private Methods
 		/// <summary>
-		/// The first call only records a baseline. strPrevFreeSlots is never updated afterwards, so
-		/// each later value that differs from that first value raises the event again.
+		/// The first call only records a baseline; each later change from the last value raises
+		/// the event.
 		/// </summary>
 		private void CheckForSlotsChange()
 		{
@@ -391,7 +391,7 @@ namespace XDCCHandler
 			if(strPrevFreeSlots != strFreeSlots)
 			{
 				// Slots Have Been Changed
-				
+				strPrevFreeSlots = strFreeSlots;
 				if(OnSlotStatusChanged!=null)
 					OnSlotStatusChanged(this);
 			}
