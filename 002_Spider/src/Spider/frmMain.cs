@@ -62,7 +62,7 @@ namespace Spider
 
 			// [database]
 
-			// [bots]
+			InitializeBots();
 
 			// [downloads]
 
