@@ -62,7 +62,7 @@ namespace Spider
 
 			InitializeDatabase();
 
-			// [bots]
+			InitializeBots();
 
 			InitializeDownloads();
 
