@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using NetworkHandler;
 using DownloadHandler;
 using FserveHandler;
+using XDCCHandler;
+using Spider.Components;
 
 namespace Spider
 {
@@ -42,7 +44,68 @@ namespace Spider
 			networkManager.OnXDCCAlreadyQueuedNotice += new Network.NetworkXDCCQueueStatusEventHandler(networkManager_OnXDCCAlreadyQueuedNotice);
 			networkManager.OnXDCCTooManyTransfersNotice += new Network.NetworkXDCCQueueStatusEventHandler(networkManager_OnXDCCTooManyTransfersNotice);
 			networkManager.OnUserJoined += new UserEventHandler(networkManager_OnUserJoinedDownloads);
+
+			// Bots come from the channels' ads and follow their users; their packs go to the database
+			networkManager.OnXDCCBotAdReceived += new Network.NetworkXDCCAdMessageReceivedHandler(networkManager_OnXDCCBotAdReceived);
+			networkManager.OnUserJoined += new UserEventHandler(networkManager_OnUserJoinedBots);
+			networkManager.OnUserQuit += new UserEventHandler(networkManager_OnUserQuit);
+			networkManager.OnUserNickChanged += new UserEventHandler(networkManager_OnUserNickChanged);
+			xdccBotManager.OnXDCCBotPackAdded += new XDCCBot.XDCCBotEventHandler(AnalyzeNewPack);
 		}
+
+		#region Networks to bots
+		private void networkManager_OnXDCCBotAdReceived(object sender, Network.XDCCAdReceivedEventArgs e)
+		{
+			OnUIThread(new CallInvoker(ProcessXDCCAdMessage), e);
+		}
+
+		private void ProcessXDCCAdMessage(object[] args)
+		{
+			Network.XDCCAdReceivedEventArgs e = (Network.XDCCAdReceivedEventArgs)args[0];
+			if(settingsManager.Settings.ListenForPacketAdvertisements)
+				xdccBotManager.ProcessXDCCAdMessage(e.Nick, e.Network, e.XDCCAd);
+		}
+
+		private void networkManager_OnUserJoinedBots(User u)
+		{
+			OnUIThread(new CallInvoker(ProcessUserJoinedMessage), u.Nick);
+		}
+
+		private void ProcessUserJoinedMessage(object[] args)
+		{
+			xdccBotManager.ProcessUserJoinedMessage((string)args[0]);
+		}
+
+		private void networkManager_OnUserQuit(User u)
+		{
+			OnUIThread(new CallInvoker(ProcessUserQuitMessage), u.Nick);
+		}
+
+		private void ProcessUserQuitMessage(object[] args)
+		{
+			xdccBotManager.ProcessUserQuitMessage((string)args[0]);
+		}
+
+		private void networkManager_OnUserNickChanged(User u)
+		{
+			OnUIThread(new CallInvoker(CheckNickForChange), u.OldNick, u.Nick);
+		}
+
+		private void CheckNickForChange(object[] args)
+		{
+			xdccBotManager.CheckNickForChange((string)args[0], (string)args[1]);
+		}
+
+		/// <summary>
+		/// A new pack is a packet seen: the database learns of it (the channel of an XDCC ad is
+		/// not known).
+		/// </summary>
+		private void AnalyzeNewPack(Pack pack)
+		{
+			PacketInfo packet = new PacketInfo(pack.PackTitle, pack.PackSize, pack.PackNumber, pack.Downloads, pack.Owner.Nick, "", pack.Owner.Network, pack.Owner.MaxSpeed, pack.Owner.MinSpeed, pack.Owner.RecordSpeed);
+			dbm.AnalyzePacket(packet);
+		}
+		#endregion
 
 		#region Downloads to networks
 		private void downloadManager_OnDCCFileTransferRequest(object sender, DownloadManager.DCCFileTransferRequestEventArgs e)
