@@ -97,7 +97,7 @@ namespace Spider
 			{
 				// Checked before each result so StopSearch ends delivery of the rest.
 				if(!active)return;
-				if(OnItemFound!=null)OnItemFound(result[k]);
+				BeginAnalyzePacket(result[k]);
 			}
 		}
 
@@ -108,8 +108,9 @@ namespace Spider
 			packetToAnalyze=null;
 		}
 
-		private void BeginAnalyzePacket()
+		private void BeginAnalyzePacket(object packet)
 		{
+			PacketInfo packetToAnalyze=(PacketInfo)packet;
 			if(packetToAnalyze!=null && strCurrentSearch!=null && active)
 			{
 				// Splits on single spaces. Doubled spaces give empty words, which match every
@@ -208,11 +209,11 @@ namespace Spider
 			{
 				// Ignored unless a search is running.
 				packetToAnalyze=packet;
-				Thread t=new Thread(new ThreadStart(BeginAnalyzePacket));
+				Thread t=new Thread(new ParameterizedThreadStart(BeginAnalyzePacket));
 				t.Name="BeginToAnalyzeThread-*"+strCurrentSearch+"*";
 
 				t.IsBackground=true;
-				t.Start();
+				t.Start(packet);
 			}
 		}
 

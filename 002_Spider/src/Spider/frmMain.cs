@@ -68,7 +68,7 @@ namespace Spider
 
 			// [fserves]
 
-			// [search]
+			InitializeSearch();
 
 			// [rest]
 

@@ -1,0 +1,155 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Threading;
+using Spider;
+using Spider.Components;
+using XDCCHandler;
+using Xunit;
+
+namespace Spider.Tests
+{
+	/// <summary>
+	/// Search over the packet database and live packs, and the auto-download filter.
+	/// </summary>
+	public class SearchFilterTests
+	{
+		#region Helpers
+		private static DatabaseManager NewDatabase()
+		{
+			Directory.CreateDirectory("Data");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+			return new DatabaseManager();
+		}
+
+		private static PacketInfo Packet(string title, string size, string network)
+		{
+			return new PacketInfo(title, size, "1", "0", "Bot", "", network, "", "", "");
+		}
+
+		/// <summary>
+		/// Collects the titles found; waits until count titles came, then a little for extra ones.
+		/// </summary>
+		private class Found
+		{
+			public ArrayList Titles = ArrayList.Synchronized(new ArrayList());
+
+			public void OnItemFound(PacketInfo packet)
+			{
+				Titles.Add(packet.strTitle);
+			}
+
+			public ArrayList Wait(int count)
+			{
+				DateTime end = DateTime.Now.AddSeconds(5);
+				while(Titles.Count < count && DateTime.Now < end)
+					Thread.Sleep(20);
+				Thread.Sleep(300);
+				ArrayList ret = new ArrayList(Titles);
+				ret.Sort();
+				return ret;
+			}
+		}
+
+		private static Pack NewPack(string title, string size, string network, string freeslots)
+		{
+			XDCCBot bot = new XDCCBot("Bot", network);
+			bot.FreeSlots = freeslots;
+			Pack pack = new Pack("1", "0", size, title, bot);
+			bot.Packs.Add(pack);
+			return pack;
+		}
+		#endregion
+
+		[Fact]
+		public void StoredSearchNeedsEveryWordAndHonoursSizeAndNetwork()
+		{
+			using(new WorkFolder())
+			{
+				DatabaseManager dbm = NewDatabase();
+				dbm.AnalyzePacket(Packet("Big.Movie.avi", "700M", "NetA"));
+				dbm.AnalyzePacket(Packet("Big.Show.avi", "700M", "NetA"));
+				dbm.AnalyzePacket(Packet("Big.Movie.sample", "10M", "NetA"));
+				dbm.AnalyzePacket(Packet("Big.Movie.mkv", "2G", "NetA"));
+				dbm.AnalyzePacket(Packet("Big.Movie.dvd", "700M", "NetB"));
+
+				SearchManager search = new SearchManager();
+				search.dbm = dbm;
+				Found found = new Found();
+				search.OnItemFound += new SearchManager.ItemFoundEventHandler(found.OnItemFound);
+				search.MinSize = 100;
+				search.MaxSize = 1000;
+				search.SearchNetowrk = "NetA";
+				search.StartSearch("movie BIG");
+
+				Assert.Equal(new object[] {"Big.Movie.avi"}, found.Wait(1).ToArray());
+			}
+		}
+
+		[Fact]
+		public void LivePacksAreReportedWhileTheSearchRuns()
+		{
+			using(new WorkFolder())
+			{
+				SearchManager search = new SearchManager();
+				search.dbm = NewDatabase();
+				Found found = new Found();
+				search.OnItemFound += new SearchManager.ItemFoundEventHandler(found.OnItemFound);
+				search.StartSearch("movie");
+				found.Wait(0);
+
+				search.AnalyzePacket(Packet("Movie.One", "700M", "NetA"));
+				search.AnalyzePacket(Packet("Movie.Two", "1G", "NetB"));
+				search.AnalyzePacket(Packet("Show.Three", "700M", "NetA"));
+				Assert.Equal(new object[] {"Movie.One", "Movie.Two"}, found.Wait(2).ToArray());
+
+				search.StopSearch();
+				search.AnalyzePacket(Packet("Movie.Four", "700M", "NetA"));
+				Assert.Equal(2, found.Wait(3).Count);
+			}
+		}
+
+		[Fact]
+		public void SavedFilterTakesWordsExclusionsNetworksAndSizes()
+		{
+			using(new WorkFolder())
+			{
+				DatabaseManager dbm = NewDatabase();
+				FilterManager first = new FilterManager(new XDCCBotCollection(), dbm);
+				first.Filter.FilterWords = new string[] {"movie", "-cam"};
+				first.Filter.FilterNetworks = new string[] {"NetA"};
+				first.Filter.MinSize = 100;
+				first.Filter.MaxSize = 1000;
+				first.SaveFilter();
+
+				FilterManager filter = new FilterManager(new XDCCBotCollection(), dbm);
+				Assert.True(filter.AnalizePacket(NewPack("Big.Movie.dvd", "700M", "NetA", "2")));
+				Assert.False(filter.AnalizePacket(NewPack("Big.Movie.CAM", "700M", "NetA", "2")));
+				Assert.False(filter.AnalizePacket(NewPack("Big.Show.dvd", "700M", "NetA", "2")));
+				Assert.False(filter.AnalizePacket(NewPack("Big.Movie.dvd", "700M", "NetB", "2")));
+				Assert.False(filter.AnalizePacket(NewPack("Big.Movie.dvd", "50M", "NetA", "2")));
+				Assert.False(filter.AnalizePacket(NewPack("Big.Movie.dvd", "2G", "NetA", "2")));
+			}
+		}
+
+		[Fact]
+		public void FilterRefusesDownloadedPacketsAndBusyBotsWhenTold()
+		{
+			using(new WorkFolder())
+			{
+				DatabaseManager dbm = NewDatabase();
+				dbm.AddDownloadedPacket("Got.It.avi", "Got.It.avi", 1024, "Bot", "10 KB/s");
+				FilterManager filter = new FilterManager(new XDCCBotCollection(), dbm);
+				Pack downloaded = NewPack("Got.It.avi", "700M", "NetA", "2");
+				Pack busy = NewPack("New.One.avi", "700M", "NetA", "0");
+
+				Assert.True(filter.AnalizePacket(downloaded));
+				Assert.True(filter.AnalizePacket(busy));
+				filter.Filter.DownloadedAlready = true;
+				filter.Filter.BusyPacketServer = true;
+				Assert.False(filter.AnalizePacket(downloaded));
+				Assert.False(filter.AnalizePacket(busy));
+			}
+		}
+	}
+}
