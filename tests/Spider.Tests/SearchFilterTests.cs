@@ -5,6 +5,7 @@ using System.Threading;
 using Spider;
 using Spider.Components;
 using XDCCHandler;
+using DownloadHandler;
 using Xunit;
 
 namespace Spider.Tests
@@ -149,6 +150,47 @@ namespace Spider.Tests
 				filter.Filter.BusyPacketServer = true;
 				Assert.False(filter.AnalizePacket(downloaded));
 				Assert.False(filter.AnalizePacket(busy));
+			}
+		}
+
+		private DownloadManager downloads;
+		private ArrayList queued = ArrayList.Synchronized(new ArrayList());
+
+		/// <summary>
+		/// As frmMain queues a refiltered pack (QueueFilteredPack, on the UI thread there).
+		/// </summary>
+		private void OnPacketRefiltered(Pack pack)
+		{
+			downloads.ProcessFileRequest(pack.Owner.Nick, pack.Owner.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", SERVER_TYPE.XDCC);
+		}
+
+		private void OnQueueAdded(DownloadHandler.Queue queue)
+		{
+			queued.Add(queue.Nick + " #" + queue.Pack + " " + queue.Title);
+		}
+
+		[Fact]
+		public void ActiveFilterQueuesOnlyTheListedPacksItAccepts()
+		{
+			using(new WorkFolder())
+			{
+				XDCCBotCollection bots = new XDCCBotCollection();
+				XDCCBot bot = new XDCCBot("Bot", "NetA");
+				bots.Add(bot);
+				bot.Packs.Add(new Pack("3", "0", "700M", "Big.Movie.dvd", bot));
+				bot.Packs.Add(new Pack("4", "0", "700M", "Big.Show.dvd", bot));
+				FilterManager filter = new FilterManager(bots, NewDatabase());
+				filter.Filter.FilterWords = new string[] {"movie"};
+				filter.OnPacketRefiltered += new FilterPacketEventHandler(OnPacketRefiltered);
+				downloads = new DownloadManager(".", 0, 30, 30, 30);
+				downloads.QueueAdded += new QueueEventHandler(OnQueueAdded);
+
+				filter.Refilter();
+				DateTime end = DateTime.Now.AddSeconds(5);
+				while(queued.Count < 1 && DateTime.Now < end)
+					Thread.Sleep(20);
+				Thread.Sleep(300);
+				Assert.Equal(new object[] {"Bot #3 Big.Movie.dvd"}, queued.ToArray());
 			}
 		}
 	}

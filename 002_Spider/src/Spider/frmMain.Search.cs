@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Spider.Components;
 using XDCCHandler;
+using DownloadHandler;
 
 namespace Spider
 {
@@ -99,7 +100,7 @@ namespace Spider
 		/// </summary>
 		private void QueueFilteredPack(Pack pack)
 		{
-			// [search] wiring: downloadManager.ProcessFileRequest (see the report)
+			downloadManager.ProcessFileRequest(pack.Owner.Nick, pack.Owner.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", SERVER_TYPE.XDCC);
 		}
 		#endregion
 
@@ -163,7 +164,7 @@ namespace Spider
 		/// </summary>
 		private void RequestSearchResult(PacketInfo packet)
 		{
-			// [search] wiring: downloadManager.ProcessFileRequest (see the report)
+			downloadManager.ProcessFileRequest(packet.strServer, packet.strNetwork, packet.strTitle, packet.strTitle, int.Parse(packet.strPack), "", packet.strSize, "", SERVER_TYPE.XDCC);
 		}
 
 		private void InitializeSearchPage()
