@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Spider;
 using Spider.Components;
 using XDCCHandler;
@@ -153,44 +155,53 @@ namespace Spider.Tests
 			}
 		}
 
-		private DownloadManager downloads;
 		private ArrayList queued = ArrayList.Synchronized(new ArrayList());
-
-		/// <summary>
-		/// As frmMain queues a refiltered pack (QueueFilteredPack, on the UI thread there).
-		/// </summary>
-		private void OnPacketRefiltered(Pack pack)
-		{
-			downloads.ProcessFileRequest(pack.Owner.Nick, pack.Owner.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", SERVER_TYPE.XDCC);
-		}
 
 		private void OnQueueAdded(DownloadHandler.Queue queue)
 		{
 			queued.Add(queue.Nick + " #" + queue.Pack + " " + queue.Title);
 		}
 
+		private static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
 		[Fact]
-		public void ActiveFilterQueuesOnlyTheListedPacksItAccepts()
+		public void WindowQueuesAdvertisedAndRefilteredPacksOnlyWhenTheActiveFilterTakesThem()
 		{
 			using(new WorkFolder())
 			{
-				XDCCBotCollection bots = new XDCCBotCollection();
-				XDCCBot bot = new XDCCBot("Bot", "NetA");
-				bots.Add(bot);
-				bot.Packs.Add(new Pack("3", "0", "700M", "Big.Movie.dvd", bot));
-				bot.Packs.Add(new Pack("4", "0", "700M", "Big.Show.dvd", bot));
-				FilterManager filter = new FilterManager(bots, NewDatabase());
-				filter.Filter.FilterWords = new string[] {"movie"};
-				filter.OnPacketRefiltered += new FilterPacketEventHandler(OnPacketRefiltered);
-				downloads = new DownloadManager(".", 0, 30, 30, 30);
-				downloads.QueueAdded += new QueueEventHandler(OnQueueAdded);
+				NewDatabase();
+				frmMain form = new frmMain();
+				try
+				{
+					IntPtr handle = form.Handle;
+					FilterManager filter = (FilterManager) Field(form, "filterManager");
+					XDCCBotManager bots = (XDCCBotManager) Field(form, "xdccBotManager");
+					((DownloadManager) Field(form, "downloadManager")).QueueAdded += new QueueEventHandler(OnQueueAdded);
 
-				filter.Refilter();
-				DateTime end = DateTime.Now.AddSeconds(5);
-				while(queued.Count < 1 && DateTime.Now < end)
-					Thread.Sleep(20);
-				Thread.Sleep(300);
-				Assert.Equal(new object[] {"Bot #3 Big.Movie.dvd"}, queued.ToArray());
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "** 3 packs **  4 of 4 slots open");
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#1  0x [700M] Big.Movie.avi");
+					Assert.Equal(0, queued.Count);
+
+					filter.Filter.FilterWords = new string[] {"movie"};
+					filter.Filter.IsActive = true;
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#2  0x [700M] Big.Movie.mkv");
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#3  0x [700M] Big.Show.mkv");
+					Assert.Equal(new object[] {"TestBot #2 Big.Movie.mkv"}, queued.ToArray());
+
+					// Refilter raises the listed packs on its own thread; the window queues them.
+					filter.Refilter();
+					DateTime end = DateTime.Now.AddSeconds(5);
+					while(queued.Count < 2 && DateTime.Now < end)
+						Application.DoEvents();
+					end = DateTime.Now.AddMilliseconds(300);
+					while(DateTime.Now < end)
+						Application.DoEvents();
+					Assert.Equal(new object[] {"TestBot #2 Big.Movie.mkv", "TestBot #1 Big.Movie.avi"}, queued.ToArray());
+				}
+				finally { form.Dispose(); }
 			}
 		}
 	}
