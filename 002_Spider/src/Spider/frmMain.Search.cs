@@ -54,13 +54,12 @@ namespace Spider
 		}
 
 		/// <summary>
-		/// Each new pack (on a socket thread): into the database, to the running search, and
-		/// on the UI thread to the filter. XDCC ads name no channel.
+		/// Each new pack: to the running search, and on the UI thread to the filter. XDCC ads
+		/// name no channel.
 		/// </summary>
 		private void search_OnXDCCBotPackAdded(Pack pack)
 		{
 			PacketInfo packet = new PacketInfo(pack.PackTitle, pack.PackSize, pack.PackNumber, pack.Downloads, pack.Owner.Nick, "", pack.Owner.Network, pack.Owner.MaxSpeed, pack.Owner.MinSpeed, pack.Owner.RecordSpeed);
-			dbm.AnalyzePacket(packet);
 			if(searchManager.IsActive)
 				searchManager.AnalyzePacket(packet);
 			if(!filterManager.Filter.IsActive || !IsHandleCreated || IsDisposed)
