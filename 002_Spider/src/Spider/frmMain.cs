@@ -68,7 +68,7 @@ namespace Spider
 
 			InitializeFServes();
 
-			// [search]
+			InitializeSearch();
 
 			InitializeRest();
 
