@@ -181,6 +181,7 @@ namespace Spider.Tests
 					XDCCBotManager bots = (XDCCBotManager) Field(form, "xdccBotManager");
 					((DownloadManager) Field(form, "downloadManager")).QueueAdded += new QueueEventHandler(OnQueueAdded);
 
+					filter.Filter.IsActive = false;
 					bots.ProcessXDCCAdMessage("TestBot", "Local", "** 3 packs **  4 of 4 slots open");
 					bots.ProcessXDCCAdMessage("TestBot", "Local", "#1  0x [700M] Big.Movie.avi");
 					Assert.Equal(0, queued.Count);

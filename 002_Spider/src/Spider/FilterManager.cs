@@ -90,7 +90,7 @@ namespace Spider
 			this.bBusyPacketServer = false;
 			this.bDownloadedAlready = false;
 			this.bNetworkConnected = false;
-			this.bActive = false;
+			this.bActive = true;
 			}		
 		}
 
