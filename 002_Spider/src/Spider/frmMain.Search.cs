@@ -30,7 +30,7 @@ namespace Spider
 		private System.Windows.Forms.ComboBox cboSearchNetwork;
 		private System.Windows.Forms.Button btnSearch;
 		private System.Windows.Forms.Button btnSearchGet;
-		private System.Windows.Forms.ListView lvSearchResults;
+		private ListViewPlus.ListViewEx lvSearchResults;
 		private System.Windows.Forms.ColumnHeader colSearchTitle;
 		private System.Windows.Forms.ColumnHeader colSearchSize;
 		private System.Windows.Forms.ColumnHeader colSearchPack;
@@ -155,7 +155,7 @@ namespace Spider
 
 		private void AddSearchResult(PacketInfo packet)
 		{
-			ListViewItem item = new ListViewItem(packet.strTitle);
+			ListViewPlus.Item item = new ListViewPlus.Item(packet.strTitle);
 			item.SubItems.Add(packet.strSize);
 			item.SubItems.Add(packet.strPack);
 			item.SubItems.Add(packet.strServer);
@@ -199,7 +199,7 @@ namespace Spider
 			this.cboSearchNetwork = new System.Windows.Forms.ComboBox();
 			this.btnSearch = new System.Windows.Forms.Button();
 			this.btnSearchGet = new System.Windows.Forms.Button();
-			this.lvSearchResults = new System.Windows.Forms.ListView();
+			this.lvSearchResults = new ListViewPlus.ListViewEx();
 			this.colSearchTitle = new System.Windows.Forms.ColumnHeader();
 			this.colSearchSize = new System.Windows.Forms.ColumnHeader();
 			this.colSearchPack = new System.Windows.Forms.ColumnHeader();
