@@ -72,17 +72,30 @@ typedef struct {
 #define SHGFI_TYPENAME 0x400
 #define FILE_ATTRIBUTE_DIRECTORY 0x10
 #define PixelFormat32bppARGB 0x26200A
+#define GdiplusNotInitialized 18
+
+typedef struct {
+	unsigned int GdiplusVersion;
+	void *DebugEventCallback;
+	int SuppressBackgroundThread;
+	int SuppressExternalCodecs;
+} GdiplusStartupInput;
 
 static void *BlankIcon(int size)
 {
 	typedef int (*CreateBitmapFn)(int, int, int, int, void *, void **);
 	typedef int (*CreateHiconFn)(void *, void **);
 	typedef int (*DisposeImageFn)(void *);
+	typedef int (*StartupFn)(uintptr_t *, const GdiplusStartupInput *, void *);
 	static uint32_t pixels[32 * 32];
 	void *gdiplus = dlopen("libgdiplus.so.0", RTLD_NOW);
 	CreateBitmapFn createBitmap;
 	CreateHiconFn createHicon;
 	DisposeImageFn disposeImage;
+	StartupFn startup;
+	GdiplusStartupInput input = { 1, 0, 0, 0 };
+	uintptr_t token;
+	int status;
 	void *bitmap = 0, *icon = 0;
 	int x, y;
 
@@ -91,12 +104,17 @@ static void *BlankIcon(int size)
 	createBitmap = (CreateBitmapFn)dlsym(gdiplus, "GdipCreateBitmapFromScan0");
 	createHicon = (CreateHiconFn)dlsym(gdiplus, "GdipCreateHICONFromBitmap");
 	disposeImage = (DisposeImageFn)dlsym(gdiplus, "GdipDisposeImage");
-	if (createBitmap == 0 || createHicon == 0 || disposeImage == 0)
+	startup = (StartupFn)dlsym(gdiplus, "GdiplusStartup");
+	if (createBitmap == 0 || createHicon == 0 || disposeImage == 0 || startup == 0)
 		return 0;
 	for (y = 0; y < size; y++)
 		for (x = 0; x < size; x++)
 			pixels[y * size + x] = (x == 0 || y == 0 || x == size - 1 || y == size - 1) ? 0xFF000000 : 0xFFFFFFFF;
-	if (createBitmap(size, size, size * 4, PixelFormat32bppARGB, pixels, &bitmap) != 0)
+	/* Before the program's first System.Drawing call GDI+ is not started yet: start it. */
+	status = createBitmap(size, size, size * 4, PixelFormat32bppARGB, pixels, &bitmap);
+	if (status == GdiplusNotInitialized && startup(&token, &input, 0) == 0)
+		status = createBitmap(size, size, size * 4, PixelFormat32bppARGB, pixels, &bitmap);
+	if (status != 0)
 		return 0;
 	if (createHicon(bitmap, &icon) != 0)
 		icon = 0;

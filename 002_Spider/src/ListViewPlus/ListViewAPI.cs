@@ -41,9 +41,10 @@ namespace ListViewPlus
 	}
 
 	/// <summary>
-	/// The user32/gdi32 calls behind ListViewEx. Where those DLLs are missing or lack the entry
-	/// point (Mono on Linux maps user32 to a library with a printing SendMessageA stand-in only,
-	/// hence the exact W names), a call does nothing and returns -1 (IntPtr.Zero for a handle).
+	/// The user32/gdi32 calls behind ListViewEx (under Mono on Linux Spider.exe.config sends them
+	/// to the native stand-in stubs/win32, which answers as each call fails; without it Mono's own
+	/// user32 has a printing SendMessageA only, hence the exact W names). Where those DLLs are
+	/// missing or lack the entry point, a call does nothing and returns -1 (IntPtr.Zero for a handle).
 	/// </summary>
 	public class ListViewAPI
 	{
