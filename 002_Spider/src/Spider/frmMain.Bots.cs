@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using XDCCHandler;
+using ListViewPlus;
 
 namespace Spider
 {
@@ -13,8 +14,10 @@ namespace Spider
 		#region Bots vars
 		private XDCCBotManager xdccBotManager;
 		private System.Windows.Forms.Panel pnlBots;
-		private System.Windows.Forms.ListView lvBots;
-		private System.Windows.Forms.ListView lvPacks;
+		private ListViewPlus.ListViewEx lvBots;
+		private ListViewPlus.ListViewEx lvPacks;
+		private System.Windows.Forms.Panel pnlPacksBar;
+		private System.Windows.Forms.Button btnRequestPack;
 		private System.Windows.Forms.Splitter splBots;
 		private System.Windows.Forms.ColumnHeader chBotNick;
 		private System.Windows.Forms.ColumnHeader chBotNetwork;
@@ -38,8 +41,10 @@ namespace Spider
 			xdccBotManager.OnXDCCBotPackAdded += new XDCCBot.XDCCBotEventHandler(xdccBotManager_OnXDCCBotPackAdded);
 
 			this.pnlBots = new System.Windows.Forms.Panel();
-			this.lvBots = new System.Windows.Forms.ListView();
-			this.lvPacks = new System.Windows.Forms.ListView();
+			this.lvBots = new ListViewPlus.ListViewEx();
+			this.lvPacks = new ListViewPlus.ListViewEx();
+			this.pnlPacksBar = new System.Windows.Forms.Panel();
+			this.btnRequestPack = new System.Windows.Forms.Button();
 			this.splBots = new System.Windows.Forms.Splitter();
 			this.chBotNick = new System.Windows.Forms.ColumnHeader();
 			this.chBotNetwork = new System.Windows.Forms.ColumnHeader();
@@ -98,8 +103,10 @@ namespace Spider
 				this.chPackTitle});
 			this.lvPacks.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.lvPacks.FullRowSelect = true;
+			this.lvPacks.HideSelection = false;
 			this.lvPacks.Name = "lvPacks";
 			this.lvPacks.View = System.Windows.Forms.View.Details;
+			this.lvPacks.DoubleClick += new System.EventHandler(this.btnRequestPack_Click);
 			this.chPackNumber.Text = "Pack";
 			this.chPackNumber.Width = 60;
 			this.chPackDownloads.Text = "Downloads";
@@ -109,10 +116,26 @@ namespace Spider
 			this.chPackTitle.Text = "Title";
 			this.chPackTitle.Width = 400;
 			// 
+			// btnRequestPack
+			// 
+			this.btnRequestPack.Location = new System.Drawing.Point(4, 4);
+			this.btnRequestPack.Name = "btnRequestPack";
+			this.btnRequestPack.Size = new System.Drawing.Size(110, 23);
+			this.btnRequestPack.Text = "Request Pack";
+			this.btnRequestPack.Click += new System.EventHandler(this.btnRequestPack_Click);
+			// 
+			// pnlPacksBar
+			// 
+			this.pnlPacksBar.Controls.Add(this.btnRequestPack);
+			this.pnlPacksBar.Dock = System.Windows.Forms.DockStyle.Top;
+			this.pnlPacksBar.Height = 31;
+			this.pnlPacksBar.Name = "pnlPacksBar";
+			// 
 			// pnlBots
 			// 
 			this.pnlBots.Controls.AddRange(new System.Windows.Forms.Control[] {
 				this.lvPacks,
+				this.pnlPacksBar,
 				this.splBots,
 				this.lvBots});
 			this.pnlBots.Name = "pnlBots";
@@ -163,8 +186,8 @@ namespace Spider
 
 		private void UpdateBotItem(XDCCBot xdccbot)
 		{
-			ListViewItem item = null;
-			foreach(ListViewItem i in lvBots.Items)
+			Item item = null;
+			foreach(Item i in lvBots.Items)
 			{
 				if(i.Tag == xdccbot)
 				{
@@ -174,7 +197,7 @@ namespace Spider
 			}
 			if(item == null)
 			{
-				item = new ListViewItem(new string[] {"", "", "", "", "", ""});
+				item = new Item(new string[] {"", "", "", "", "", ""});
 				item.Tag = xdccbot;
 				lvBots.Items.Add(item);
 			}
@@ -187,11 +210,24 @@ namespace Spider
 			item.SubItems[5].Text = xdccbot.Packs.Count.ToString();
 		}
 
-		private ListViewItem CreatePackItem(Pack pack)
+		private Item CreatePackItem(Pack pack)
 		{
-			ListViewItem item = new ListViewItem(new string[] {pack.PackNumber, pack.Downloads, pack.PackSize, pack.PackTitle});
+			Item item = new Item(new string[] {pack.PackNumber, pack.Downloads, pack.PackSize, pack.PackTitle});
 			item.Tag = pack;
 			return item;
+		}
+
+		/// <summary>
+		/// Asks the selected pack's bot for it. The ad parser keeps the pack's file name in
+		/// PackTitle and its size in PackSize; an XDCC pack has no directory and no trigger.
+		/// </summary>
+		private void btnRequestPack_Click(object sender, EventArgs e)
+		{
+			if(lvPacks.SelectedItems.Count == 0)
+				return;
+			Pack pack = (Pack) lvPacks.SelectedItems[0].Tag;
+			XDCCBot xdccbot = pack.Owner;
+			downloadManager.ProcessFileRequest(xdccbot.Nick, xdccbot.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", DownloadHandler.SERVER_TYPE.XDCC);
 		}
 		#endregion
 	}

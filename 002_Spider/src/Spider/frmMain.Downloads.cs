@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using DownloadHandler;
+using ListViewPlus;
 
 namespace Spider
 {
@@ -15,20 +16,9 @@ namespace Spider
 		#region Downloads Vars
 		private DownloadManager downloadManager;
 		private System.Windows.Forms.Panel pnlTransfers;
-		private System.Windows.Forms.ListView lvTransfers;
-		private System.Windows.Forms.ColumnHeader colTitle;
-		private System.Windows.Forms.ColumnHeader colSize;
-		private System.Windows.Forms.ColumnHeader colProgress;
-		private System.Windows.Forms.ColumnHeader colSpeed;
-		private System.Windows.Forms.ColumnHeader colStatus;
-		private System.Windows.Forms.Panel pnlTransferActions;
-		private System.Windows.Forms.Button btnTransferStart;
-		private System.Windows.Forms.Button btnTransferPause;
-		private System.Windows.Forms.Button btnTransferCancel;
-		private System.Windows.Forms.Button btnTransferCancelAll;
-		private System.Windows.Forms.Button btnTransferClearCompleted;
-		private System.Windows.Forms.Button btnTransferPreview;
-		private System.Windows.Forms.Label lblTransferInfo;
+		private ListViewPlus.ListViewEx lvTransfers;
+		private Spider.Controls.UserControls.TransferSidePanel transferSidePanel;
+		private Spider.TransferInfoPane transferInfoPane;
 		#endregion
 
 		/// <summary>
@@ -73,121 +63,100 @@ namespace Spider
 		private void InitializeTransfersPage()
 		{
 			this.pnlTransfers = new System.Windows.Forms.Panel();
-			this.lvTransfers = new System.Windows.Forms.ListView();
-			this.colTitle = new System.Windows.Forms.ColumnHeader();
-			this.colSize = new System.Windows.Forms.ColumnHeader();
-			this.colProgress = new System.Windows.Forms.ColumnHeader();
-			this.colSpeed = new System.Windows.Forms.ColumnHeader();
-			this.colStatus = new System.Windows.Forms.ColumnHeader();
-			this.pnlTransferActions = new System.Windows.Forms.Panel();
-			this.btnTransferStart = new System.Windows.Forms.Button();
-			this.btnTransferPause = new System.Windows.Forms.Button();
-			this.btnTransferCancel = new System.Windows.Forms.Button();
-			this.btnTransferCancelAll = new System.Windows.Forms.Button();
-			this.btnTransferClearCompleted = new System.Windows.Forms.Button();
-			this.btnTransferPreview = new System.Windows.Forms.Button();
-			this.lblTransferInfo = new System.Windows.Forms.Label();
+			this.lvTransfers = new ListViewPlus.ListViewEx();
+			this.transferSidePanel = new Spider.Controls.UserControls.TransferSidePanel();
+			this.transferInfoPane = new Spider.TransferInfoPane();
 			this.pnlTransfers.SuspendLayout();
-			this.pnlTransferActions.SuspendLayout();
-			// 
-			// colTitle .. colStatus
-			// 
-			this.colTitle.Text = "Title";
-			this.colTitle.Width = 280;
-			this.colSize.Text = "Size";
-			this.colSize.Width = 80;
-			this.colProgress.Text = "Progress";
-			this.colProgress.Width = 70;
-			this.colSpeed.Text = "Speed";
-			this.colSpeed.Width = 90;
-			this.colStatus.Text = "Status";
-			this.colStatus.Width = 160;
 			// 
 			// lvTransfers
 			// 
-			this.lvTransfers.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-				this.colTitle,
-				this.colSize,
-				this.colProgress,
-				this.colSpeed,
-				this.colStatus});
+			this.lvTransfers.Columns.Add("Title", 280, HorizontalAlignment.Left);
+			this.lvTransfers.Columns.Add("Size", 80, HorizontalAlignment.Left);
+			this.lvTransfers.Columns.Add("Progress", 70, HorizontalAlignment.Left);
+			this.lvTransfers.Columns.Add("Speed", 90, HorizontalAlignment.Left);
+			this.lvTransfers.Columns.Add("Status", 160, HorizontalAlignment.Left);
 			this.lvTransfers.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.lvTransfers.FullRowSelect = true;
 			this.lvTransfers.HideSelection = false;
 			this.lvTransfers.Name = "lvTransfers";
-			this.lvTransfers.View = System.Windows.Forms.View.Details;
 			this.lvTransfers.SelectedIndexChanged += new System.EventHandler(this.lvTransfers_SelectedIndexChanged);
 			// 
-			// buttons
+			// transferSidePanel
 			// 
-			this.btnTransferStart.Text = "Start";
-			this.btnTransferStart.Click += new System.EventHandler(this.btnTransferStart_Click);
-			this.btnTransferPause.Text = "Pause";
-			this.btnTransferPause.Click += new System.EventHandler(this.btnTransferPause_Click);
-			this.btnTransferCancel.Text = "Cancel";
-			this.btnTransferCancel.Click += new System.EventHandler(this.btnTransferCancel_Click);
-			this.btnTransferCancelAll.Text = "Cancel All";
-			this.btnTransferCancelAll.Click += new System.EventHandler(this.btnTransferCancelAll_Click);
-			this.btnTransferClearCompleted.Text = "Clear Completed";
-			this.btnTransferClearCompleted.Click += new System.EventHandler(this.btnTransferClearCompleted_Click);
-			this.btnTransferPreview.Text = "Preview";
-			this.btnTransferPreview.Click += new System.EventHandler(this.btnTransferPreview_Click);
-			Button[] buttons = new Button[] {this.btnTransferStart, this.btnTransferPause, this.btnTransferCancel, this.btnTransferCancelAll, this.btnTransferClearCompleted, this.btnTransferPreview};
-			for(int i=0; i<buttons.Length; i++)
-			{
-				buttons[i].Location = new System.Drawing.Point(8, 8 + i*32);
-				buttons[i].Size = new System.Drawing.Size(124, 26);
-				buttons[i].FlatStyle = System.Windows.Forms.FlatStyle.System;
-			}
+			this.transferSidePanel.Dock = System.Windows.Forms.DockStyle.Left;
+			this.transferSidePanel.Name = "transferSidePanel";
+			this.transferSidePanel.Width = 200;
+			this.transferSidePanel.OnStartClick += new System.EventHandler(this.transferSidePanel_OnStartClick);
+			this.transferSidePanel.OnPauseClick += new System.EventHandler(this.transferSidePanel_OnPauseClick);
+			this.transferSidePanel.OnCancelClick += new System.EventHandler(this.transferSidePanel_OnCancelClick);
+			this.transferSidePanel.OnCancelAllClick += new System.EventHandler(this.transferSidePanel_OnCancelAllClick);
+			this.transferSidePanel.OnClearCompletedClick += new System.EventHandler(this.transferSidePanel_OnClearCompletedClick);
+			this.transferSidePanel.OnPreviewClick += new System.EventHandler(this.transferSidePanel_OnPreviewClick);
 			// 
-			// lblTransferInfo
+			// transferInfoPane
 			// 
-			this.lblTransferInfo.Location = new System.Drawing.Point(8, 8 + buttons.Length*32 + 8);
-			this.lblTransferInfo.Size = new System.Drawing.Size(124, 200);
-			this.lblTransferInfo.Name = "lblTransferInfo";
-			// 
-			// pnlTransferActions
-			// 
-			this.pnlTransferActions.Controls.AddRange(buttons);
-			this.pnlTransferActions.Controls.Add(this.lblTransferInfo);
-			this.pnlTransferActions.Dock = System.Windows.Forms.DockStyle.Left;
-			this.pnlTransferActions.Name = "pnlTransferActions";
-			this.pnlTransferActions.Width = 140;
+			this.transferInfoPane.Dock = System.Windows.Forms.DockStyle.Bottom;
+			this.transferInfoPane.Name = "transferInfoPane";
 			// 
 			// pnlTransfers
 			// 
 			this.pnlTransfers.Controls.Add(this.lvTransfers);
-			this.pnlTransfers.Controls.Add(this.pnlTransferActions);
+			this.pnlTransfers.Controls.Add(this.transferInfoPane);
+			this.pnlTransfers.Controls.Add(this.transferSidePanel);
 			this.pnlTransfers.Name = "pnlTransfers";
-			this.pnlTransferActions.ResumeLayout(false);
 			this.pnlTransfers.ResumeLayout(false);
 		}
 
 		/// <summary>
-		/// The row of a transfer id, or null.
+		/// The row of a transfer id, or null. A row's Tag is its queue entry.
 		/// </summary>
-		private ListViewItem GetTransferRow(int id)
+		private Item GetTransferRow(int id)
 		{
-			foreach(ListViewItem item in lvTransfers.Items)
+			foreach(Item item in lvTransfers.Items)
 			{
-				if((int)item.Tag == id)
+				if(((DownloadHandler.Queue)item.Tag).ID == id)
 					return item;
 			}
 			return null;
 		}
 
+		private int GetTransferID(Item item)
+		{
+			return ((DownloadHandler.Queue)item.Tag).ID;
+		}
+
+		/// <summary>
+		/// Shows the selected transfer in the info pane, from its row and the manager's status.
+		/// </summary>
 		private void ShowTransferInfo()
 		{
 			if(lvTransfers.SelectedItems.Count == 0)
 			{
-				lblTransferInfo.Text = "";
+				transferInfoPane.ShowInactiveText();
 				return;
 			}
-			ListViewItem item = lvTransfers.SelectedItems[0];
-			int progress = 0;
-			string percent = item.SubItems[2].Text, downloaded = "";
-			downloadManager.GetTransferStatus((int)item.Tag, ref progress, ref percent, ref downloaded);
-			lblTransferInfo.Text = item.Text + "\n\n" + item.SubItems[4].Text + "\n" + percent + "  " + downloaded + "\n" + item.SubItems[3].Text;
+			Item item = (Item)lvTransfers.SelectedItems[0];
+			DownloadHandler.Queue queue = (DownloadHandler.Queue)item.Tag;
+			int progress = ((ProgressSubItem)item.SubItems[2]).Value;
+			string percent = item.SubItems[2].Text, downloaded = item.SubItems[1].Text;
+			downloadManager.GetTransferStatus(queue.ID, ref progress, ref percent, ref downloaded);
+			transferInfoPane.currentTID = queue.ID;
+			transferInfoPane.lblTitle.Text = "Title: " + item.Text;
+			transferInfoPane.lblFileName.Text = "File Name: " + queue.File;
+			transferInfoPane.lblServer.Text = "Server: " + queue.Nick;
+			transferInfoPane.lblNetwork.Text = "Network: " + queue.Network;
+			transferInfoPane.lblCurrentStatus.Text = "Current Status: " + item.SubItems[4].Text;
+			transferInfoPane.lblProgress.Text = "Progress: " + percent + "  " + downloaded + "  " + item.SubItems[3].Text;
+			transferInfoPane.pbProgress.Maximum = 100;
+			transferInfoPane.pbProgress.Value = Math.Max(0, Math.Min(100, progress));
+			string extension = downloadManager.GetFileExtension(queue.ID);
+			if(extension != "")
+			{
+				transferInfoPane.Extension = extension;
+				transferInfoPane.lblFileType.Text = "File Type: " + extension;
+			}
+			transferInfoPane.HideInactiveText();
+			transferInfoPane.Show();
 		}
 
 		private void lvTransfers_SelectedIndexChanged(object sender, EventArgs e)
@@ -196,33 +165,33 @@ namespace Spider
 		}
 		#endregion
 
-		#region Transfer actions
-		private void btnTransferStart_Click(object sender, EventArgs e)
+		#region Transfer actions (TransferSidePanel links)
+		private void transferSidePanel_OnStartClick(object sender, EventArgs e)
 		{
-			foreach(ListViewItem item in lvTransfers.SelectedItems)
-				downloadManager.ResumeTransfer((int)item.Tag);
+			foreach(Item item in lvTransfers.SelectedItems)
+				downloadManager.ResumeTransfer(GetTransferID(item));
 		}
 
-		private void btnTransferPause_Click(object sender, EventArgs e)
+		private void transferSidePanel_OnPauseClick(object sender, EventArgs e)
 		{
-			foreach(ListViewItem item in lvTransfers.SelectedItems)
-				downloadManager.PauseTransfer((int)item.Tag);
+			foreach(Item item in lvTransfers.SelectedItems)
+				downloadManager.PauseTransfer(GetTransferID(item));
 		}
 
-		private void btnTransferCancel_Click(object sender, EventArgs e)
+		private void transferSidePanel_OnCancelClick(object sender, EventArgs e)
 		{
 			ArrayList ids = new ArrayList();
-			foreach(ListViewItem item in lvTransfers.SelectedItems)
-				ids.Add(item.Tag);
+			foreach(Item item in lvTransfers.SelectedItems)
+				ids.Add(GetTransferID(item));
 			foreach(int id in ids)
 				downloadManager.CancelTransfer(id);
 		}
 
-		private void btnTransferCancelAll_Click(object sender, EventArgs e)
+		private void transferSidePanel_OnCancelAllClick(object sender, EventArgs e)
 		{
 			ArrayList ids = new ArrayList();
-			foreach(ListViewItem item in lvTransfers.Items)
-				ids.Add(item.Tag);
+			foreach(Item item in lvTransfers.Items)
+				ids.Add(GetTransferID(item));
 			foreach(int id in ids)
 				downloadManager.CancelTransfer(id);
 		}
@@ -231,7 +200,7 @@ namespace Spider
 		/// A finished transfer has already left the manager's list for the history, so its row
 		/// goes here; the manager clears what it still holds.
 		/// </summary>
-		private void btnTransferClearCompleted_Click(object sender, EventArgs e)
+		private void transferSidePanel_OnClearCompletedClick(object sender, EventArgs e)
 		{
 			downloadManager.ClearCompleted();
 			for(int i=lvTransfers.Items.Count-1; i>=0; i--)
@@ -241,13 +210,14 @@ namespace Spider
 			}
 		}
 
-		private void btnTransferPreview_Click(object sender, EventArgs e)
+		private void transferSidePanel_OnPreviewClick(object sender, EventArgs e)
 		{
 			if(lvTransfers.SelectedItems.Count == 0)
 				return;
-			ListViewItem item = lvTransfers.SelectedItems[0];
-			bool completed = item.SubItems[4].Text == "Completed" && downloadManager.History.GetHistoryFromID((int)item.Tag) != null;
-			if(!downloadManager.OpenFile((int)item.Tag, completed))
+			Item item = (Item)lvTransfers.SelectedItems[0];
+			int id = GetTransferID(item);
+			bool completed = item.SubItems[4].Text == "Completed" && downloadManager.History.GetHistoryFromID(id) != null;
+			if(!downloadManager.OpenFile(id, completed))
 				MessageBox.Show(this, "The file is not there yet.", "Preview", MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 		#endregion
@@ -262,8 +232,15 @@ namespace Spider
 			}
 			if(GetTransferRow(queue.ID) != null)
 				return;
-			ListViewItem item = new ListViewItem(new string[] {queue.Title, queue.Size, "0%", "", queue.Status});
-			item.Tag = queue.ID;
+			Item item = new Item(new string[] {queue.Title, queue.Size});
+			// Mono draws the rows as text only, so the progress cell carries its percent as text.
+			ProgressSubItem progress = new ProgressSubItem(item, "0%");
+			progress.Maximum = 100;
+			progress.Value = 0;
+			item.SubItems.Add(progress);
+			item.SubItems.Add("");
+			item.SubItems.Add(queue.Status);
+			item.Tag = queue;
 			lvTransfers.Items.Add(item);
 		}
 
@@ -274,7 +251,7 @@ namespace Spider
 				BeginInvoke(new QueueEventHandler(downloadManager_QueueRemoved), new object[] {queue});
 				return;
 			}
-			ListViewItem item = GetTransferRow(queue.ID);
+			Item item = GetTransferRow(queue.ID);
 			if(item != null)
 				lvTransfers.Items.Remove(item);
 			ShowTransferInfo();
@@ -287,13 +264,15 @@ namespace Spider
 				BeginInvoke(new DownloadManager.DCCFileTransferStatusChangeEventHandler(downloadManager_OnDCCFileTransferStatusChange), new object[] {sender, e});
 				return;
 			}
-			ListViewItem item = GetTransferRow(e.TransferID);
+			Item item = GetTransferRow(e.TransferID);
 			if(item == null)
 				return;
 			item.Text = e.Title;
 			if(e.Size != null)
 				item.SubItems[1].Text = e.Size;
-			item.SubItems[2].Text = e.Progress;
+			ProgressSubItem progress = (ProgressSubItem)item.SubItems[2];
+			progress.Value = Math.Max(0, Math.Min(100, e.PercentCompleted));
+			progress.Text = progress.Value + "%";
 			item.SubItems[3].Text = e.Speed;
 			item.SubItems[4].Text = e.StatusMessage;
 			if(item.Selected)

@@ -17,7 +17,7 @@ namespace Spider
 		#region FServes Vars
 		private FServeManager fserveManager;
 		private System.Windows.Forms.Panel pnlFServes;
-		private System.Windows.Forms.ListView lvFServes;
+		private ListViewPlus.ListViewEx lvFServes;
 		private System.Windows.Forms.Panel pnlFServesBar;
 		private System.Windows.Forms.Button btnTriggerFServe;
 		private ArrayList arrFServeBrowsers = new ArrayList();
@@ -35,7 +35,7 @@ namespace Spider
 			networkManager.OnDCCFServeChatMessage += new Network.NetworkFServeChatMessageEventHandler(networkManager_OnDCCFServeChatMessage);
 
 			this.pnlFServes = new System.Windows.Forms.Panel();
-			this.lvFServes = new System.Windows.Forms.ListView();
+			this.lvFServes = new ListViewPlus.ListViewEx();
 			this.pnlFServesBar = new System.Windows.Forms.Panel();
 			this.btnTriggerFServe = new System.Windows.Forms.Button();
 			// 
@@ -115,7 +115,7 @@ namespace Spider
 
 		private void AddFServeItem(FServe fs)
 		{
-			ListViewItem item = new ListViewItem(fs.Nick);
+			Item item = new Item(fs.Nick);
 			item.Tag = fs;
 			item.SubItems.Add(fs.Network);
 			item.SubItems.Add(string.Join(" ", fs.Channels));
