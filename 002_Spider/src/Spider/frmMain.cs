@@ -72,6 +72,9 @@ namespace Spider
 
 			InitializeRest();
 
+			InitializeJoins();
+			tabBar.SelectedTabIndex = 0;
+
 			ApplySettings();
 		}
 
