@@ -243,6 +243,12 @@ namespace Spider.Tests
 				"*** Sending you pack #3 (\"file.bin\"), which is 12MB. (resume supported)", "bot", "Local");
 			Assert.Equal("#3", notice.PackNunmber);
 			Assert.Equal("12MB", notice.Size);
+
+			// The two-star form of the same notice, as iroffer sends it.
+			notice = new Network.XDCCFileSendNoticeEventArgs(
+				"** Sending you pack #3 (\"file.bin\"), which is 12MB. (resume supported)", "bot", "Local");
+			Assert.Equal("#3", notice.PackNunmber);
+			Assert.True(notice.IsResumable);
 		}
 	}
 }

@@ -937,14 +937,17 @@ namespace NetworkHandler
 			/// Parses a bot's "sending" notice by word position. For "*** Sending you pack ...",
 			/// word 4 is the pack number and word 8, minus its last character, is the size. For
 			/// "*** Sending you your queued pack ...", no pack number is kept and word 8 is used
-			/// instead. A notice matching neither prefix, such as the "** Sending" form passed in
-			/// by the dispatcher, leaves Message, PackNunmber and Size null and IsResumable false.
+			/// instead. The "** Sending" form of the same notice is read the same way. A notice
+			/// matching neither prefix leaves Message, PackNunmber and Size null and IsResumable
+			/// false.
 			/// </summary>
 			public XDCCFileSendNoticeEventArgs(string message,string nick,string network)
 			{
 				strNetwork = network;
 				intTID = 0;
 				strNick = nick;
+				if(message.StartsWith("** Sending"))
+					message = "*" + message;
 
 				if(message.ToUpper().StartsWith("*** SENDING YOU PACK"))
 				{
