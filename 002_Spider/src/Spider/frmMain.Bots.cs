@@ -199,6 +199,7 @@ namespace Spider
 			{
 				item = new Item(new string[] {"", "", "", "", "", ""});
 				item.Tag = xdccbot;
+				item.ToolTip = xdccbot.Nick + " on " + xdccbot.Network;
 				lvBots.Items.Add(item);
 			}
 			item.SubItems[0].Text = xdccbot.Nick;
@@ -214,6 +215,7 @@ namespace Spider
 		{
 			Item item = new Item(new string[] {pack.PackNumber, pack.Downloads, pack.PackSize, pack.PackTitle});
 			item.Tag = pack;
+			item.ToolTip = pack.PackTitle;
 			return item;
 		}
 

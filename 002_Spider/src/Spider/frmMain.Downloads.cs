@@ -241,6 +241,7 @@ namespace Spider
 			item.SubItems.Add("");
 			item.SubItems.Add(queue.Status);
 			item.Tag = queue;
+			item.ToolTip = queue.Title;
 			lvTransfers.Items.Add(item);
 		}
 

@@ -117,6 +117,7 @@ namespace Spider
 		{
 			Item item = new Item(fs.Nick);
 			item.Tag = fs;
+			item.ToolTip = fs.Note;
 			item.SubItems.Add(fs.Network);
 			item.SubItems.Add(string.Join(" ", fs.Channels));
 			item.SubItems.Add(fs.DefaultTrigger);

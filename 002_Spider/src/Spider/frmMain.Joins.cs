@@ -51,6 +51,13 @@ namespace Spider
 			networkManager.OnUserQuit += new UserEventHandler(networkManager_OnUserQuit);
 			networkManager.OnUserNickChanged += new UserEventHandler(networkManager_OnUserNickChanged);
 			xdccBotManager.OnXDCCBotPackAdded += new XDCCBot.XDCCBotEventHandler(AnalyzeNewPack);
+
+			// The lists show an item's ToolTip when the pointer rests on it
+			AttachToolTip(lvBots);
+			AttachToolTip(lvPacks);
+			AttachToolTip(lvTransfers);
+			AttachToolTip(lvFServes);
+			AttachToolTip(lvSearchResults);
 		}
 
 		#region Networks to bots

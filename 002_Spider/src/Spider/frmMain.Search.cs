@@ -163,6 +163,7 @@ namespace Spider
 			item.SubItems.Add(packet.strDownloads);
 			item.SubItems.Add(packet.lastSeen == DateTime.MinValue ? "now" : packet.lastSeen.ToString());
 			item.Tag = packet;
+			item.ToolTip = packet.strTitle;
 			lvSearchResults.Items.Add(item);
 		}
 
