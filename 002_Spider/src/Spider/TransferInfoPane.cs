@@ -246,18 +246,8 @@ namespace Spider
 						iLarge.Dispose();
 						break;
 					case 48: // Default
+						Icon iExtraLarge = APIFunctions.GetFileIcon(strExtension, false);
 						rIcon = new System.Drawing.Rectangle(rPaint.X + (rPaint.Width / 2 - 24), rPaint.Y + (rPaint.Height / 2 - 24), 48, 48);
-						Icon iExtraLarge;
-						try
-						{
-							iExtraLarge = APIFunctions.GetFileIcon(strExtension, false);
-						}
-						catch(DllNotFoundException)
-						{
-							// No shell32 here (Linux): the no-file image stands in for the file's icon.
-							g.DrawImage(this.imageList1.Images[0], rIcon);
-							break;
-						}
 						g.DrawIcon(iExtraLarge, rIcon);
 						iExtraLarge.Dispose();
 						break;
