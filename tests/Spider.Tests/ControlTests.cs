@@ -40,7 +40,7 @@ namespace Spider.Tests
 		}
 
 		[Fact]
-		public void TransferPanesLoadTheirResourcesAndPaintWithoutShellIcons()
+		public void TransferPanesLoadTheirResourcesAndPaintAFilesIcon()
 		{
 			TransferSidePanel side = new TransferSidePanel();
 			TransferInfoPane info = new TransferInfoPane();
@@ -48,7 +48,7 @@ namespace Spider.Tests
 			info.Extension = ".avi";
 			Bitmap bmp = new Bitmap(info.Width, info.Height);
 			info.DrawToBitmap(bmp, new Rectangle(0, 0, info.Width, info.Height));
-			// The icon box keeps the no-file image, drawn over the Info colour.
+			// The icon box is drawn over the Info colour.
 			Assert.Equal(SystemColors.Info.ToArgb(), bmp.GetPixel(12, 20).ToArgb());
 			side.DrawToBitmap(new Bitmap(side.Width, side.Height), new Rectangle(0, 0, side.Width, side.Height));
 		}
