@@ -172,6 +172,7 @@ namespace Spider.Tests
 				dm.ProcessDCCFileAccept("bot", "file.bin", sender.Port, part.Length, "net", requested.TransferID);
 				Assert.True(finished.WaitOne(5000));
 				Assert.Equal(data, File.ReadAllBytes(folder + "\\file.bin"));
+				Assert.Equal(1, dm.History[0].Resumed);
 			}
 		}
 

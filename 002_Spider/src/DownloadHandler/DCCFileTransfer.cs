@@ -834,6 +834,7 @@ namespace DownloadHandler
             ChangeStatus();
 
             lBytesReceived = startpos;
+            intTimesResumed++;
             dtStartTime = DateTime.Now;
             dbTempKBReceived = 0;
             try
