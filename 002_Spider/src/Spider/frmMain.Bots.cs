@@ -227,9 +227,15 @@ namespace Spider
 		{
 			if(lvPacks.SelectedItems.Count == 0)
 				return;
-			Pack pack = (Pack) lvPacks.SelectedItems[0].Tag;
-			XDCCBot xdccbot = pack.Owner;
-			downloadManager.ProcessFileRequest(xdccbot.Nick, xdccbot.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", DownloadHandler.SERVER_TYPE.XDCC);
+			RequestPack((Pack) lvPacks.SelectedItems[0].Tag);
+		}
+
+		/// <summary>
+		/// Asks the pack's bot for it and queues the transfer.
+		/// </summary>
+		private void RequestPack(Pack pack)
+		{
+			downloadManager.ProcessFileRequest(pack.Owner.Nick, pack.Owner.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", DownloadHandler.SERVER_TYPE.XDCC);
 		}
 		#endregion
 	}

@@ -50,22 +50,6 @@ namespace Spider
 			AddPage("Search", pnlSearch);
 
 			InitializeFilter(xdccBotManager.XDCCBots);
-			xdccBotManager.OnXDCCBotPackAdded += new XDCCBot.XDCCBotEventHandler(search_OnXDCCBotPackAdded);
-		}
-
-		/// <summary>
-		/// Each new pack: to the running search, and on the UI thread to the filter. XDCC ads
-		/// name no channel.
-		/// </summary>
-		private void search_OnXDCCBotPackAdded(Pack pack)
-		{
-			PacketInfo packet = new PacketInfo(pack.PackTitle, pack.PackSize, pack.PackNumber, pack.Downloads, pack.Owner.Nick, "", pack.Owner.Network, pack.Owner.MaxSpeed, pack.Owner.MinSpeed, pack.Owner.RecordSpeed);
-			if(searchManager.IsActive)
-				searchManager.AnalyzePacket(packet);
-			if(!filterManager.Filter.IsActive || !IsHandleCreated || IsDisposed)
-				return;
-			try { Invoke(new FilterPacketEventHandler(FilterNewPack), new object[] {pack}); }
-			catch(ObjectDisposedException) { }
 		}
 
 		/// <summary>
@@ -98,7 +82,7 @@ namespace Spider
 		private void FilterNewPack(Pack pack)
 		{
 			if(filterManager.Filter.IsActive && filterManager.AnalizePacket(pack))
-				QueueFilteredPack(pack);
+				RequestPack(pack);
 		}
 
 		/// <summary>
@@ -109,17 +93,10 @@ namespace Spider
 		{
 			if(!filterManager.Filter.IsActive || !IsHandleCreated || IsDisposed)
 				return;
-			try { Invoke(new FilterPacketEventHandler(QueueFilteredPack), new object[] {pack}); }
+			try { Invoke(new FilterPacketEventHandler(RequestPack), new object[] {pack}); }
 			catch(ObjectDisposedException) { }
 		}
 
-		/// <summary>
-		/// Asks the bot for the pack and queues it, as a user's request on the Bots page does.
-		/// </summary>
-		private void QueueFilteredPack(Pack pack)
-		{
-			downloadManager.ProcessFileRequest(pack.Owner.Nick, pack.Owner.Network, pack.PackTitle, pack.PackTitle, int.Parse(pack.PackNumber), "", pack.PackSize, "", SERVER_TYPE.XDCC);
-		}
 		#endregion
 
 		#region Search page
