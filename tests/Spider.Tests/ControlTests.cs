@@ -40,7 +40,7 @@ namespace Spider.Tests
 		}
 
 		[Fact]
-		public void TransferPanesLoadTheirResourcesAndPaintAFilesIcon()
+		public void TransferPanesLoadTheirResourcesAndPaint()
 		{
 			TransferSidePanel side = new TransferSidePanel();
 			TransferInfoPane info = new TransferInfoPane();

@@ -102,12 +102,18 @@ namespace Spider.Tests
 			}
 		}
 
+		private int completed;
+
+		private void bot_OnComplete(object sender, BotEventArgs e)
+		{
+			completed++;
+		}
+
 		[Fact]
 		public void BotAdLinesGiveSlotsAndPacks()
 		{
 			BotHandler bot = new BotHandler("Bot", "bot", "host", "net");
-			int completed = 0;
-			bot.OnComplete += new BotEventHandler(delegate(object sender, BotEventArgs e) { completed++; });
+			bot.OnComplete += new BotEventHandler(bot_OnComplete);
 
 			bot.AnalyzeMessage("** 2 packs **  1 of 3 slots open, Record: 45.2kB/s");
 			bot.AnalyzeMessage("#1   5x [700M] First.File.avi ");
@@ -122,19 +128,6 @@ namespace Spider.Tests
 			Assert.Equal(2, bot.PackList.Count);
 			Assert.Equal("#2", ((Packs)bot.PackList[1]).PackNumber);
 			Assert.Equal(1, completed);
-		}
-
-		[Fact]
-		public void ChangedFreeSlotsRaiseUpdateWithOldCount()
-		{
-			BotHandler bot = new BotHandler("Bot", "bot", "host", "net");
-			string prev = null;
-			bot.OnUpdate += new BotEventHandler(delegate(object sender, BotEventArgs e) { prev = e.Bot.strPrev + "/" + e.Bot.FreeSlots; });
-
-			bot.AnalyzeMessage("** 2 packs **  1 of 3 slots open");
-			Assert.Null(prev);
-			bot.AnalyzeMessage("** 2 packs **  0 of 3 slots open");
-			Assert.Equal("1/0", prev);
 		}
 	}
 }

@@ -15,7 +15,6 @@ namespace Registration.Forms
 		public const int TrialDays = 30;
 
 		private bool bTrialOver = false;
-		private int intDaysUsed;
 
 		private Registration.Controls.PanelEx pnlHeader;
 		private System.Windows.Forms.Label lblDays;
@@ -34,7 +33,7 @@ namespace Registration.Forms
 			InitializeComponent();
 
 			TimeSpan used = DateTime.Now - firstRun;
-			intDaysUsed = used.Days;
+			int intDaysUsed = used.Days;
 			bTrialOver = used.Ticks < 0 || intDaysUsed >= TrialDays;
 
 			if(bTrialOver)

@@ -1226,7 +1226,7 @@ namespace NetworkHandler
 		/// <summary>
 		/// Occurs when a disconnection from a network happens.
 		/// </summary>
-		public event NetworkEventHandler OnNetworkDisconnected
+		public event NetworkEventHandler OnNetworkDisonnected
 		{
 			add
 			{

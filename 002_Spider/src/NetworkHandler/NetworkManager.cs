@@ -450,7 +450,7 @@ namespace NetworkHandler
 		/// <param name="message">Message to send.</param>
 		/// <param name="nick">Nickname of bot.</param>
 		/// <param name="tid">TID of transfer.</param>
-		public void ResumeXDCCPack(string network, string message, int tid, string nick)
+		public void ResumeXDCCPack(string network, string message, string nick, int tid)
 		{
 			Network n = networks[network];
 			if (n != null)
@@ -562,7 +562,7 @@ namespace NetworkHandler
 				n.OnBytesStatusChange += new EventHandler(n_OnBytesStatusChange);
 				n.OnDurationTick += new EventHandler(n_OnDurationTick);
 				n.OnNetworkConnected += new Network.NetworkEventHandler(n_OnNetworkConnected);
-				n.OnNetworkDisconnected += new Network.NetworkEventHandler(n_OnNetworkDisonnected);
+				n.OnNetworkDisonnected += new Network.NetworkEventHandler(n_OnNetworkDisonnected);
 				n.OnNetworkReconnecting += new Network.NetworkEventHandler(n_OnNetworkReconnecting);
 				n.OnNetworkReconnectTimedout += new EventHandler(n_OnNetworkReconnectTimedout);
 				n.OnDCCFileSendMessage += new Network.NetworkDCCFileSendMessageEventHandler(n_OnDCCFileSendMessage);

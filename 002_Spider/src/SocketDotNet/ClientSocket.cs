@@ -42,6 +42,8 @@ namespace SocketDotNet
 		public event ErrorEventHandler ErrorOccuring;
 
 		private Socket sckClient;
+		private string strHost;
+		private int intPort;
 		private System.IO.MemoryStream msArrived = new System.IO.MemoryStream();
 		private bool bConnected = false;
 		private bool bClosing = false;
@@ -67,14 +69,21 @@ namespace SocketDotNet
 			lock(objLock)
 				msArrived.SetLength(0);
 			sckClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			Socket sck = sckClient;
-			Thread thrConnect = new Thread(new ThreadStart(delegate { Run(sck, host, port); }));
+			strHost = host;
+			intPort = port;
+			Thread thrConnect = new Thread(new ThreadStart(Run));
 			thrConnect.IsBackground = true;
 			thrConnect.Start();
 		}
 
-		private void Run(Socket sck, string host, int port)
+		/// <summary>
+		/// Connects, then reads until the connection ends, on a thread of its own.
+		/// </summary>
+		private void Run()
 		{
+			Socket sck = sckClient;
+			string host = strHost;
+			int port = intPort;
 			try
 			{
 				IPAddress address;

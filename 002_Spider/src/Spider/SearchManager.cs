@@ -21,7 +21,6 @@ namespace Spider
 		}
 
 		private string strCurrentSearch;
-		private PacketInfo packetToAnalyze;
 
 		public DatabaseManager dbm;
 
@@ -105,7 +104,6 @@ namespace Spider
 		{
 			active=false;
 			this.strCurrentSearch=null;
-			packetToAnalyze=null;
 		}
 
 		private void BeginAnalyzePacket(object packet)
@@ -208,7 +206,6 @@ namespace Spider
 			if(strCurrentSearch!=null)
 			{
 				// Ignored unless a search is running.
-				packetToAnalyze=packet;
 				Thread t=new Thread(new ParameterizedThreadStart(BeginAnalyzePacket));
 				t.Name="BeginToAnalyzeThread-*"+strCurrentSearch+"*";
 

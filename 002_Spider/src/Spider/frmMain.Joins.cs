@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 using NetworkHandler;
 using DownloadHandler;
 using FserveHandler;
@@ -43,11 +42,10 @@ namespace Spider
 			networkManager.OnXDCCRemotelyQueuedNotice += new Network.NetworkXDCCRemotelyQueuedNoticeEventHandler(networkManager_OnXDCCRemotelyQueuedNotice);
 			networkManager.OnXDCCAlreadyQueuedNotice += new Network.NetworkXDCCQueueStatusEventHandler(networkManager_OnXDCCAlreadyQueuedNotice);
 			networkManager.OnXDCCTooManyTransfersNotice += new Network.NetworkXDCCQueueStatusEventHandler(networkManager_OnXDCCTooManyTransfersNotice);
-			networkManager.OnUserJoined += new UserEventHandler(networkManager_OnUserJoinedDownloads);
+			networkManager.OnUserJoined += new UserEventHandler(networkManager_OnUserJoined);
 
 			// Bots come from the channels' ads and follow their users; their packs go to the database
 			networkManager.OnXDCCBotAdReceived += new Network.NetworkXDCCAdMessageReceivedHandler(networkManager_OnXDCCBotAdReceived);
-			networkManager.OnUserJoined += new UserEventHandler(networkManager_OnUserJoinedBots);
 			networkManager.OnUserQuit += new UserEventHandler(networkManager_OnUserQuit);
 			networkManager.OnUserNickChanged += new UserEventHandler(networkManager_OnUserNickChanged);
 			xdccBotManager.OnXDCCBotPackAdded += new XDCCBot.XDCCBotEventHandler(AnalyzeNewPack);
@@ -71,16 +69,6 @@ namespace Spider
 			Network.XDCCAdReceivedEventArgs e = (Network.XDCCAdReceivedEventArgs)args[0];
 			if(settingsManager.Settings.ListenForPacketAdvertisements)
 				xdccBotManager.ProcessXDCCAdMessage(e.Nick, e.Network, e.XDCCAd);
-		}
-
-		private void networkManager_OnUserJoinedBots(User u)
-		{
-			OnUIThread(new CallInvoker(ProcessUserJoinedMessage), u.Nick);
-		}
-
-		private void ProcessUserJoinedMessage(object[] args)
-		{
-			xdccBotManager.ProcessUserJoinedMessage((string)args[0]);
 		}
 
 		private void networkManager_OnUserQuit(User u)
@@ -144,7 +132,7 @@ namespace Spider
 		private void ResumeTransfer(object[] args)
 		{
 			DownloadManager.DCCFileTransferRequestResumeEventArgs e = (DownloadManager.DCCFileTransferRequestResumeEventArgs)args[0];
-			networkManager.ResumeXDCCPack(e.ResumeNetwork, e.ResumeMessage, e.ResumeID, e.ResumeNick);
+			networkManager.ResumeXDCCPack(e.ResumeNetwork, e.ResumeMessage, e.ResumeNick, e.ResumeID);
 		}
 
 		private void downloadManager_RemoveRemoteQueue(object sender, DownloadManager.RemoveRemoteQueueEventArgs e)
@@ -241,13 +229,17 @@ namespace Spider
 			downloadManager.ProcessXDCCTooManyTransfersNotice(e.Nick, e.Network, e.TID);
 		}
 
-		private void networkManager_OnUserJoinedDownloads(User u)
+		/// <summary>
+		/// A user who joins may be a bot coming back, or the source of a waiting transfer.
+		/// </summary>
+		private void networkManager_OnUserJoined(User u)
 		{
 			OnUIThread(new CallInvoker(ProcessUserJoinMessage), u.Nick);
 		}
 
 		private void ProcessUserJoinMessage(object[] args)
 		{
+			xdccBotManager.ProcessUserJoinedMessage((string)args[0]);
 			downloadManager.ProcessUserJoinMessage((string)args[0]);
 		}
 		#endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -192,8 +191,6 @@ namespace Spider
 			CloseNetworks();
 
 			CloseDownloads();
-
-			// [closing rest]
 		}
 
 		private void frmMain_Resize(object sender, EventArgs e)

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace XPGroupPlus
 {
 	/// <summary>
-	/// Group box in the XP task-pane look: a rounded blue caption bar holding CaptionText in
+	/// Group box in the XP task-pane look: a white-to-blue caption bar holding CaptionText in
 	/// CaptionFont over a light body with a thin border.
 	/// </summary>
 	public class XPGroupBox : System.Windows.Forms.UserControl

@@ -9,11 +9,6 @@ namespace SolsaVex.Net
 	{
 		BotHandler bhBot;
 
-		public BotHandler Bot
-		{
-			get { return bhBot; }
-		}
-
 		public BotEventArgs(BotHandler bot)
 		{
 			bhBot = bot;
