@@ -41,10 +41,9 @@ namespace ListViewPlus
 	}
 
 	/// <summary>
-	/// The user32/gdi32 calls behind ListViewEx (under Mono on Linux Spider.exe.config sends them
-	/// to the native stand-in stubs/win32, which answers as each call fails; without it Mono's own
-	/// user32 has a printing SendMessageA only, hence the exact W names). Where those DLLs are
-	/// missing or lack the entry point, a call does nothing and returns -1 (IntPtr.Zero for a handle).
+	/// The user32/gdi32 calls behind ListViewEx. Under Mono, Spider.exe.config maps these DLLs to
+	/// the native stand-in stubs/win32, which answers as each call does on failure; the exact W names
+	/// are kept because Mono's own user32 has a SendMessageA only, and that one prints.
 	/// </summary>
 	public class ListViewAPI
 	{
@@ -79,152 +78,30 @@ namespace ListViewPlus
 		}
 		#endregion
 
-		#region Native declarations
-		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, int lParam);
-		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.RECT lParam);
-		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVTILEVIEWINFO lParam);
-		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVTILEINFO lParam);
-		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVGROUP lParam);
-		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVITEM lParam);
-		[DllImport("user32.dll", EntryPoint="SendMessageA", ExactSpelling=true)]
-		private static extern IntPtr NativeSendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVBKIMAGE lParam);
-		[DllImport("user32.dll", EntryPoint="GetDlgItem")]
-		private static extern IntPtr NativeGetDlgItem(IntPtr hDlg, int nIDDlgItem);
-		[DllImport("user32.dll", EntryPoint="DrawText", CharSet=CharSet.Auto)]
-		private static extern int NativeDrawText(IntPtr hdc, string lpString, int nCount, ref ListViewStructs.RECT lpRect, ListViewPlus.ListViewEnums.DrawTextFormatFlags uFormat);
-		[DllImport("gdi32.dll", EntryPoint="SelectObject")]
-		private static extern IntPtr NativeSelectObject(IntPtr hdc, IntPtr hgdiobj);
-		[DllImport("gdi32.dll", EntryPoint="SetBkMode")]
-		private static extern int NativeSetBkMode(IntPtr hdc, ListViewPlus.ListViewEnums.BackgroundMode iBkMode);
-		[DllImport("gdi32.dll", EntryPoint="DeleteObject")]
-		private static extern int NativeDeleteObject(IntPtr hObject);
-		#endregion
-
 		#region SendMessage
-		public static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, int lParam)
-		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, lParam);
-			}
-			catch(DllNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-		}
-
-		public static IntPtr SendMessage(IntPtr hWnd, int msg, bool wParam, int lParam)
-		{
-			return SendMessage(hWnd, msg, wParam ? 1 : 0, lParam);
-		}
-
-		public static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.RECT lParam)
-		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, ref lParam);
-			}
-			catch(DllNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-		}
-
-		public static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVTILEVIEWINFO lParam)
-		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, ref lParam);
-			}
-			catch(DllNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-		}
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		public static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, int lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		public static extern IntPtr SendMessage(IntPtr hWnd, int msg, bool wParam, int lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		public static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.RECT lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		public static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVTILEVIEWINFO lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVTILEINFO lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVGROUP lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageW", ExactSpelling=true)]
+		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVITEM lParam);
+		[DllImport("user32.dll", EntryPoint="SendMessageA", ExactSpelling=true)]
+		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVBKIMAGE lParam);
 
 		/// <summary>
 		/// The tile info goes to the control by pointer, as every list-view message takes it.
 		/// </summary>
 		public static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ListViewStructs.LVTILEINFO lParam)
 		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, ref lParam);
-			}
-			catch(DllNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return new IntPtr(-1);
-			}
-		}
-
-		private static int SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVGROUP lParam)
-		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, ref lParam).ToInt32();
-			}
-			catch(DllNotFoundException)
-			{
-				return -1;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return -1;
-			}
-		}
-
-		private static int SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVITEM lParam)
-		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, ref lParam).ToInt32();
-			}
-			catch(DllNotFoundException)
-			{
-				return -1;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return -1;
-			}
-		}
-
-		private static int SendMessage(IntPtr hWnd, int msg, int wParam, ref ListViewStructs.LVBKIMAGE lParam)
-		{
-			try
-			{
-				return NativeSendMessage(hWnd, msg, wParam, ref lParam).ToInt32();
-			}
-			catch(DllNotFoundException)
-			{
-				return -1;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return -1;
-			}
+			return SendMessage(hWnd, msg, wParam, ref lParam);
 		}
 		#endregion
 
@@ -263,7 +140,7 @@ namespace ListViewPlus
 			group.pszHeader = text;
 			group.cchHeader = text.Length;
 			group.iGroupId = index;
-			return SendMessage(lst.Handle, (int)ListViewEnums.LVM_INSERTGROUP, -1, ref group);
+			return SendMessage(lst.Handle, (int)ListViewEnums.LVM_INSERTGROUP, -1, ref group).ToInt32();
 		}
 
 		/// <summary>
@@ -275,7 +152,7 @@ namespace ListViewPlus
 			item.mask = (int)ListViewEnums.LVIF_GROUPID;
 			item.iItem = index;
 			item.iGroupId = groupID;
-			if(SendMessage(lst.Handle, (int)ListViewEnums.LVM_SETITEMW, 0, ref item) <= 0)
+			if(SendMessage(lst.Handle, (int)ListViewEnums.LVM_SETITEMW, 0, ref item).ToInt32() <= 0)
 			{
 				return -1;
 			}
@@ -311,90 +188,22 @@ namespace ListViewPlus
 					image.yOffsetPercent = 50;
 					break;
 			}
-			return SendMessage(lst.Handle, (int)ListViewEnums.LVM_SETBKIMAGEA, 0, ref image);
+			return SendMessage(lst.Handle, (int)ListViewEnums.LVM_SETBKIMAGEA, 0, ref image).ToInt32();
 		}
 
-		public static IntPtr GetDlgItem(IntPtr hDlg, int nIDDlgItem)
-		{
-			try
-			{
-				return NativeGetDlgItem(hDlg, nIDDlgItem);
-			}
-			catch(DllNotFoundException)
-			{
-				return IntPtr.Zero;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return IntPtr.Zero;
-			}
-		}
+		[DllImport("user32.dll", EntryPoint="GetDlgItem")]
+		public static extern IntPtr GetDlgItem(IntPtr hDlg, int nIDDlgItem);
 		#endregion
 
 		#region Drawing calls
-		public static IntPtr SelectObject(IntPtr hdc, IntPtr hgdiobj)
-		{
-			try
-			{
-				return NativeSelectObject(hdc, hgdiobj);
-			}
-			catch(DllNotFoundException)
-			{
-				return IntPtr.Zero;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return IntPtr.Zero;
-			}
-		}
-
-		public static int SetBkMode(IntPtr hdc, ListViewPlus.ListViewEnums.BackgroundMode iBkMode)
-		{
-			try
-			{
-				return NativeSetBkMode(hdc, iBkMode);
-			}
-			catch(DllNotFoundException)
-			{
-				return -1;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return -1;
-			}
-		}
-
-		public static int DrawText(IntPtr hdc, string lpString, int nCount, ref ListViewStructs.RECT lpRect, ListViewPlus.ListViewEnums.DrawTextFormatFlags uFormat)
-		{
-			try
-			{
-				return NativeDrawText(hdc, lpString, nCount, ref lpRect, uFormat);
-			}
-			catch(DllNotFoundException)
-			{
-				return -1;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return -1;
-			}
-		}
-
-		public static int DeleteObject(IntPtr hObject)
-		{
-			try
-			{
-				return NativeDeleteObject(hObject);
-			}
-			catch(DllNotFoundException)
-			{
-				return -1;
-			}
-			catch(EntryPointNotFoundException)
-			{
-				return -1;
-			}
-		}
+		[DllImport("gdi32.dll", EntryPoint="SelectObject")]
+		public static extern IntPtr SelectObject(IntPtr hdc, IntPtr hgdiobj);
+		[DllImport("gdi32.dll", EntryPoint="SetBkMode")]
+		public static extern int SetBkMode(IntPtr hdc, ListViewPlus.ListViewEnums.BackgroundMode iBkMode);
+		[DllImport("user32.dll", EntryPoint="DrawText", CharSet=CharSet.Auto)]
+		public static extern int DrawText(IntPtr hdc, string lpString, int nCount, ref ListViewStructs.RECT lpRect, ListViewPlus.ListViewEnums.DrawTextFormatFlags uFormat);
+		[DllImport("gdi32.dll", EntryPoint="DeleteObject")]
+		public static extern int DeleteObject(IntPtr hObject);
 		#endregion
 	}
 }
