@@ -600,8 +600,9 @@ namespace DownloadHandler
 
 		/// <summary>
 		/// All comparisons ignore case. The title argument can match either a stored Title as a
-		/// substring or the Network exactly. The last match in the list wins, and the ref argument
-		/// is left untouched when nothing matches.
+		/// substring or the Network exactly; spaces count as underscores, as a file server sends
+		/// them in a DCC SEND. The last match in the list wins, and the ref argument is left
+		/// untouched when nothing matches.
 		/// </summary>
 		public void GetFileTransferFromQueue(string nick, string title, ref DCCFileTransfer dccFileTrans)
 		{
@@ -609,7 +610,7 @@ namespace DownloadHandler
 			{
 				if(dccTrans.Nick.ToUpper() == nick.ToUpper())
 				{
-					if(title.ToUpper().IndexOf(dccTrans.Title.ToUpper()) != -1 || title.ToUpper() == dccTrans.Network.ToUpper())
+					if(title.Replace(" ", "_").ToUpper().IndexOf(dccTrans.Title.Replace(" ", "_").ToUpper()) != -1 || title.ToUpper() == dccTrans.Network.ToUpper())
 					{
 						dccFileTrans = dccTrans;
 					}
