@@ -189,6 +189,7 @@ class FServe:
                     if not block:
                         break
                     c.sendall(block)
+                    time.sleep(self.a.delay)
             # the receiver acknowledges and closes once it has the whole file
             c.settimeout(30)
             try:
@@ -312,6 +313,7 @@ def main():
     p.add_argument("--sends", type=int, default=1)
     p.add_argument("--queues", type=int, default=5)
     p.add_argument("--interval", type=int, default=30, help="seconds between ads")
+    p.add_argument("--delay", type=float, default=0, help="seconds between 8 KB blocks of a send (keeps its slot busy)")
     a = p.parse_args()
     if not os.path.isdir(a.root):
         sys.exit("no such directory: " + a.root)

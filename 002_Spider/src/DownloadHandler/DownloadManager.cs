@@ -711,6 +711,12 @@ namespace DownloadHandler
 
 		public void ProcessFileTransferRemotelyQueued(string nick, string file, int slot)
 		{
+			DCCFileTransfer dccFileTrans = new DCCFileTransfer();
+			this.GetFileTransferFromQueue(nick, file, ref dccFileTrans);
+			if(dccFileTrans.Nick != null)
+			{
+				dccFileTrans.RemotelyQueued();
+			}
 		}
 
 		public void ProcessDCCFileAccept(string nick, string filename, int port, long resumepoint, string network, int tid)
