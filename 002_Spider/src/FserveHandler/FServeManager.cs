@@ -192,12 +192,18 @@ namespace FserveHandler
 
 		public void ProcessFServeAdMessage(string nick, string channel, string network, string message) 
 		{
-			// Only the first ad seen from a nick creates an entry. Later ads from the same nick
-			// are ignored here and do not refresh counts or channels.
+			// The first ad seen from a nick creates an entry. A later ad from the same nick merges
+			// its counts and channel into it (UpdateFServes).
 			if(!FServeExists(nick)) 
 			{
 				CreateFServe(nick, channel, network, message);
 				
+			}
+			else
+			{
+				FServe objFServe = UpdateFServes(fserves[nick], GetFserveFromAd(nick, channel, network, message));
+				if(OnFServeUpdate != null)
+					OnFServeUpdate(objFServe);
 			}
 		}
 		

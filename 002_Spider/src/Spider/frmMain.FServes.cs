@@ -30,6 +30,7 @@ namespace Spider
 		{
 			fserveManager = new FServeManager();
 			fserveManager.OnFServeCreate += new FServeManager.FServeManagerEventHandler(fserveManager_OnFServeCreate);
+			fserveManager.OnFServeUpdate += new FServeManager.FServeManagerEventHandler(fserveManager_OnFServeUpdate);
 			networkManager.OnFServeAdReceived += new Network.NetworkFServeAdMessageReceivedHandler(networkManager_OnFServeAdReceived);
 			networkManager.OnDCCFServeChatMessage += new Network.NetworkFServeChatMessageEventHandler(networkManager_OnDCCFServeChatMessage);
 
@@ -110,6 +111,34 @@ namespace Spider
 				this.BeginInvoke(new FServeCreateInvoker(AddFServeItem), new object[] {fs});
 			else
 				AddFServeItem(fs);
+		}
+
+		/// <summary>
+		/// A later ad of a known server: its row shows the merged channels and counts.
+		/// </summary>
+		private void fserveManager_OnFServeUpdate(FServe fs)
+		{
+			if(this.InvokeRequired)
+				this.BeginInvoke(new FServeCreateInvoker(UpdateFServeItem), new object[] {fs});
+			else
+				UpdateFServeItem(fs);
+		}
+
+		private void UpdateFServeItem(FServe fs)
+		{
+			foreach(Item item in lvFServes.Items)
+			{
+				if(item.Tag == fs)
+				{
+					item.SubItems[2].Text = string.Join(" ", fs.Channels);
+					StatusSubItem sends = (StatusSubItem)item.SubItems[4];
+					sends.CurrentSends = fs.CurrSends;
+					sends.Text = fs.CurrSends + "/" + fs.TotalSends;
+					StatusSubItem queues = (StatusSubItem)item.SubItems[5];
+					queues.CurrentQueues = fs.CurrQueues;
+					queues.Text = fs.CurrQueues + "/" + fs.TotalQueues;
+				}
+			}
 		}
 
 		private void AddFServeItem(FServe fs)
