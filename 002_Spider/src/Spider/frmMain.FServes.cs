@@ -143,9 +143,11 @@ namespace Spider
 
 		private void AddFServeItem(FServe fs)
 		{
+			// The ad's message: its note, or the message of a format that has no note
+			string note = fs.Note == "" ? fs.MOTD : fs.Note;
 			Item item = new Item(fs.Nick);
 			item.Tag = fs;
-			item.ToolTip = fs.Note;
+			item.ToolTip = note;
 			item.SubItems.Add(fs.Network);
 			item.SubItems.Add(string.Join(" ", fs.Channels));
 			item.SubItems.Add(fs.DefaultTrigger);
@@ -159,7 +161,7 @@ namespace Spider
 			queues.TotalQueues = fs.TotalQueues;
 			queues.Text = fs.CurrQueues + "/" + fs.TotalQueues;
 			item.SubItems.Add(queues);
-			item.SubItems.Add(fs.Note);
+			item.SubItems.Add(note);
 			lvFServes.Items.Add(item);
 		}
 
