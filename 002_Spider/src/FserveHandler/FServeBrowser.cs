@@ -530,16 +530,19 @@ namespace FserveHandler
             }
             finally
             {
-                // This runs even if the connect attempt failed. GoToDirectory then finds the
-                // socket not connected, stores the directory again and raises another reconnection
-                // request.
+                // The connect completes later: the new session's first directory line leads on to
+                // strStartDirectory (sckFServe_DataArrival).
                 this.strPreviousDirectory = "";
-                if (strStartDirectory != null)
-                {
-                    this.GoToDirectory(strStartDirectory);
-                    this.strStartDirectory = null;
-                }
             }
+        }
+
+        /// <summary>
+        /// Connects to the FSERVE at the address of its new DCC CHAT offer, as Connect does
+        /// </summary>
+        public void Connect(string ip, int port)
+        {
+            this.strIp = ip; this.intPort = port;
+            this.Connect();
         }
 
         /// <summary>
@@ -706,6 +709,15 @@ namespace FserveHandler
                             // The directory is stored upper-cased. All later comparisons against
                             // it either upper-case both sides or rely on this.
                             this.strCurrentDirectory = strLine.Substring(index, difference).ToUpper();
+
+                            // A reconnected session starts where the server puts it: from there
+                            // the browser goes on to the folder it was asked for while offline.
+                            if (this.strStartDirectory != null)
+                            {
+                                string strGoTo = this.strStartDirectory;
+                                this.strStartDirectory = null;
+                                this.GoToDirectory(strGoTo);
+                            }
 
                             // Queued downloads and listing requests are acted on only once the
                             // server confirms it has arrived in the directory that was asked for.
@@ -1073,7 +1085,7 @@ namespace FserveHandler
             else
             {
                 // While offline, the target folder and file are stored, and the host is asked to
-                // reconnect. Connect later navigates to strStartDirectory, and the file is fetched
+                // reconnect. The new session navigates to strStartDirectory, and the file is fetched
                 // once the directory line confirms arrival.
                 this.strStartDirectory = strDirectory;
                 this.arrGetRequestedFiles.Add(strFileName);
@@ -1136,8 +1148,8 @@ namespace FserveHandler
             }
             else
             {
-                // Connect checks strStartDirectory to pick between RECONNECTING and CONNECTING,
-                // and then navigates to it and clears it.
+                // Connect checks strStartDirectory to pick between RECONNECTING and CONNECTING;
+                // the new session then navigates to it and clears it.
                 this.strStartDirectory = strDirectory;
                 if (this.reconnectionRequestHandler != null)
                 {

@@ -193,7 +193,15 @@ namespace Spider
 		/// </summary>
 		public void OpenFServeBrowser(string ip, int port, string nick, string network, string trigger)
 		{
-			FServeBrowser browser = new FServeBrowser(ip, port, nick, network);
+			// The browser whose session closed asked for this chat: it connects again in its own
+			// tab and goes back to the folder and files it was asked for.
+			FServeBrowser browser = FindFServeBrowser(nick, network);
+			if(browser != null && !browser.IsConnected)
+			{
+				browser.Connect(ip, port);
+				return;
+			}
+			browser = new FServeBrowser(ip, port, nick, network);
 			browser.Trigger = trigger;
 			FServeBrowserPage page = new FServeBrowserPage(this, browser);
 			arrFServeBrowsers.Add(browser);
