@@ -6,13 +6,15 @@ using Xunit;
 using NetworkHandler;
 using XDCCHandler;
 using DownloadHandler;
+using ListViewPlus;
 using Spider.Components;
 
 namespace Spider.Tests
 {
 	/// <summary>
 	/// The main window's joins: a bot's ad in a joined channel lists the bot and stores its pack,
-	/// and a pack asked for is requested from the bot and received into the download folder.
+	/// and a pack asked for is requested from the bot and received into the download folder; a
+	/// file server's row follows its later ads, and a file of it is received by the name it sends.
 	/// </summary>
 	public class JoinTests
 	{
@@ -99,6 +101,81 @@ namespace Spider.Tests
 					peer.Send(":Bot!b@h PRIVMSG spider :\u0001DCC SEND file.bin 2130706433 " + sender.Port + " 1500\u0001");
 					PumpUntil(new Condition(InHistory));
 					PumpUntil(new Condition(Downloaded));
+				}
+				finally { form.Dispose(); }
+			}
+		}
+
+		private ListViewEx lvFServes;
+
+		private bool FServeRowSays(string sends, string queues)
+		{
+			return lvFServes.Items.Count == 1 && lvFServes.Items[0].SubItems[4].Text == sends && lvFServes.Items[0].SubItems[5].Text == queues;
+		}
+
+		private bool FServeRowIsFirstSeen()
+		{
+			return FServeRowSays("0/1", "0/5");
+		}
+
+		private bool FServeRowUpdated()
+		{
+			return FServeRowSays("1/1", "2/5");
+		}
+
+		private bool NotesInHistory()
+		{
+			return File.Exists("History.xml") && File.ReadAllText("History.xml").IndexOf("<File>my_notes.txt</File>") != -1;
+		}
+
+		[Fact]
+		public void FServeRowFollowsLaterAdsAndFileWithSpacesIsReceivedByItsSentName()
+		{
+			using(WorkFolder folder = new WorkFolder())
+			using(IrcPeer peer = new IrcPeer())
+			{
+				Directory.CreateDirectory("Data");
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+				SettingsManager settings = new SettingsManager();
+				settings.Settings.DownloadFolder = Path.Combine(folder.Path, "Downloads");
+				settings.Settings.CheckForNewVersionOnStartUp = false;
+				settings.Settings.ListenForFileServerAdvertisements = true;
+				settings.SaveSettings();
+
+				frmMain form = new frmMain();
+				try
+				{
+					IntPtr handle = form.Handle;
+					NetworkManager nm = (NetworkManager)Field(form, "networkManager");
+					lvFServes = (ListViewEx)Field(form, "lvFServes");
+					nm.DefaultNick = "spider";
+					nm.OtherNicks = new string[] { "spider_" };
+					nm.RealName = "Tester";
+					nm.Email = "tester@localhost";
+					ServerInfo sinfo = new ServerInfo("Local", "127.0.0.1", peer.Port, true);
+					sinfo.Channels.Add(new ChannelInfo("#files", "", true));
+					nm.servers.Add(sinfo);
+					nm.AutoConnectNetworks();
+
+					peer.Accept();
+					peer.Expect("NICK spider");
+					peer.Send(":srv 001 spider :Welcome");
+					peer.Send(":srv 376 spider :End of MOTD");
+					peer.Expect("JOIN #files");
+					peer.Send(":spider!u@h JOIN :#files");
+					peer.Send(":Stash!s@h PRIVMSG #files :[Fserve Active] - Trigger:[/ctcp Stash files] - Users:[0/5] - Sends:[0/1] - Queues:[0/5] - Note:[Old films]");
+					PumpUntil(new Condition(FServeRowIsFirstSeen));
+					peer.Send(":Stash!s@h PRIVMSG #files :[Fserve Active] - Trigger:[/ctcp Stash files] - Users:[1/5] - Sends:[1/1] - Queues:[2/5] - Note:[Old films]");
+					PumpUntil(new Condition(FServeRowUpdated));
+
+					// the server sends a name's spaces as underscores
+					byte[] data = new byte[1500];
+					new Random(9).NextBytes(data);
+					DCCSender sender = new DCCSender(data, 0);
+					((DownloadManager)Field(form, "downloadManager")).ProcessFileRequest("Stash", "Local", "my notes.txt", "my notes.txt", 0, "\\", "1 KB", "", SERVER_TYPE.FSERVE);
+					Application.DoEvents();
+					peer.Send(":Stash!s@h PRIVMSG spider :\u0001DCC SEND my_notes.txt 2130706433 " + sender.Port + " 1500\u0001");
+					PumpUntil(new Condition(NotesInHistory));
 				}
 				finally { form.Dispose(); }
 			}
