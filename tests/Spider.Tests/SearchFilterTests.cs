@@ -205,5 +205,61 @@ namespace Spider.Tests
 				finally { form.Dispose(); }
 			}
 		}
+
+		/// <summary>
+		/// The search's rows, sorted: the title, and " now" for a pack listed as it was advertised.
+		/// </summary>
+		private static ArrayList Rows(ListView results, int count)
+		{
+			DateTime end = DateTime.Now.AddSeconds(5);
+			while(results.Items.Count < count && DateTime.Now < end)
+				Application.DoEvents();
+			end = DateTime.Now.AddMilliseconds(300);
+			while(DateTime.Now < end)
+				Application.DoEvents();
+			ArrayList rows = new ArrayList();
+			foreach(ListViewItem item in results.Items)
+				rows.Add(item.Text + (item.SubItems[6].Text == "now" ? " now" : ""));
+			rows.Sort();
+			return rows;
+		}
+
+		[Fact]
+		public void WindowSearchAndFilterReadDecimalSizesAndListAStoredPackOnce()
+		{
+			using(new WorkFolder())
+			{
+				NewDatabase();
+				frmMain form = new frmMain();
+				try
+				{
+					IntPtr handle = form.Handle;
+					FilterManager filter = (FilterManager) Field(form, "filterManager");
+					XDCCBotManager bots = (XDCCBotManager) Field(form, "xdccBotManager");
+					ListView results = (ListView) Field(form, "lvSearchResults");
+					((DownloadManager) Field(form, "downloadManager")).QueueAdded += new QueueEventHandler(OnQueueAdded);
+					((DatabaseManager) Field(form, "dbm")).AnalyzePacket(new PacketInfo("alpha-linux.iso", "3.0M", "1", "0", "TestBot", "", "Local", null, null, null));
+					filter.Filter.FilterWords = new string[] {"linux"};
+					filter.Filter.MinSize = 2;
+					filter.Filter.MaxSize = 3;
+
+					((TextBox) Field(form, "txtSearch")).Text = "linux";
+					((NumericUpDown) Field(form, "nudSearchMinSize")).Value = 2;
+					((NumericUpDown) Field(form, "nudSearchMaxSize")).Value = 3;
+					form.GetType().GetMethod("btnSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] {null, EventArgs.Empty});
+					Assert.Equal(new object[] {"alpha-linux.iso"}, Rows(results, 1).ToArray());
+
+					// The stored pack comes again in the bot's ad; the others are new.
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "** 4 packs **  4 of 4 slots open");
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#1  0x [3.0M] alpha-linux.iso");
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#2  0x [2.5M] beta-linux.iso");
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#3  0x [3.5M] delta-linux.iso");
+					bots.ProcessXDCCAdMessage("TestBot", "Local", "#4  0x [1.5M] gamma-linux.iso");
+					Assert.Equal(new object[] {"alpha-linux.iso", "beta-linux.iso now"}, Rows(results, 2).ToArray());
+					Assert.Equal(new object[] {"TestBot #1 alpha-linux.iso", "TestBot #2 beta-linux.iso"}, queued.ToArray());
+				}
+				finally { form.Dispose(); }
+			}
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Soap;
 
@@ -209,25 +210,24 @@ namespace Spider
 				{
 				try 
 					{ 
-					int tempsize = 0;
-					// Sizes are converted to MB: "2G" gives 2048, "700M" gives 700, and "512K"
-					// gives 512/1024 = 0 with integer division. Decimals such as "1.4G" fail
-					// int.Parse and are rejected while a limit is set. A string with no unit
-					// letter stays 0.
+					double tempsize = 0;
+					// Sizes are converted to MB with their decimals: "2G" gives 2048, "1.4G"
+					// gives 1433.6, "700M" gives 700, and "512K" gives 0.5. A string with no
+					// unit letter stays 0.
 					if(strSize.IndexOf("G") != -1)
 						{
 						strSize = strSize.Replace("G", "");
-						tempsize = int.Parse(strSize)*1024;
+						tempsize = double.Parse(strSize, CultureInfo.InvariantCulture)*1024;
 						}
 					else if(strSize.IndexOf("M") != -1)
 						{
 						strSize = strSize.Replace("M", "");
-						tempsize = int.Parse(strSize);
+						tempsize = double.Parse(strSize, CultureInfo.InvariantCulture);
 						}
 					else if(strSize.IndexOf("K") != -1)
 						{
 						strSize = strSize.Replace("K", "");
-						tempsize = int.Parse(strSize)/1024;
+						tempsize = double.Parse(strSize, CultureInfo.InvariantCulture)/1024;
 						}
 					if(tempsize < filter.MinSize)
 						return false;
@@ -242,21 +242,21 @@ namespace Spider
 					// Restores the raw string because the minimum check has already stripped the
 					// unit letter.
 					strSize = strOriginalSize;
-					int tempsize = 0;
+					double tempsize = 0;
 					if(strSize.IndexOf("G") != -1)
 						{
 						strSize = strSize.Replace("G", "");
-						tempsize = int.Parse(strSize)*1024;
+						tempsize = double.Parse(strSize, CultureInfo.InvariantCulture)*1024;
 						}
 					else if(strSize.IndexOf("M") != -1)
 						{
 						strSize = strSize.Replace("M", "");
-						tempsize = int.Parse(strSize);
+						tempsize = double.Parse(strSize, CultureInfo.InvariantCulture);
 						}
 					else if(strSize.IndexOf("K") != -1)
 						{
 						strSize = strSize.Replace("K", "");
-						tempsize = int.Parse(strSize)/1024;
+						tempsize = double.Parse(strSize, CultureInfo.InvariantCulture)/1024;
 						}
 					if(tempsize > filter.MaxSize)
 						return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 
 using Spider.Components;
@@ -132,29 +133,29 @@ namespace Spider
 				{
 					try
 					{
-						int intTotalSize=0;
+						double dblTotalSize=0;
 						string strRawSize="";
-						// "2G" gives 2048, "700M" gives 700, and "512K" gives 0 after integer
-						// division. A size with no G, M or K counts as 0, and one that fails to
-						// parse drops the packet.
+						// Read with its decimals: "2G" gives 2048, "3.0M" gives 3, and "512K" gives
+						// 0.5. A size with no G, M or K counts as 0, and one that fails to parse
+						// drops the packet.
 						if(packetToAnalyze.strSize.IndexOf("G")!=-1)
 						{
 							strRawSize=packetToAnalyze.strSize.Replace("G","");
-							intTotalSize=int.Parse(strRawSize)*1024;
+							dblTotalSize=double.Parse(strRawSize, CultureInfo.InvariantCulture)*1024;
 
 						}
 						else if(packetToAnalyze.strSize.IndexOf("M")!=-1)
 						{
 							strRawSize=packetToAnalyze.strSize.Replace("M","");
-							intTotalSize=int.Parse(strRawSize);
+							dblTotalSize=double.Parse(strRawSize, CultureInfo.InvariantCulture);
 						}
 						else if(packetToAnalyze.strSize.IndexOf("K")!=-1)
 						{
 							strRawSize=packetToAnalyze.strSize.Replace("K","");
-							intTotalSize=int.Parse(strRawSize)/1024;
+							dblTotalSize=double.Parse(strRawSize, CultureInfo.InvariantCulture)/1024;
 						}
 
-						if(intTotalSize<intMinSize)return;
+						if(dblTotalSize<intMinSize)return;
 					}
 					catch{return;}
 				}
@@ -164,26 +165,26 @@ namespace Spider
 				{
 					try
 					{
-						int intTotalSize=0;
+						double dblTotalSize=0;
 						string strRawSize="";
 						if(packetToAnalyze.strSize.IndexOf("G")!=-1)
 						{
 							strRawSize=packetToAnalyze.strSize.Replace("G","");
-							intTotalSize=int.Parse(strRawSize)*1024;
+							dblTotalSize=double.Parse(strRawSize, CultureInfo.InvariantCulture)*1024;
 
 						}
 						else if(packetToAnalyze.strSize.IndexOf("M")!=-1)
 						{
 							strRawSize=packetToAnalyze.strSize.Replace("M","");
-							intTotalSize=int.Parse(strRawSize);
+							dblTotalSize=double.Parse(strRawSize, CultureInfo.InvariantCulture);
 						}
 						else if(packetToAnalyze.strSize.IndexOf("K")!=-1)
 						{
 							strRawSize=packetToAnalyze.strSize.Replace("K","");
-							intTotalSize=int.Parse(strRawSize)/1024;
+							dblTotalSize=double.Parse(strRawSize, CultureInfo.InvariantCulture)/1024;
 						}
 
-						if(intTotalSize>intMaxSize)return;
+						if(dblTotalSize>intMaxSize)return;
 					}
 					catch{return;}
 				}

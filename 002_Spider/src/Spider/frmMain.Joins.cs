@@ -92,14 +92,14 @@ namespace Spider
 		}
 
 		/// <summary>
-		/// A new pack is a packet seen: the database learns of it, a running search and an active
-		/// filter look at it (the channel of an XDCC ad is not known).
+		/// A new pack is a packet seen: the database learns of it, a running search looks at it when
+		/// the database did not have it (a stored one was listed from there), and an active filter
+		/// looks at it (the channel of an XDCC ad is not known).
 		/// </summary>
 		private void AnalyzeNewPack(Pack pack)
 		{
 			PacketInfo packet = new PacketInfo(pack.PackTitle, pack.PackSize, pack.PackNumber, pack.Downloads, pack.Owner.Nick, "", pack.Owner.Network, pack.Owner.MaxSpeed, pack.Owner.MinSpeed, pack.Owner.RecordSpeed);
-			dbm.AnalyzePacket(packet);
-			if(searchManager.IsActive)
+			if(dbm.AnalyzePacket(packet) == -1 && searchManager.IsActive)
 				searchManager.AnalyzePacket(packet);
 			FilterNewPack(pack);
 		}
