@@ -143,6 +143,20 @@ namespace Spider
 			lvSearchResults.Items.Add(item);
 		}
 
+		/// <summary>
+		/// The list offers the networks of the server list as it is when the box opens.
+		/// </summary>
+		private void cboSearchNetwork_DropDown(object sender, EventArgs e)
+		{
+			string strText = cboSearchNetwork.Text;
+			cboSearchNetwork.Items.Clear();
+			cboSearchNetwork.Items.Add("All Networks");
+			foreach(string network in networkManager.GetAllNetworks())
+				if(!cboSearchNetwork.Items.Contains(network))
+					cboSearchNetwork.Items.Add(network);
+			cboSearchNetwork.Text = strText;
+		}
+
 		private void btnSearchGet_Click(object sender, EventArgs e)
 		{
 			foreach(ListViewItem item in lvSearchResults.SelectedItems)
@@ -248,6 +262,7 @@ namespace Spider
 			this.cboSearchNetwork.Name = "cboSearchNetwork";
 			this.cboSearchNetwork.Size = new System.Drawing.Size(104, 21);
 			this.cboSearchNetwork.Text = "All Networks";
+			this.cboSearchNetwork.DropDown += new System.EventHandler(this.cboSearchNetwork_DropDown);
 			// 
 			// btnSearch
 			// 
