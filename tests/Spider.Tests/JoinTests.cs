@@ -11,8 +11,8 @@ using Spider.Components;
 namespace Spider.Tests
 {
 	/// <summary>
-	/// The main window's joins: a bot's ad in a joined channel lists the bot and stores its pack,
-	/// and a pack asked for is requested from the bot and received into the download folder.
+	/// The main window's joins: a bot's ad in a joined channel lists the bot and stores its packs,
+	/// and the filter asks the bot for both packs of the ad, each received under its own title.
 	/// </summary>
 	public class JoinTests
 	{
@@ -35,23 +35,30 @@ namespace Spider.Tests
 
 		private bool BotListed()
 		{
-			return bots.XDCCBots["Bot"] != null && bots.XDCCBots["Bot"].Packs.Count == 1;
+			return bots.XDCCBots["Bot"] != null && bots.XDCCBots["Bot"].Packs.Count == 2;
 		}
 
 		private DatabaseManager dbm;
+		private DownloadManager dm;
+		private int intHistory;
 
 		private bool Downloaded()
 		{
 			return dbm.IsPacketDownloadedAlready("file.bin");
 		}
 
+		private bool Asked()
+		{
+			return dm.Queues.Count == 2;
+		}
+
 		private bool InHistory()
 		{
-			return File.Exists("History.xml") && File.ReadAllText("History.xml").IndexOf("file.bin") != -1;
+			return dm.History.Count == intHistory;
 		}
 
 		[Fact]
-		public void AdListsBotAndStoresPackThenAskedPackIsReceived()
+		public void AdListsBotAndStoresPacksThenBothPacksOfOneBotArriveEachUnderItsTitle()
 		{
 			using(WorkFolder folder = new WorkFolder())
 			using(IrcPeer peer = new IrcPeer())
@@ -85,20 +92,39 @@ namespace Spider.Tests
 					peer.Send(":srv 376 spider :End of MOTD");
 					peer.Expect("JOIN #xdcc");
 					peer.Send(":spider!u@h JOIN :#xdcc");
-					peer.Send(":Bot!b@h PRIVMSG #xdcc :** 1 packs **  1 of 1 slots open");
+					peer.Send(":Bot!b@h PRIVMSG #xdcc :** 2 packs **  1 of 1 slots open");
 					peer.Send(":Bot!b@h PRIVMSG #xdcc :#1  0x [1.5K] file.bin");
+					peer.Send(":Bot!b@h PRIVMSG #xdcc :#2  0x [504] small.bin");
 					PumpUntil(new Condition(BotListed));
 					Assert.Equal(0, dbm.AnalyzePacket(new PacketInfo("file.bin", "1.5K", "1", "0", "Bot", "", "Local", null, null, null)));
 
+					// The filter takes both packs of the ad and asks the bot for them; the bot
+					// answers in the order it was asked.
+					dm = (DownloadManager)Field(form, "downloadManager");
+					PumpUntil(new Condition(Asked));
+					peer.Expect("PRIVMSG Bot :\u0001XDCC SEND #1\u0001");
+					peer.Expect("PRIVMSG Bot :\u0001XDCC SEND #2\u0001");
 					byte[] data = new byte[1500];
 					new Random(7).NextBytes(data);
 					DCCSender sender = new DCCSender(data, 0);
-					((DownloadManager)Field(form, "downloadManager")).ProcessFileRequest("Bot", "Local", "file.bin", "file.bin", 1, "", "1.5K", "", SERVER_TYPE.XDCC);
-					Application.DoEvents();
-					peer.Expect("PRIVMSG Bot :\u0001XDCC SEND #1\u0001");
 					peer.Send(":Bot!b@h PRIVMSG spider :\u0001DCC SEND file.bin 2130706433 " + sender.Port + " 1500\u0001");
+					intHistory = 1;
 					PumpUntil(new Condition(InHistory));
 					PumpUntil(new Condition(Downloaded));
+					byte[] small = new byte[504];
+					new Random(8).NextBytes(small);
+					sender = new DCCSender(small, 0);
+					peer.Send(":Bot!b@h PRIVMSG spider :\u0001DCC SEND small.bin 2130706433 " + sender.Port + " 504\u0001");
+					intHistory = 2;
+					PumpUntil(new Condition(InHistory));
+
+					string folderName = settings.Settings.DownloadFolder + "\\";
+					Assert.Equal(data, File.ReadAllBytes(folderName + "file.bin"));
+					Assert.Equal(small, File.ReadAllBytes(folderName + "small.bin"));
+					Assert.Equal("file.bin", dm.History[0].Title);
+					Assert.Equal("file.bin", dm.History[0].File);
+					Assert.Equal("small.bin", dm.History[1].Title);
+					Assert.Equal("small.bin", dm.History[1].File);
 				}
 				finally { form.Dispose(); }
 			}

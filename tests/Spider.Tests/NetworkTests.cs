@@ -203,6 +203,8 @@ namespace Spider.Tests
 				nm.ProcessIrcLink("irc://irc.example.net:7000/#first");
 				nm.ProcessIrcLink("irc://irc.example.net:7000/second");
 				nm.ProcessIrcLink("irc://chat.other.org/third");
+				// A port that is not a number: the link is ignored.
+				nm.ProcessIrcLink("irc://127.0.0.1:16x11/#chan");
 
 				NetworkManager loaded = NewManager();
 				loaded.LoadServersList();

@@ -368,9 +368,10 @@ namespace NetworkHandler
 			string network = "";
 			// A link with no host is ignored.
 			if (server == "") return;
-			// A link may name a port after the host ("irc://host:port/channel").
+			// A link may name a port after the host ("irc://host:port/channel"); a link whose port
+			// is not a number is ignored.
 			int port = 6667;
-			if (server.IndexOf(':') != -1) { port = int.Parse(server.Substring(server.IndexOf(':') + 1)); server = server.Substring(0, server.IndexOf(':')); }
+			if (server.IndexOf(':') != -1) { if (!int.TryParse(server.Substring(server.IndexOf(':') + 1), out port)) return; server = server.Substring(0, server.IndexOf(':')); }
 			// Hosts starting with "irc" or "us" take the second label as the network name, so
 			// "irc.example.net" gives "example". Any other host drops its last label only, so
 			// "chat.example.net" gives "chat.example".
@@ -905,10 +906,10 @@ namespace NetworkHandler
 			return false;
 		}
 		/// <summary>
-		/// Finds the id of the most recent request to a bot, matching the nick without regard to
-		/// case. Returns 0 when there is none, so callers get 0 for an unknown transfer. When
-		/// 'remove' is true the entry is consumed, and a second message from the same bot then maps
-		/// to an older request or to 0.
+		/// Finds the id of the oldest request to a bot, as a bot answers in the order it was asked,
+		/// matching the nick without regard to case. Returns 0 when there is none, so callers get 0
+		/// for an unknown transfer. When 'remove' is true the entry is consumed, and a second
+		/// message from the same bot then maps to the next request or to 0.
 		/// </summary>
 		private int GetTransferID(string nick, string network, bool remove)
 		{
@@ -920,7 +921,7 @@ namespace NetworkHandler
 			{
 				TRequest tr = (TRequest)arrTRequests[i];
 				if (tr.strNetwork == network && tr.strNick.ToUpper() == nick.ToUpper())
-				{ tid = tr.intTID; index = i; }
+				{ tid = tr.intTID; index = i; break; }
 			}
 
 			if (remove && index != -1) arrTRequests.RemoveAt(index);
