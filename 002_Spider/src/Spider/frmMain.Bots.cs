@@ -199,9 +199,9 @@ namespace Spider
 			{
 				item = new Item(new string[] {"", "", "", "", "", ""});
 				item.Tag = xdccbot;
-				item.ToolTip = xdccbot.Nick + " on " + xdccbot.Network;
 				lvBots.Items.Add(item);
 			}
+			item.ToolTip = xdccbot.Nick + " on " + xdccbot.Network;
 			item.SubItems[0].Text = xdccbot.Nick;
 			item.SubItems[1].Text = xdccbot.Network;
 			item.SubItems[2].Text = xdccbot.IsOnline ? "Yes" : "No";
