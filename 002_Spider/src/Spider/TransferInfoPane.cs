@@ -199,11 +199,11 @@ namespace Spider
 		private void TransferInfoPane_SizeChanged(object sender, System.EventArgs e)
 		{
 			// Size changed...reposition everything
-			lblClose.SetBounds(this.Right - 48, lblClose.Top, lblClose.Width, lblClose.Height);
+			lblClose.SetBounds(this.Width - 48, lblClose.Top, lblClose.Width, lblClose.Height);
 
-			// Right column is 128 wide with an 8 pixel margin. A pane at Left 0 and 520 wide gives
-			// 520-136 = 384, the designer position.
-			int ControlLeft = this.Right - 128 - 8;
+			// Right column is 128 wide with an 8 pixel margin, placed from the pane's own width
+			// wherever the pane sits: 520 wide gives 520-136 = 384, the designer position.
+			int ControlLeft = this.Width - 128 - 8;
 			lblServer.SetBounds(ControlLeft, lblServer.Top, lblServer.Width, lblServer.Height);
 			lblNetwork.SetBounds(ControlLeft, lblNetwork.Top, lblNetwork.Width, lblNetwork.Height);
 
