@@ -635,7 +635,7 @@ namespace DownloadHandler
             //End Calculating Disk Space
     
             lBytesTotal = filesize;
-            dbKBytesTotal = (lBytesTotal / 1024);
+            dbKBytesTotal = (lBytesTotal / 1024.0);
             strKBytesReceivedOverKBytesTotal = dbKBytesReceived.ToString() + "KB/" + dbKBytesTotal.ToString() + "KB";
             strSize = GetFileSize(dbKBytesTotal);
             dtStartDT = DateTime.Now;
