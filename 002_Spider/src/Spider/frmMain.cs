@@ -46,7 +46,13 @@ namespace Spider
 			if(register.IsTrialOver)
 				return;
 
-			Application.Run(new frmMain());
+			frmMain form = new frmMain();
+			if(!form.AskForProfile())
+			{
+				form.Dispose();
+				return;
+			}
+			Application.Run(form);
 		}
 
 		public frmMain()
@@ -77,20 +83,18 @@ namespace Spider
 			ApplySettings();
 		}
 
-		protected override void OnLoad(EventArgs e)
+		/// <summary>
+		/// Nothing goes on without a valid profile: asks until one is given or the user gives up,
+		/// before the window is shown.
+		/// </summary>
+		private bool AskForProfile()
 		{
-			base.OnLoad(e);
-
-			// Nothing goes on without a valid profile: ask until one is given or the user gives up.
 			while(!profileManager.Profile.IsValid)
 			{
 				if(!EditProfile())
-				{
-					bExiting = true;
-					Close();
-					return;
-				}
+					return false;
 			}
+			return true;
 		}
 
 		protected override void Dispose( bool disposing )
