@@ -8,7 +8,8 @@ namespace Registration.Forms
 	/// <summary>
 	/// Tells an unregistered user how much of the trial is used and left, with the product code a
 	/// licence must carry. Once the trial is past, or the clock stands before the first run,
-	/// TrialOver is true and the dialog only offers to close.
+	/// TrialOver is true and the dialog only offers to close; while the trial runs it only offers to
+	/// continue.
 	/// </summary>
 	public class frmTrailNotification : System.Windows.Forms.Form
 	{
@@ -43,7 +44,12 @@ namespace Registration.Forms
 				this.AcceptButton = btnClose;
 			}
 			else
+			{
 				lblDays.Text = "You have used " + intDaysUsed + " of " + TrialDays + " trial days; " + (TrialDays - intDaysUsed) + " days are left.";
+				btnClose.Visible = false;
+				btnContinue.Location = btnClose.Location;
+				this.CancelButton = btnContinue;
+			}
 
 			lblProductCode.Text = "Product code: " + productCode;
 		}
