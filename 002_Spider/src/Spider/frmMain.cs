@@ -195,6 +195,9 @@ namespace Spider
 			CloseNetworks();
 
 			CloseDownloads();
+
+			notifyIcon.Visible = false;
+			notifyIcon.Dispose();
 		}
 
 		private void frmMain_Resize(object sender, EventArgs e)
