@@ -1,5 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 using Registration.Forms;
 
@@ -49,6 +52,81 @@ namespace Spider.Tests
 				Assert.NotEqual("", profile.GUID);
 				Assert.True(profile.IsValid);
 				Assert.True(new ProfileManager().Profile.IsValid);
+			}
+		}
+
+		private static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		private string strProperty;
+		private object objValue;
+		private string strButton;
+
+		/// <summary>
+		/// Runs in the properties dialog's modal loop: edits one property as the grid does, then
+		/// clicks the button.
+		/// </summary>
+		private void EditInDialog(object sender, EventArgs e)
+		{
+			foreach(Form f in Application.OpenForms)
+			{
+				if(!(f is dlgProperties))
+					continue;
+				((System.Windows.Forms.Timer)sender).Stop();
+				object selected = ((PropertyGrid)Field(f, "propertyGrid")).SelectedObject;
+				TypeDescriptor.GetProperties(selected)[strProperty].SetValue(selected, objValue);
+				((Button)Field(f, strButton)).PerformClick();
+				return;
+			}
+		}
+
+		private void Edit(frmMain form, string menu, string property, object value, string button)
+		{
+			strProperty = property;
+			objValue = value;
+			strButton = button;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 100;
+			timer.Tick += new EventHandler(EditInDialog);
+			timer.Start();
+			((MenuItem)Field(form, menu)).PerformClick();
+			timer.Stop();
+		}
+
+		[Fact]
+		public void CancelInPropertiesDialogLeavesProfileSettingsAndFilterAsTheyWere()
+		{
+			using(new WorkFolder())
+			{
+				Directory.CreateDirectory("Data");
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+				SettingsManager start = new SettingsManager();
+				start.Settings.CheckForNewVersionOnStartUp = false;
+				start.SaveSettings();
+
+				frmMain form = new frmMain();
+				try
+				{
+					IntPtr handle = form.Handle;
+					Profile profile = ((ProfileManager)Field(form, "profileManager")).Profile;
+					Settings settings = ((SettingsManager)Field(form, "settingsManager")).Settings;
+					Filter filter = ((FilterManager)Field(form, "filterManager")).Filter;
+
+					Edit(form, "mnuProfile", "Country", "Atlantis", "btnCancel");
+					Edit(form, "mnuSettings", "CheckForNewVersionOnStartUp", true, "btnCancel");
+					Edit(form, "mnuFilter", "FilterWords", new string[] {"movie"}, "btnCancel");
+					Assert.Equal("", profile.Country);
+					Assert.False(settings.CheckForNewVersionOnStartUp);
+					Assert.Empty(filter.FilterWords);
+					Assert.False(new SettingsManager().Settings.CheckForNewVersionOnStartUp);
+
+					Edit(form, "mnuProfile", "Country", "Atlantis", "btnOK");
+					Assert.Equal("Atlantis", profile.Country);
+					Assert.Equal("Atlantis", new ProfileManager().Profile.Country);
+				}
+				finally { form.Dispose(); }
 			}
 		}
 	}

@@ -1,13 +1,15 @@
 using System;
 using System.Drawing;
 using System.ComponentModel;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace Spider
 {
 	/// <summary>
 	/// Small properties dialog: a PropertyGrid on one object (profile, settings or filter) with OK
-	/// and Cancel. The grid edits the object itself; the caller saves it on OK.
+	/// and Cancel. The grid edits the object itself; the caller saves it on OK, and Cancel puts its
+	/// fields back as they were.
 	/// </summary>
 	public class dlgProperties : System.Windows.Forms.Form
 	{
@@ -15,12 +17,35 @@ namespace Spider
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.Button btnCancel;
 		private System.ComponentModel.Container components = null;
+		private object objSelected;
+		private FieldInfo[] fields;
+		private object[] values;
 
 		public dlgProperties(object selected, string title)
 		{
 			InitializeComponent();
 			this.Text = title;
+			objSelected = selected;
+			fields = selected.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			values = new object[fields.Length];
+			for(int i = 0; i < fields.Length; i++)
+			{
+				values[i] = fields[i].GetValue(selected);
+				// The grid may change an array's items in place: keep a copy of them.
+				if(values[i] is Array)
+					values[i] = ((Array)values[i]).Clone();
+			}
 			propertyGrid.SelectedObject = selected;
+		}
+
+		protected override void OnClosed(EventArgs e)
+		{
+			if(DialogResult != DialogResult.OK)
+			{
+				for(int i = 0; i < fields.Length; i++)
+					fields[i].SetValue(objSelected, values[i]);
+			}
+			base.OnClosed(e);
 		}
 
 		protected override void Dispose( bool disposing )
