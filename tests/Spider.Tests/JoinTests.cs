@@ -33,6 +33,49 @@ namespace Spider.Tests
 			Assert.True(done(), "the join did not happen");
 		}
 
+		/// <summary>
+		/// The main window as the program starts it, with settings of the test's, connected to the
+		/// peer's network and in its channel.
+		/// </summary>
+		private static frmMain StartJoined(WorkFolder folder, IrcPeer peer, string channel, bool fserves)
+		{
+			Directory.CreateDirectory("Data");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+			SettingsManager settings = new SettingsManager();
+			settings.Settings.DownloadFolder = Path.Combine(folder.Path, "Downloads");
+			settings.Settings.CheckForNewVersionOnStartUp = false;
+			settings.Settings.ListenForFileServerAdvertisements = fserves;
+			settings.SaveSettings();
+
+			frmMain form = new frmMain();
+			try
+			{
+				IntPtr handle = form.Handle;
+				NetworkManager nm = (NetworkManager)Field(form, "networkManager");
+				nm.DefaultNick = "spider";
+				nm.OtherNicks = new string[] { "spider_" };
+				nm.RealName = "Tester";
+				nm.Email = "tester@localhost";
+				ServerInfo sinfo = new ServerInfo("Local", "127.0.0.1", peer.Port, true);
+				sinfo.Channels.Add(new ChannelInfo(channel, "", true));
+				nm.servers.Add(sinfo);
+				nm.AutoConnectNetworks();
+
+				peer.Accept();
+				peer.Expect("NICK spider");
+				peer.Send(":srv 001 spider :Welcome");
+				peer.Send(":srv 376 spider :End of MOTD");
+				peer.Expect("JOIN " + channel);
+				peer.Send(":spider!u@h JOIN :" + channel);
+			}
+			catch
+			{
+				form.Dispose();
+				throw;
+			}
+			return form;
+		}
+
 		private XDCCBotManager bots;
 
 		private bool BotListed()
@@ -65,35 +108,11 @@ namespace Spider.Tests
 			using(WorkFolder folder = new WorkFolder())
 			using(IrcPeer peer = new IrcPeer())
 			{
-				Directory.CreateDirectory("Data");
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
-				SettingsManager settings = new SettingsManager();
-				settings.Settings.DownloadFolder = Path.Combine(folder.Path, "Downloads");
-				settings.Settings.CheckForNewVersionOnStartUp = false;
-				settings.SaveSettings();
-
-				frmMain form = new frmMain();
+				frmMain form = StartJoined(folder, peer, "#xdcc", false);
 				try
 				{
-					IntPtr handle = form.Handle;
-					NetworkManager nm = (NetworkManager)Field(form, "networkManager");
 					bots = (XDCCBotManager)Field(form, "xdccBotManager");
 					dbm = (DatabaseManager)Field(form, "dbm");
-					nm.DefaultNick = "spider";
-					nm.OtherNicks = new string[] { "spider_" };
-					nm.RealName = "Tester";
-					nm.Email = "tester@localhost";
-					ServerInfo sinfo = new ServerInfo("Local", "127.0.0.1", peer.Port, true);
-					sinfo.Channels.Add(new ChannelInfo("#xdcc", "", true));
-					nm.servers.Add(sinfo);
-					nm.AutoConnectNetworks();
-
-					peer.Accept();
-					peer.Expect("NICK spider");
-					peer.Send(":srv 001 spider :Welcome");
-					peer.Send(":srv 376 spider :End of MOTD");
-					peer.Expect("JOIN #xdcc");
-					peer.Send(":spider!u@h JOIN :#xdcc");
 					peer.Send(":Bot!b@h PRIVMSG #xdcc :** 2 packs **  1 of 1 slots open");
 					peer.Send(":Bot!b@h PRIVMSG #xdcc :#1  0x [1.5K] file.bin");
 					peer.Send(":Bot!b@h PRIVMSG #xdcc :#2  0x [504] small.bin");
@@ -120,7 +139,7 @@ namespace Spider.Tests
 					intHistory = 2;
 					PumpUntil(new Condition(InHistory));
 
-					string folderName = settings.Settings.DownloadFolder + "\\";
+					string folderName = Path.Combine(folder.Path, "Downloads") + "\\";
 					Assert.Equal(data, File.ReadAllBytes(folderName + "file.bin"));
 					Assert.Equal(small, File.ReadAllBytes(folderName + "small.bin"));
 					Assert.Equal("file.bin", dm.History[0].Title);
@@ -160,35 +179,10 @@ namespace Spider.Tests
 			using(WorkFolder folder = new WorkFolder())
 			using(IrcPeer peer = new IrcPeer())
 			{
-				Directory.CreateDirectory("Data");
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
-				SettingsManager settings = new SettingsManager();
-				settings.Settings.DownloadFolder = Path.Combine(folder.Path, "Downloads");
-				settings.Settings.CheckForNewVersionOnStartUp = false;
-				settings.Settings.ListenForFileServerAdvertisements = true;
-				settings.SaveSettings();
-
-				frmMain form = new frmMain();
+				frmMain form = StartJoined(folder, peer, "#files", true);
 				try
 				{
-					IntPtr handle = form.Handle;
-					NetworkManager nm = (NetworkManager)Field(form, "networkManager");
 					lvFServes = (ListViewEx)Field(form, "lvFServes");
-					nm.DefaultNick = "spider";
-					nm.OtherNicks = new string[] { "spider_" };
-					nm.RealName = "Tester";
-					nm.Email = "tester@localhost";
-					ServerInfo sinfo = new ServerInfo("Local", "127.0.0.1", peer.Port, true);
-					sinfo.Channels.Add(new ChannelInfo("#files", "", true));
-					nm.servers.Add(sinfo);
-					nm.AutoConnectNetworks();
-
-					peer.Accept();
-					peer.Expect("NICK spider");
-					peer.Send(":srv 001 spider :Welcome");
-					peer.Send(":srv 376 spider :End of MOTD");
-					peer.Expect("JOIN #files");
-					peer.Send(":spider!u@h JOIN :#files");
 					peer.Send(":Stash!s@h PRIVMSG #files :[Fserve Active] - Trigger:[/ctcp Stash files] - Users:[0/5] - Sends:[0/1] - Queues:[0/5] - Note:[Old films]");
 					PumpUntil(new Condition(FServeRowIsFirstSeen));
 					peer.Send(":Stash!s@h PRIVMSG #files :[Fserve Active] - Trigger:[/ctcp Stash files] - Users:[1/5] - Sends:[1/1] - Queues:[2/5] - Note:[Old films]");
