@@ -229,6 +229,9 @@ namespace DownloadHandler
 
 		private bool bInitialized = false;
 
+		// Transfers end on their own socket threads: one read-change-write of a file at a time.
+		private object objQueueFileLock = new object(), objHistoryFileLock = new object();
+
 		public DownloadManager(string downloadfolder, int maxdownloads, int reconnectinterval, int connectinterval, int requestinterval)
 		{
 			strDownloadFolder = downloadfolder;
@@ -1124,6 +1127,7 @@ namespace DownloadHandler
 				queue.Status = "Paused";
 			}
 
+			lock(this.objQueueFileLock)
 			try
 			{
 				System.IO.Stream stream = typeof(DownloadManager).Assembly.GetManifestResourceStream(this.strQueueSchemaResource);
@@ -1210,6 +1214,7 @@ namespace DownloadHandler
 		{
 			if(this.bInitialized)
 			{
+				lock(this.objQueueFileLock)
 				try
 				{
 					DataSet ds = new DataSet();
@@ -1279,6 +1284,7 @@ namespace DownloadHandler
 			try
 			{
 				System.IO.Stream stream = typeof(DownloadManager).Assembly.GetManifestResourceStream(this.strQueueSchemaResource);
+				lock(this.objQueueFileLock)
 				if(stream != null)
 				{
 					DataSet ds = new DataSet();
@@ -1328,6 +1334,7 @@ namespace DownloadHandler
 		{
 			if(this.bInitialized)
 			{
+				lock(this.objHistoryFileLock)
 				try
 				{
 					DataSet ds = new DataSet();
@@ -1395,6 +1402,7 @@ namespace DownloadHandler
 			try
 			{
 				System.IO.Stream stream = typeof(DownloadManager).Assembly.GetManifestResourceStream(this.strHistorySchemaResource);
+				lock(this.objHistoryFileLock)
 				if(stream != null)
 				{
 					DataSet ds = new DataSet();

@@ -537,11 +537,14 @@ namespace FserveHandler
         }
 
         /// <summary>
-        /// Connects to the FSERVE at the address of its new DCC CHAT offer, as Connect does
+        /// Connects to the FSERVE at the address of its new DCC CHAT offer, as Connect does, and
+        /// goes back to the folder shown when nothing else was asked for
         /// </summary>
         public void Connect(string ip, int port)
         {
             this.strIp = ip; this.intPort = port;
+            if (this.strStartDirectory == null)
+                this.strStartDirectory = this.strCurrentDirectory;
             this.Connect();
         }
 

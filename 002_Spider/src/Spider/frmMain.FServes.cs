@@ -194,7 +194,7 @@ namespace Spider
 		public void OpenFServeBrowser(string ip, int port, string nick, string network, string trigger)
 		{
 			// The browser whose session closed asked for this chat: it connects again in its own
-			// tab and goes back to the folder and files it was asked for.
+			// tab and goes back to the folder and files it was asked for, or to the folder it shows.
 			FServeBrowser browser = FindFServeBrowser(nick, network);
 			if(browser != null && !browser.IsConnected)
 			{

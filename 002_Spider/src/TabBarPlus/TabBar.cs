@@ -74,13 +74,13 @@ namespace TabBarPlus
 			intSelectedTabIndex = -1;
 			intCloseImageIndex = -1;
 
+			// The pane subscribes first, so it has counted a tab's width before the arrows are set.
 			tabs = new TabCollection();
-			tabs.OnTabAdded += new TabEventHandler(tabs_OnTabAdded);
-			tabs.OnTabRemoved += new TabEventHandler(tabs_OnTabRemoved);
-
 			tabpane = new TabPane(tabs, imagelist, bFitAllOnPane);
 			tabpane.Location = new Point(0, 0);
 			Controls.Add(tabpane);
+			tabs.OnTabAdded += new TabEventHandler(tabs_OnTabAdded);
+			tabs.OnTabRemoved += new TabEventHandler(tabs_OnTabRemoved);
 
 			Size = new Size(300, 42);
 			SizeChanged += new EventHandler(TabBar_SizeChanged);
