@@ -109,7 +109,7 @@ namespace Spider.Tests
 		}
 
 		[Fact]
-		public void BrowserListsEntersFolderGoesToRootAndAsksForFile()
+		public void BrowserListsEntersFolderGoesToRootAsksForFileAndGoesBackToItsFolderInANewSession()
 		{
 			using(new WorkFolder())
 			{
@@ -153,6 +153,20 @@ namespace Spider.Tests
 					Assert.Equal("readme.txt", q.File);
 					Assert.Equal(2, q.Slot);
 					Assert.Equal(new object[] { "dir", "cd Movies", "dir", "cd ..", "get readme.txt" }, peer.Commands.ToArray());
+
+					// The session ends in a folder; the server's next chat starts at its root, and
+					// the browser goes back to the folder it shows.
+					browser.GoToDirectory("\\Movies");
+					Next(listings, arrived);
+					browser.Close();
+					thread.Join(5000);
+					thread = new Thread(new ThreadStart(peer.Serve));
+					thread.IsBackground = true;
+					thread.Start();
+					peer.Commands.Clear();
+					browser.Connect("127.0.0.1", ((IPEndPoint)peer.Listener.LocalEndpoint).Port);
+					Assert.Equal("\\MOVIES", ((FServeBrowser.FServeBrowserDirectoryEventArgs)Next(listings, arrived)).Directory);
+					Assert.Equal(new object[] { "cd MOVIES" }, peer.Commands.ToArray());
 				}
 				finally
 				{
