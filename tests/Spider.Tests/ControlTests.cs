@@ -1,12 +1,9 @@
 using System;
 using System.Drawing;
-using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ListViewPlus;
 using Spider.Controls.UserControls;
-using TabBarPlus;
 
 namespace Spider.Tests
 {
@@ -54,35 +51,6 @@ namespace Spider.Tests
 			// The icon box is drawn over the Info colour.
 			Assert.Equal(SystemColors.Info.ToArgb(), bmp.GetPixel(12, 20).ToArgb());
 			side.DrawToBitmap(new Bitmap(side.Width, side.Height), new Rectangle(0, 0, side.Width, side.Height));
-		}
-
-		[Fact]
-		public void ForwardArrowReachesATabBeyondTheMainWindowsTabBar()
-		{
-			using(new WorkFolder())
-			{
-				Directory.CreateDirectory("Data");
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
-				SettingsManager settings = new SettingsManager();
-				settings.Settings.CheckForNewVersionOnStartUp = false;
-				settings.SaveSettings();
-				frmMain form = new frmMain();
-				try
-				{
-					IntPtr handle = form.Handle;
-					BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-					// The six pages fit; a browser tab is the seventh, past the pane's right edge.
-					typeof(frmMain).GetMethod("AddPage", flags).Invoke(form, new object[] { "FileStash", new Panel() });
-					TabBar bar = (TabBar)typeof(frmMain).GetField("tabBar", flags).GetValue(form);
-					Control pane = bar.Controls[0];
-					Assert.Equal(7, bar.Tabs.Count);
-					Assert.True(bar.Tabs[6].Bounds.Right > pane.Width);
-
-					typeof(Control).GetMethod("OnMouseDown", flags).Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, bar.Width - 9, 8, 0) });
-					Assert.True(bar.Tabs[6].Bounds.Right <= pane.Width);
-				}
-				finally { form.Dispose(); }
-			}
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using Registration.Forms;
+using TabBarPlus;
 
 namespace Spider.Tests
 {
@@ -95,21 +96,29 @@ namespace Spider.Tests
 			timer.Stop();
 		}
 
+		/// <summary>
+		/// The main window as the program starts it, in the work folder, with no version check.
+		/// </summary>
+		private static frmMain StartWindow()
+		{
+			Directory.CreateDirectory("Data");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+			SettingsManager start = new SettingsManager();
+			start.Settings.CheckForNewVersionOnStartUp = false;
+			start.SaveSettings();
+			frmMain form = new frmMain();
+			IntPtr handle = form.Handle;
+			return form;
+		}
+
 		[Fact]
 		public void CancelInPropertiesDialogLeavesProfileSettingsAndFilterAsTheyWere()
 		{
 			using(new WorkFolder())
 			{
-				Directory.CreateDirectory("Data");
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
-				SettingsManager start = new SettingsManager();
-				start.Settings.CheckForNewVersionOnStartUp = false;
-				start.SaveSettings();
-
-				frmMain form = new frmMain();
+				frmMain form = StartWindow();
 				try
 				{
-					IntPtr handle = form.Handle;
 					Profile profile = ((ProfileManager)Field(form, "profileManager")).Profile;
 					Settings settings = ((SettingsManager)Field(form, "settingsManager")).Settings;
 					Filter filter = ((FilterManager)Field(form, "filterManager")).Filter;
@@ -125,6 +134,28 @@ namespace Spider.Tests
 					Edit(form, "mnuProfile", "Country", "Atlantis", "btnOK");
 					Assert.Equal("Atlantis", profile.Country);
 					Assert.Equal("Atlantis", new ProfileManager().Profile.Country);
+				}
+				finally { form.Dispose(); }
+			}
+		}
+	
+		[Fact]
+		public void ForwardArrowReachesATabBeyondTheMainWindowsTabBar()
+		{
+			using(new WorkFolder())
+			{
+				frmMain form = StartWindow();
+				try
+				{
+					// The six pages fit; a browser tab is the seventh, past the pane's right edge.
+					typeof(frmMain).GetMethod("AddPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "FileStash", new Panel() });
+					TabBar bar = (TabBar)Field(form, "tabBar");
+					Control pane = bar.Controls[0];
+					Assert.Equal(7, bar.Tabs.Count);
+					Assert.True(bar.Tabs[6].Bounds.Right > pane.Width);
+
+					typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, bar.Width - 9, 8, 0) });
+					Assert.True(bar.Tabs[6].Bounds.Right <= pane.Width);
 				}
 				finally { form.Dispose(); }
 			}
