@@ -13,10 +13,8 @@ namespace Spider.Tests
 	{
 		private static WorkFolder DatabaseFolder()
 		{
-			string strSource = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db"));
 			WorkFolder folder = new WorkFolder();
-			Directory.CreateDirectory("Data");
-			File.Copy(strSource, Path.Combine("Data", "data.db"));
+			WorkFolder.CopyDatabase();
 			return folder;
 		}
 

@@ -39,8 +39,7 @@ namespace Spider.Tests
 		/// </summary>
 		private static frmMain StartJoined(WorkFolder folder, IrcPeer peer, string channel, bool fserves)
 		{
-			Directory.CreateDirectory("Data");
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+			WorkFolder.CopyDatabase();
 			SettingsManager settings = new SettingsManager();
 			settings.Settings.DownloadFolder = Path.Combine(folder.Path, "Downloads");
 			settings.Settings.CheckForNewVersionOnStartUp = false;

@@ -20,8 +20,7 @@ namespace Spider.Tests
 		#region Helpers
 		private static DatabaseManager NewDatabase()
 		{
-			Directory.CreateDirectory("Data");
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+			WorkFolder.CopyDatabase();
 			return new DatabaseManager();
 		}
 
@@ -167,19 +166,28 @@ namespace Spider.Tests
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
+		/// <summary>
+		/// The main window on a new database; the transfers it queues are collected.
+		/// </summary>
+		private frmMain StartWindow()
+		{
+			NewDatabase();
+			frmMain form = new frmMain();
+			IntPtr handle = form.Handle;
+			((DownloadManager) Field(form, "downloadManager")).QueueAdded += new QueueEventHandler(OnQueueAdded);
+			return form;
+		}
+
 		[Fact]
 		public void WindowQueuesAdvertisedAndRefilteredPacksOnlyWhenTheActiveFilterTakesThem()
 		{
 			using(new WorkFolder())
 			{
-				NewDatabase();
-				frmMain form = new frmMain();
+				frmMain form = StartWindow();
 				try
 				{
-					IntPtr handle = form.Handle;
 					FilterManager filter = (FilterManager) Field(form, "filterManager");
 					XDCCBotManager bots = (XDCCBotManager) Field(form, "xdccBotManager");
-					((DownloadManager) Field(form, "downloadManager")).QueueAdded += new QueueEventHandler(OnQueueAdded);
 
 					filter.Filter.IsActive = false;
 					bots.ProcessXDCCAdMessage("TestBot", "Local", "** 3 packs **  4 of 4 slots open");
@@ -229,15 +237,12 @@ namespace Spider.Tests
 		{
 			using(new WorkFolder())
 			{
-				NewDatabase();
-				frmMain form = new frmMain();
+				frmMain form = StartWindow();
 				try
 				{
-					IntPtr handle = form.Handle;
 					FilterManager filter = (FilterManager) Field(form, "filterManager");
 					XDCCBotManager bots = (XDCCBotManager) Field(form, "xdccBotManager");
 					ListView results = (ListView) Field(form, "lvSearchResults");
-					((DownloadManager) Field(form, "downloadManager")).QueueAdded += new QueueEventHandler(OnQueueAdded);
 					((DatabaseManager) Field(form, "dbm")).AnalyzePacket(new PacketInfo("alpha-linux.iso", "3.0M", "1", "0", "TestBot", "", "Local", null, null, null));
 					filter.Filter.FilterWords = new string[] {"linux"};
 					filter.Filter.MinSize = 2;

@@ -101,8 +101,7 @@ namespace Spider.Tests
 		/// </summary>
 		private static frmMain StartWindow()
 		{
-			Directory.CreateDirectory("Data");
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("Data", "data.db")), Path.Combine("Data", "data.db"));
+			WorkFolder.CopyDatabase();
 			SettingsManager start = new SettingsManager();
 			start.Settings.CheckForNewVersionOnStartUp = false;
 			start.SaveSettings();

@@ -23,6 +23,15 @@ namespace Spider.Tests
 			Directory.SetCurrentDirectory(Path);
 		}
 
+		/// <summary>
+		/// The database that ships beside Spider.exe, copied to Data in the work folder.
+		/// </summary>
+		public static void CopyDatabase()
+		{
+			Directory.CreateDirectory("Data");
+			File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.IO.Path.Combine("Data", "data.db")), System.IO.Path.Combine("Data", "data.db"));
+		}
+
 		public void Dispose()
 		{
 			Directory.SetCurrentDirectory(strOld);
