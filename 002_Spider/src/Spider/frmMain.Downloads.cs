@@ -179,21 +179,17 @@ namespace Spider
 
 		private void transferSidePanel_OnCancelClick(object sender, EventArgs e)
 		{
-			CancelTransfers(lvTransfers.SelectedItems);
+			ArrayList ids = new ArrayList();
+			foreach(Item item in lvTransfers.SelectedItems)
+				ids.Add(GetTransferID(item));
+			foreach(int id in ids)
+				downloadManager.CancelTransfer(id);
 		}
 
 		private void transferSidePanel_OnCancelAllClick(object sender, EventArgs e)
 		{
-			CancelTransfers(lvTransfers.Items);
-		}
-
-		/// <summary>
-		/// The ids are read first: a cancel may take its row from the list.
-		/// </summary>
-		private void CancelTransfers(IEnumerable items)
-		{
 			ArrayList ids = new ArrayList();
-			foreach(Item item in items)
+			foreach(Item item in lvTransfers.Items)
 				ids.Add(GetTransferID(item));
 			foreach(int id in ids)
 				downloadManager.CancelTransfer(id);
