@@ -223,6 +223,46 @@ namespace Spider.Tests
 			}
 		}
 
+		private ListViewPlus.ListViewEx lvTransfers;
+
+		private bool BothDownloading()
+		{
+			return lvTransfers.Items.Count == 2 && lvTransfers.Items[0].SubItems[4].Text == "Downloading" && lvTransfers.Items[1].SubItems[4].Text == "Downloading";
+		}
+
+		private bool TransfersListEmpty()
+		{
+			return lvTransfers.Items.Count == 0;
+		}
+
+		[Fact]
+		public void CancelAllOnTheTransfersPageStopsEveryRunningTransfer()
+		{
+			using(new WorkFolder())
+			{
+				frmMain form = StartTests.StartWindow();
+				try
+				{
+					DownloadManager dm = (DownloadManager)JoinTests.Field(form, "downloadManager");
+					lvTransfers = (ListViewPlus.ListViewEx)JoinTests.Field(form, "lvTransfers");
+					byte[] data = MakeData(2000000);
+					foreach(string file in new string[] { "a.bin", "b.bin" })
+					{
+						dm.ProcessFileRequest("bot", "net", file, file, 1, "", "1.9 MB", "", SERVER_TYPE.XDCC);
+						DCCSender sender = new DCCSender(data, 0);
+						dm.StartDCCFileTransfer("bot", file, "127.0.0.1", sender.Port, data.Length, "net", dm.Queues[dm.Queues.Count - 1].ID);
+					}
+					JoinTests.PumpUntil(new JoinTests.Condition(BothDownloading));
+
+					object panel = JoinTests.Field(form, "transferSidePanel");
+					panel.GetType().GetMethod("lnkCancelAll_LinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, new object[] { null, null });
+					JoinTests.PumpUntil(new JoinTests.Condition(TransfersListEmpty));
+					Assert.Equal(0, dm.Queues.Count);
+				}
+				finally { form.Dispose(); }
+			}
+		}
+
 		[Fact]
 		public void DiskFreeSpaceReportsTheRealFreeSpace()
 		{

@@ -18,14 +18,14 @@ namespace Spider.Tests
 	/// </summary>
 	public class JoinTests
 	{
-		private static object Field(object o, string name)
+		internal static object Field(object o, string name)
 		{
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		private delegate bool Condition();
+		internal delegate bool Condition();
 
-		private static void PumpUntil(Condition done)
+		internal static void PumpUntil(Condition done)
 		{
 			DateTime end = DateTime.Now.AddSeconds(5);
 			while(!done() && DateTime.Now < end)

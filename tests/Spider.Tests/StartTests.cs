@@ -1,11 +1,14 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using Registration.Forms;
 using TabBarPlus;
+using FserveHandler;
 
 namespace Spider.Tests
 {
@@ -99,11 +102,12 @@ namespace Spider.Tests
 		/// <summary>
 		/// The main window as the program starts it, in the work folder, with no version check.
 		/// </summary>
-		private static frmMain StartWindow()
+		internal static frmMain StartWindow()
 		{
 			WorkFolder.CopyDatabase();
 			SettingsManager start = new SettingsManager();
 			start.Settings.CheckForNewVersionOnStartUp = false;
+			start.Settings.DownloadFolder = Path.Combine(Directory.GetCurrentDirectory(), "Downloads");
 			start.SaveSettings();
 			frmMain form = new frmMain();
 			IntPtr handle = form.Handle;
@@ -155,6 +159,54 @@ namespace Spider.Tests
 
 					typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, bar.Width - 9, 8, 0) });
 					Assert.True(bar.Tabs[6].Bounds.Right <= pane.Width);
+				}
+				finally { form.Dispose(); }
+			}
+		}
+
+		private TabBar bar;
+		private ArrayList browsers;
+
+		private bool BrowserConnected()
+		{
+			return browsers.Count == 1 && ((FServeBrowser)browsers[0]).IsConnected;
+		}
+
+		/// <summary>
+		/// A left click on the close spot, the right 20 pixels, of a tab.
+		/// </summary>
+		private void ClickClose(int index)
+		{
+			Rectangle tab = bar.Tabs[index].Bounds;
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar.Controls[0], new object[] { new MouseEventArgs(MouseButtons.Left, 1, tab.Right - 5, tab.Y + 5, 0) });
+		}
+
+		[Fact]
+		public void CloseSpotClosesABrowserTabAndItsSessionButOnlySelectsAFixedPage()
+		{
+			using(new WorkFolder())
+			using(IrcPeer server = new IrcPeer())
+			{
+				frmMain form = StartWindow();
+				try
+				{
+					bar = (TabBar)Field(form, "tabBar");
+					browsers = (ArrayList)Field(form, "arrFServeBrowsers");
+					form.OpenFServeBrowser("127.0.0.1", server.Port, "FileStash", "Local", "/ctcp FileStash files");
+					server.Accept();
+					JoinTests.PumpUntil(new JoinTests.Condition(BrowserConnected));
+					Assert.Equal(7, bar.Tabs.Count);
+
+					ClickClose(6);
+					server.Expect("quit");
+					Assert.Equal(6, bar.Tabs.Count);
+					Assert.Equal(6, ((ArrayList)Field(form, "pages")).Count);
+					Assert.Empty(browsers);
+					Assert.Equal(5, bar.SelectedTabIndex);
+
+					ClickClose(0);
+					Assert.Equal(6, bar.Tabs.Count);
+					Assert.Equal(0, bar.SelectedTabIndex);
 				}
 				finally { form.Dispose(); }
 			}

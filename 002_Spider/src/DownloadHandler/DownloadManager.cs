@@ -229,8 +229,9 @@ namespace DownloadHandler
 
 		private bool bInitialized = false;
 
-		// Transfers end on their own socket threads: one read-change-write of a file at a time.
-		private object objQueueFileLock = new object(), objHistoryFileLock = new object();
+		// Transfers end on their own socket threads: one completion, and one read-change-write of a
+		// file, at a time.
+		private object objQueueFileLock = new object(), objHistoryFileLock = new object(), objCompleteLock = new object();
 
 		public DownloadManager(string downloadfolder, int maxdownloads, int reconnectinterval, int connectinterval, int requestinterval)
 		{
@@ -734,55 +735,58 @@ namespace DownloadHandler
 
 		public void OnFileTransferComplete(object sender, DownloadHandler.DCCFileTransfer.DCCFileTransferCompleteEventArgs e)
 		{
-			// An ID of 0 marks a completion that cannot be tied to a queued transfer, and it is
-			// ignored.
-			if(e.ID != 0)
+			lock(this.objCompleteLock)
 			{
-				DCCFileTransfer dccFileTrans = new DCCFileTransfer();
-				this.GetFileTransferFromQueue(e.ID, ref dccFileTrans);
-				// GetFileTransferFromQueue never sets null, so this test always passes. A
-				// completion for an unknown id is still counted and added to history.
-				if(dccFileTrans != null)
+				// An ID of 0 marks a completion that cannot be tied to a queued transfer, and it is
+				// ignored.
+				if(e.ID != 0)
 				{
-					this.intTotalFilesTransfered ++;
-					this.lTotalBytesTransfered += e.SizeInBytes;
+					DCCFileTransfer dccFileTrans = new DCCFileTransfer();
+					this.GetFileTransferFromQueue(e.ID, ref dccFileTrans);
+					// GetFileTransferFromQueue never sets null, so this test always passes. A
+					// completion for an unknown id is still counted and added to history.
+					if(dccFileTrans != null)
+					{
+						this.intTotalFilesTransfered ++;
+						this.lTotalBytesTransfered += e.SizeInBytes;
 
-					History hst = new History();
-					hst.AverageSpeed = e.Speed;
-					hst.File = e.FileName;
-					hst.FinishedOn = e.DoneDT;
-					hst.ID = e.ID;
-					hst.Location = e.Location;
-					hst.Network = e.Network;
-					hst.Nick = e.Nick;
-					hst.Resumed = e.TimesResumed;
-					hst.Size = e.Size;
-					hst.StartedOn = e.StartDT;
-					hst.Title = e.Title;
-					hst.Trigger = e.Trigger;
-					hst.Type = e.Type;
-					// Clearing autoQueueClear here means the queue removal inside AddToHistory
-					// deletes the row from Queues.xml without raising QueueRemoved. The finished
-					// item then moves to history instead of vanishing from the interface.
-					bool clear = this.autoQueueClear;
-					this.autoQueueClear = false;
-					this.AddToHistory(hst);
-					this.autoQueueClear = clear;
-					if(ap != null)
-					{
-						ap(e.Title, new System.EventArgs());
-					}
-					// This call runs while the finished transfer is still in arrTransferQueue and
-					// arrRequestedTransfers. It only starts a LOCALLY_QUEUED transfer, so the
-					// completed one is never picked again.
-					this.CheckQueuedTransfers();
-					if(this.arrRequestedTransfers.Contains(dccFileTrans.TransferID))
-					{
-						this.arrRequestedTransfers.Remove(dccFileTrans.TransferID);	
-					}
-					if(arrTransferQueue.Contains(dccFileTrans))
-					{
-						this.arrTransferQueue.Remove(dccFileTrans);
+						History hst = new History();
+						hst.AverageSpeed = e.Speed;
+						hst.File = e.FileName;
+						hst.FinishedOn = e.DoneDT;
+						hst.ID = e.ID;
+						hst.Location = e.Location;
+						hst.Network = e.Network;
+						hst.Nick = e.Nick;
+						hst.Resumed = e.TimesResumed;
+						hst.Size = e.Size;
+						hst.StartedOn = e.StartDT;
+						hst.Title = e.Title;
+						hst.Trigger = e.Trigger;
+						hst.Type = e.Type;
+						// Clearing autoQueueClear here means the queue removal inside AddToHistory
+						// deletes the row from Queues.xml without raising QueueRemoved. The finished
+						// item then moves to history instead of vanishing from the interface.
+						bool clear = this.autoQueueClear;
+						this.autoQueueClear = false;
+						this.AddToHistory(hst);
+						this.autoQueueClear = clear;
+						if(ap != null)
+						{
+							ap(e.Title, new System.EventArgs());
+						}
+						// This call runs while the finished transfer is still in arrTransferQueue and
+						// arrRequestedTransfers. It only starts a LOCALLY_QUEUED transfer, so the
+						// completed one is never picked again.
+						this.CheckQueuedTransfers();
+						if(this.arrRequestedTransfers.Contains(dccFileTrans.TransferID))
+						{
+							this.arrRequestedTransfers.Remove(dccFileTrans.TransferID);	
+						}
+						if(arrTransferQueue.Contains(dccFileTrans))
+						{
+							this.arrTransferQueue.Remove(dccFileTrans);
+						}
 					}
 				}
 			}

@@ -210,6 +210,19 @@ namespace Spider
 		}
 
 		/// <summary>
+		/// The close spot of a browser tab: its session ends, and the tab, its page and the browser
+		/// go, so a later Trigger opens a new tab.
+		/// </summary>
+		private void CloseFServeBrowser(int index)
+		{
+			FServeBrowser browser = ((FServeBrowserPage)pages[index]).Browser;
+			if(browser.IsConnected)
+				browser.Close();
+			arrFServeBrowsers.Remove(browser);
+			RemovePage(index);
+		}
+
+		/// <summary>
 		/// The open browser of a file server, or null.
 		/// </summary>
 		private FServeBrowser FindFServeBrowser(string nick, string network)
@@ -410,6 +423,11 @@ namespace Spider
 					lvListing.Items.Add(item);
 				}
 				lvListing.EndUpdate();
+			}
+
+			public FServeBrowser Browser
+			{
+				get{ return browser; }
 			}
 
 			private string Folder

@@ -126,6 +126,31 @@ namespace Spider
 			for(int i = 0; i < pages.Count; i++)
 				((Control)pages[i]).Visible = (i == tabBar.SelectedTabIndex);
 		}
+
+		/// <summary>
+		/// A click on a tab's close spot: a file server's browser tab closes; the fixed pages never
+		/// do, so theirs is selected as a click on the rest of the tab is.
+		/// </summary>
+		private void tabBar_OnTabCloseButtonClicked(int index)
+		{
+			if(pages[index] is FServeBrowserPage)
+				CloseFServeBrowser(index);
+			else
+				tabBar.SelectedTabIndex = index;
+		}
+
+		/// <summary>
+		/// Takes a page away with its tab; the page to its left shows.
+		/// </summary>
+		private void RemovePage(int index)
+		{
+			Control page = (Control)pages[index];
+			pages.RemoveAt(index);
+			tabBar.Tabs.RemoveAt(index);
+			pnlPages.Controls.Remove(page);
+			page.Dispose();
+			tabBar.SelectedTabIndex = index - 1;
+		}
 		#endregion
 
 		#region Profile and settings
@@ -271,6 +296,7 @@ namespace Spider
 			this.tabBar.Name = "tabBar";
 			this.tabBar.Size = new System.Drawing.Size(792, 42);
 			this.tabBar.OnTabSelectionChange += new System.EventHandler(this.tabBar_OnTabSelectionChange);
+			this.tabBar.OnTabCloseButtonClicked += new TabBarPlus.TabCloseButtonClick(this.tabBar_OnTabCloseButtonClicked);
 			// 
 			// pnlPages
 			// 

@@ -89,13 +89,15 @@ namespace TabBarPlus
 
 		/// <summary>
 		/// The pane spans the top row less the arrows' room; the title of the selected tab shows
-		/// below it.
+		/// below it. The arrows follow the pane's new width.
 		/// </summary>
 		private void TabBar_SizeChanged(object sender, EventArgs e)
 		{
 			tabpane.Size = new Size(Math.Max(0, Width - 30), 20);
 			arrow1Rect = new Rectangle(Width - 27, 3, 9, 14);
 			arrow2Rect = new Rectangle(Width - 13, 3, 9, 14);
+			if (!bFitAllOnPane)
+				AdjustArrows();
 		}
 
 		protected override void Dispose( bool disposing )

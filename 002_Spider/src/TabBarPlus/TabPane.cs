@@ -80,6 +80,7 @@ namespace TabBarPlus
 
 		protected override void OnSizeChanged(System.EventArgs e)
 		{
+			base.OnSizeChanged(e);
 			// Fit-mode widths depend on Width, so the tabs are laid out again on resize.
 			AdjustTabs();
 		}
