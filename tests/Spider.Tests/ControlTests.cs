@@ -52,5 +52,64 @@ namespace Spider.Tests
 			Assert.Equal(SystemColors.Info.ToArgb(), bmp.GetPixel(12, 20).ToArgb());
 			side.DrawToBitmap(new Bitmap(side.Width, side.Height), new Rectangle(0, 0, side.Width, side.Height));
 		}
+
+		[Fact]
+		public void AutogroupsReadsAsStrings()
+		{
+			Assert.Empty(new ListViewEx().Autogroups);
+		}
+
+		[Fact]
+		public void GroupIndexFollowsInsertAndRemove()
+		{
+			GroupViewPlus.GroupCollection groups = new GroupViewPlus.GroupCollection();
+			GroupViewPlus.Group last = new GroupViewPlus.Group("last");
+			GroupViewPlus.Group first = new GroupViewPlus.Group("first");
+			groups.Add(new GroupViewPlus.Group("middle"));
+			groups.Add(last);
+			groups.Insert(0, first);
+			Assert.Equal(2, last.Index);
+			groups.Remove(first);
+			Assert.Equal(1, last.Index);
+		}
+
+		[Fact]
+		public void RemovingAGroupNotInTheCollectionRaisesNoGroupRemoved()
+		{
+			GroupViewPlus.GroupCollection groups = new GroupViewPlus.GroupCollection();
+			int removed = 0;
+			groups.GroupRemoved += delegate(int index, GroupViewPlus.Group g) { removed++; };
+			groups.Add(new GroupViewPlus.Group("kept"));
+			groups.Remove(new GroupViewPlus.Group("stranger"));
+			Assert.Equal(0, removed);
+			Assert.Equal(1, groups.Count);
+		}
+
+		[Fact]
+		public void AnItemWithNoGroupTakesTheGroupItIsGiven()
+		{
+			GroupViewPlus.GroupView gv = new GroupViewPlus.GroupView();
+			gv.Groups.Add(new GroupViewPlus.Group("net"));
+			GroupViewPlus.Item item = new GroupViewPlus.Item("#chan");
+			// The view lays out only an item with a group; the item added without one stays listed.
+			try { gv.Items.Add(item); } catch(ArgumentOutOfRangeException) { }
+			item.GroupIndex = 0;
+			Assert.Equal(new object[] { 0 }, gv.Groups[0].Items.ToArray());
+		}
+
+		[Fact]
+		public void UpAfterAnEmptyClickWithTheFirstGroupBeforeSelectsNothing()
+		{
+			GroupViewPlus.GroupView gv = new GroupViewPlus.GroupView();
+			gv.Size = new Size(200, 200);
+			gv.Groups.Add(new GroupViewPlus.Group("first"));
+			gv.Groups.Add(new GroupViewPlus.Group("second"));
+			gv.Groups[0].Selected = true;
+			gv.Groups[1].Selected = true;
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			typeof(Control).GetMethod("OnMouseDown", flags).Invoke(gv, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 150, 0) });
+			typeof(Control).GetMethod("OnKeyDown", flags).Invoke(gv, new object[] { new KeyEventArgs(Keys.Up) });
+			Assert.Null(gv.SelectedGroup);
+		}
 	}
 }

@@ -39,8 +39,9 @@ namespace GroupViewPlus
 		public void Remove(Group group)
 		{
 			int index = _groups.IndexOf(group);
+			// A group that is not present is not removed, so GroupRemoved does not fire.
+			if (index == -1) return;
 			_groups.Remove(group);
-			// If the group was not present, index is -1 and GroupRemoved still fires.
 			OnDeleted(index, group);
 		}
 
@@ -107,15 +108,18 @@ namespace GroupViewPlus
 
 		private void OnAdded(int index, Group group)
 		{
-			// Only the added group gets its Index set. Groups after an insert or removal keep
-			// their old Index values, and Remove does not update them.
-			group.Index = index;
+			// The added group and every group after it get their position as Index.
+			for (int i = index; i < _groups.Count; i++)
+				((Group) _groups[i]).Index = i;
 			if (this.GroupAdded != null)
 				this.GroupAdded(index, group);
 		}
 
 		private void OnDeleted(int index, Group group)
 		{
+			// The groups after the removed one move up a place.
+			for (int i = index; i < _groups.Count; i++)
+				((Group) _groups[i]).Index = i;
 			if (this.GroupRemoved != null)
 				this.GroupRemoved(index, group);
 		}

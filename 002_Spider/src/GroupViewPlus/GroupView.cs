@@ -656,7 +656,8 @@ namespace GroupViewPlus
                             }
                             else if (previousSelectedIndex > -1 && selectedGroupIndex != 0)
                             {
-                                if (previousSelectedType == SelectionType.GROUP)
+                                // As with a selected group, Up from the first group stays put.
+                                if (previousSelectedType == SelectionType.GROUP && previousSelectedIndex > 0)
                                 {
                                     if (!groups[groups[previousSelectedIndex].Index - 1].Expanded || groups[groups[previousSelectedIndex].Index - 1].Items.Count == 0)
                                     {
@@ -936,6 +937,7 @@ namespace GroupViewPlus
             // measure the extents of the group, plus the textsize, and finally add another hotspt extent
             Graphics localGraphics = Graphics.FromHwnd(this.Handle);
             int textwidth = (int)localGraphics.MeasureString(groups[index].Title, groups[index].Font).Width;
+            localGraphics.Dispose();
             groups[index].TextWidth = textwidth;
             // Title width is capped at Width - 44, and the bounds add 20 pixels for the arrow. For
             // example, Width 200 gives at most 156 for the text and a bounds width of 176.
@@ -980,6 +982,7 @@ namespace GroupViewPlus
 
             int itemtextwidth;
             itemtextwidth = (int)localGraphics.MeasureString(items[index].Text, items[index].Font).Width;
+            localGraphics.Dispose();
             int offsetWidth = 0;
             // Items with a drawn image reserve 60 pixels of the control width, and items without
             // one reserve 40. The text width is capped to the rest.
@@ -1077,6 +1080,7 @@ namespace GroupViewPlus
 
                 localGraphics = Graphics.FromHwnd(this.Handle);
                 stringwidth = (int)localGraphics.MeasureString(g.Title, g.Font).Width;
+                localGraphics.Dispose();
                 g.TextWidth = stringwidth;
                 width = this.Width - g.Bounds.X - 30;
                 g.WidthOffset = width;
@@ -1244,12 +1248,16 @@ namespace GroupViewPlus
             // The clone is taken after this item was removed from the old group, so the old group
             // is emptied and rebuilt only from the members that stay. Each one is re-added in turn
             // so its Bounds are laid out again without a gap. For example, old members [3, 5, 7]
-            // with item 5 moved become [3, 7], and item 7 is moved up to position 1.
-            ArrayList original = (ArrayList)groups[old].Items.Clone();
-            groups[old].Items.Clear();
-            foreach (int i in original)
+            // with item 5 moved become [3, 7], and item 7 is moved up to position 1. An item that
+            // had no group (old -1) leaves none to rebuild.
+            if (old != -1)
             {
-                AddItemToGroup(i, old);
+                ArrayList original = (ArrayList)groups[old].Items.Clone();
+                groups[old].Items.Clear();
+                foreach (int i in original)
+                {
+                    AddItemToGroup(i, old);
+                }
             }
             AdjustScrollBars();
             

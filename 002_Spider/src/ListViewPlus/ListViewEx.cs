@@ -94,7 +94,7 @@ public class ListViewEx : ListView
 		/// </summary>
 		public String[] Autogroups {
 			get{
-				return (String[])(mAutoGroupList.ToArray());
+				return (String[])(mAutoGroupList.ToArray(typeof(String)));
 			}
 		}
 		#endregion

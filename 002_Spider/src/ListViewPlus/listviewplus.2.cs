@@ -46,7 +46,7 @@ namespace ListViewPlus
             public int dwFlags;
             public SIZE sizeTile;
             public int cLines;
-            public SIZE rcLabelMargin;
+            public RECT rcLabelMargin;
         }
 
         public struct SIZE
@@ -160,8 +160,8 @@ namespace ListViewPlus
 
         public struct POINT
         {
-            public long x;
-            public long y;
+            public int x;
+            public int y;
         }
 
         public struct LVHITTESTINFO
@@ -203,7 +203,7 @@ namespace ListViewPlus
             public int uNewState;
             public int uOldState;
             public int uChanged;              // Item modification's flags
-            public int ptAction;              // Mouse Click Point Structure
+            public POINT ptAction;            // Mouse Click Point Structure
             public int lParam;
             public int uKeyFlags;
         }

@@ -128,7 +128,7 @@ namespace InternetMonitor.Win32.Functions
 			uint dwMilliseconds);
 
 		[DllImport("kernel32", CharSet = CharSet.Auto, ExactSpelling = false)]
-		public static extern bool ResetEvent(long hEvent);
+		public static extern bool ResetEvent(IntPtr hEvent);
 
 		[DllImport("kernel32", CharSet = CharSet.Auto, ExactSpelling = false)]
 		public static extern bool CloseHandle(int hObject);
