@@ -111,6 +111,41 @@ namespace Spider.Tests
 			}
 		}
 
+		private SearchManager restarted;
+
+		/// <summary>Stops the search at its first result and starts another, as Stop then Search do.</summary>
+		private void RestartOnFirstResult(PacketInfo packet)
+		{
+			SearchManager search = restarted;
+			restarted = null;
+			if(search == null)
+				return;
+			search.StopSearch();
+			search.StartSearch("movie");
+		}
+
+		[Fact]
+		public void SearchStartedAgainGetsNoMoreResultsOfTheOldOne()
+		{
+			using(new WorkFolder())
+			{
+				DatabaseManager dbm = NewDatabase();
+				dbm.AnalyzePacket(Packet("Big.Movie.avi", "700M", "NetA"));
+				dbm.AnalyzePacket(Packet("Big.Movie.mkv", "700M", "NetA"));
+				dbm.AnalyzePacket(Packet("Big.Show.avi", "700M", "NetA"));
+
+				SearchManager search = new SearchManager();
+				search.dbm = dbm;
+				Found found = new Found();
+				restarted = search;
+				search.OnItemFound += new SearchManager.ItemFoundEventHandler(RestartOnFirstResult);
+				search.OnItemFound += new SearchManager.ItemFoundEventHandler(found.OnItemFound);
+				search.StartSearch("big");
+
+				Assert.Equal(new object[] {"Big.Movie.avi", "Big.Movie.avi", "Big.Movie.mkv"}, found.Wait(3).ToArray());
+			}
+		}
+
 		[Fact]
 		public void SavedFilterTakesWordsExclusionsNetworksAndSizes()
 		{

@@ -22,6 +22,7 @@ namespace Spider
 		}
 
 		private string strCurrentSearch;
+		private int intSearch=0;
 
 		public DatabaseManager dbm;
 
@@ -82,21 +83,23 @@ namespace Spider
 		{
 			active=true;
 			this.strCurrentSearch=search;
-			Thread t=new Thread(new ThreadStart(BeginSearching));
+			intSearch++;
+			Thread t=new Thread(new ParameterizedThreadStart(BeginSearching));
 			t.Name="BeginSearhThread-*"+search+"*";
 			t.IsBackground=true;
-			t.Start();
+			t.Start(intSearch);
 		}
 
-		private void BeginSearching()
+		private void BeginSearching(object search)
 		{
 			PacketInfoCollection result=dbm.SearchPackets(strCurrentSearch);
 
 			int intResultCount=result.Count;
 			for(int k=0;k<intResultCount;k++)
 			{
-				// Checked before each result so StopSearch ends delivery of the rest.
-				if(!active)return;
+				// Checked before each result so StopSearch, or a search started since, ends
+				// delivery of the rest.
+				if(!active || (int)search!=intSearch)return;
 				BeginAnalyzePacket(result[k]);
 			}
 		}
@@ -110,11 +113,13 @@ namespace Spider
 		private void BeginAnalyzePacket(object packet)
 		{
 			PacketInfo packetToAnalyze=(PacketInfo)packet;
-			if(packetToAnalyze!=null && strCurrentSearch!=null && active)
+			// Read once, as StopSearch may clear it meanwhile.
+			string strSearch=strCurrentSearch;
+			if(packetToAnalyze!=null && strSearch!=null && active)
 			{
 				// Splits on single spaces. Doubled spaces give empty words, which match every
 				// title.
-				string[] splitted=strCurrentSearch.Split(' ');
+				string[] splitted=strSearch.Split(' ');
 				string strPacketTitle=packetToAnalyze.strTitle;
 				int intHavingWords=0;
 
