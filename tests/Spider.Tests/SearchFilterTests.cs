@@ -170,6 +170,17 @@ namespace Spider.Tests
 		}
 
 		[Fact]
+		public void FilterSaveReportsAFileItCannotWrite()
+		{
+			using(new WorkFolder())
+			{
+				// A folder in the file's place: the file cannot be created, as when it is locked.
+				Directory.CreateDirectory(@"Data\Filter.xml");
+				Assert.False(new FilterManager(new XDCCBotCollection(), null).SaveFilter());
+			}
+		}
+
+		[Fact]
 		public void FilterRefusesDownloadedPacketsAndBusyBotsWhenTold()
 		{
 			using(new WorkFolder())

@@ -270,30 +270,36 @@ namespace Spider
 			{
 			if(File.Exists(strFilterLocation))
 				{			
+				FileStream file = null;
 				try	
 					{
-					FileStream file = File.OpenRead(strFilterLocation);
+					file = File.OpenRead(strFilterLocation);
 					SoapFormatter sformatter = new SoapFormatter();
 					filter = (Filter) sformatter.Deserialize(file);	
 					file.Close();	
 					}
-				catch{ filter = new Filter(); SaveFilter(); } 
+				catch{ if(file != null) file.Close(); filter = new Filter(); SaveFilter(); } 
 				}
 			else		
 				{ filter = new Filter(); SaveFilter(); }
 			}
 
-		public void SaveFilter()
+		/// <summary>
+		/// False when the file could not be written; the filter then holds for this session only.
+		/// </summary>
+		public bool SaveFilter()
 			{
+			FileStream file = null;
 			try	
 				{
-				FileStream file = File.Create(strFilterLocation);
+				file = File.Create(strFilterLocation);
 				SoapFormatter sformatter = new SoapFormatter();
 
 				sformatter.Serialize(file, filter);					
 				file.Close();
 				}
-			catch{ }		
+			catch{ if(file != null) file.Close(); return false; }		
+			return true;
 			}		
 		
 		public void Refilter()
