@@ -88,13 +88,15 @@ namespace Spider
 			catch(Exception)
 				{					
 				}
-			return false;
+			// Reached only when the check fails: the title then counts as downloaded, so a filter
+			// that skips downloaded packets does not fetch it again.
+			return true;
 			}	
 
 		/// <summary>
-		/// Returns -1 when no row matches title, user and network and the offer was newly inserted.
-		/// Otherwise it returns the whole days since the row was first seen, so 0 means it was
-		/// first seen today and was not inserted again.
+		/// Returns -1 when no row matches title, user and network and the offer was newly inserted,
+		/// and -2 when the lookup fails, so nothing is inserted. Otherwise it returns the whole days
+		/// since the row was first seen, so 0 means it was first seen today and was not inserted again.
 		/// </summary>
 		public int AnalyzePacket(string title, string size, string pack, string downloads, string user, string channel, string network, string max, string min, string record)
 			{
@@ -243,7 +245,7 @@ namespace Spider
 					}
 				myReader.Close();	
 				}
-			catch(Exception e)	{ Console.WriteLine(e.Message); }	
+			catch(Exception e)	{ Console.WriteLine(e.Message); ret = -2; }	
 			
 			return ret;
 			}
