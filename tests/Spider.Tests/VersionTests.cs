@@ -102,6 +102,22 @@ namespace Spider.Tests
 			}
 		}
 
+		[Fact]
+		public void EmptyAnswerIsReadAsEmptyText()
+		{
+			IWebProxy old = WebRequest.DefaultWebProxy;
+			ProxyPeer peer = new ProxyPeer("");
+			try
+			{
+				WebRequest.DefaultWebProxy = peer.Proxy;
+				Assert.Equal("", new CheckForNewVersion("").GetDataFromServer("http://www.updates.example/newversion.aspx?version=1.0.0.0"));
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = old;
+			}
+		}
+
 		private int completed;
 
 		private void bot_OnComplete(object sender, BotEventArgs e)

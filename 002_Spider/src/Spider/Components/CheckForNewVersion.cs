@@ -48,9 +48,12 @@ namespace Spider.Components
 			
 			string s = this.GetDataFromServer("http://www.updates.example/newversion.aspx?version="+checkForVersion);
 			
-			// On failure GetDataFromServer returns the exception text, so the reply is parsed only
-			// when no error was flagged.
-			if (bError == false)
+			// On failure GetDataFromServer returns the exception text and flags the error; a check
+			// created with response set to true then answers as for the service's own ERROR, and
+			// any other check stays silent.
+			if (bError == true)
+				s = "ERROR";
+			if (bError == false || bResponse == true)
 			{
 				string[] spx = s.Split(' ');
 				
@@ -105,14 +108,14 @@ namespace Spider.Components
 			HttpWebResponse response = null;
 			Stream stream = null;
 			byte[] byteBuffer = null;
-			string sResult = null;
+			string sResult = "";
 
 			try
 			{	
 				request = (HttpWebRequest)(WebRequest.Create(WebAddress));
 				response = (HttpWebResponse)(request.GetResponse()); 
 				stream = response.GetResponseStream();
-				// The body is read in 16-byte chunks and decoded as ASCII; sResult stays null for
+				// The body is read in 16-byte chunks and decoded as ASCII; sResult stays empty for
 				// an empty body.
 				byteBuffer = new byte[16];
 				int n = 0;
