@@ -70,7 +70,8 @@ namespace Spider
 			dlgProperties dlg = new dlgProperties(filterManager.Filter, "Filter");
 			if(dlg.ShowDialog(this) != DialogResult.OK)
 				return;
-			filterManager.SaveFilter();
+			if(!filterManager.SaveFilter())
+				MessageBox.Show(this, "The filter could not be saved to Data\\Filter.xml; it holds for this session only.", "Filter", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			if(filterManager.Filter.IsActive)
 				filterManager.Refilter();
 		}
