@@ -145,6 +145,7 @@ namespace Spider.Tests
 				// Chunks under 1 KB still make a speed.
 				Assert.NotEqual("0.0 KB/s", strLastSpeed);
 				Assert.Contains("Pack One", File.ReadAllText("History.xml"));
+				Assert.Equal(1, dm.GetTotalFilesTransferedToday());
 				DownloadManager again = NewManager(folder, 3);
 				Assert.Equal(1, again.History.Count);
 				Assert.Equal("pack_one.bin", again.History[0].File);
@@ -177,6 +178,47 @@ namespace Spider.Tests
 		}
 
 		[Fact]
+		public void FileThatCannotResumeKeepsEveryEarlierCopy()
+		{
+			using(WorkFolder wf = new WorkFolder())
+			{
+				string folder = Path.Combine(wf.Path, "dl");
+				byte[] data = MakeData(5000);
+				File.WriteAllBytes(folder + "\\same.bin", new byte[] { 1 });
+				File.WriteAllBytes(folder + "\\same (1).bin", new byte[] { 2 });
+				DownloadManager dm = NewManager(folder, 3);
+				dm.ProcessFileRequest("bot", "net", "same.bin", "Same", 6, "", "4.9 KB", "", SERVER_TYPE.XDCC);
+				dm.ProcessXDCCFileSendNotice("bot", "6", "4.9 KB", false, "", requested.TransferID);
+
+				DCCSender sender = new DCCSender(data, 0);
+				dm.StartDCCFileTransfer("bot", "same.bin", "127.0.0.1", sender.Port, data.Length, "net", requested.TransferID);
+				Assert.True(finished.WaitOne(5000));
+				Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(folder + "\\same (1).bin"));
+				Assert.Equal(data, File.ReadAllBytes(folder + "\\" + dm.History[0].File));
+			}
+		}
+
+		[Fact]
+		public void TransferWhoseConnectionIsLostIsRequestedAgain()
+		{
+			using(WorkFolder wf = new WorkFolder())
+			{
+				string folder = Path.Combine(wf.Path, "dl");
+				byte[] data = MakeData(20000);
+				DownloadManager dm = NewManager(folder, 3);
+				dm.ApplySettingsChanges(folder, 3, 1, 60, 180);
+				dm.ProcessFileRequest("bot", "net", "cut.bin", "Cut", 5, "", "19.5 KB", "", SERVER_TYPE.XDCC);
+
+				// The sender closes after the first 8000 bytes.
+				DCCSender sender = new DCCSender(MakeData(8000), 0);
+				dm.StartDCCFileTransfer("bot", "cut.bin", "127.0.0.1", sender.Port, data.Length, "net", requested.TransferID);
+				for(int i=0; i<160 && intRequests < 2; i++)
+					Thread.Sleep(50);
+				Assert.Equal(2, intRequests);
+			}
+		}
+
+		[Fact]
 		public void SendOfUnknownSizeIsWrittenWithoutFailing()
 		{
 			using(WorkFolder wf = new WorkFolder())
@@ -202,10 +244,14 @@ namespace Spider.Tests
 				dm.ProcessFileRequest("bot", "net", "later.bin", "Later", 9, "", "1.0 MB", "", SERVER_TYPE.XDCC);
 				Assert.Equal(0, intRequests);
 				Assert.Contains("Later", File.ReadAllText("Queues.xml"));
+				// Paused, then resumed: it is no longer saved as paused.
+				dm.PauseTransfer(dm.Queues[0].ID);
+				dm.ResumeTransfer(dm.Queues[0].ID);
 
 				DownloadManager again = NewManager("dl", 0);
 				Assert.Equal(1, again.Queues.Count);
 				Assert.Equal("Later", again.Queues[0].Title);
+				Assert.Equal("Locally Queued", again.Queues[0].Status);
 				Assert.Equal(9, again.Queues[0].Pack);
 				Assert.Equal("net", again.GetTransferNetwork(again.Queues[0].ID));
 			}

@@ -916,7 +916,10 @@ namespace DownloadHandler
             {
                 if (File.Exists(strFileAndDirectoryName) && !bIsResumable)
                 {
-                    FileName = GetUniqueFileName(strFileName);
+                    while (File.Exists(strFileAndDirectoryName))
+                    {
+                        FileName = GetUniqueFileName(strFileName); //Until no earlier copy has the name
+                    }
                     fsFileTransfer = File.Open(strFileAndDirectoryName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
                 }
                 else
@@ -1017,7 +1020,7 @@ namespace DownloadHandler
             intPercentCompleted = (int)lPercentCompleted;
             strProgress = lPercentCompleted + "%";
 
-            flCurrentDiskSpace -= (intBytesReceived/1024);
+            flCurrentDiskSpace -= (intBytesReceived/1024f);
 
             strStatusMessage = "Downloading";
             tsStatus = TRANSFER_STATUS.DOWNLOADING;
@@ -1229,6 +1232,10 @@ namespace DownloadHandler
 
             switch (tsStatus)
             {
+                case TRANSFER_STATUS.DOWNLOADING: //The connection was lost while downloading: request the rest
+                    intTotalRetries--;
+                    RequestFile();
+                    return;
                 case TRANSFER_STATUS.CONNECTION_FAILURE:
                     strStatusMessage = "Connecting Timeout";
                     tsStatus = TRANSFER_STATUS.TIMEDOUT;

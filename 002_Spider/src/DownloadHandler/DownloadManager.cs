@@ -565,15 +565,15 @@ namespace DownloadHandler
 			this.bInitialized = true;
 		}
 
+		private Random rndTransferID = new Random();
+
 		/// <summary>
 		/// Picks a five-digit id (10000 to 99998, since the upper bound of Next is excluded) and
-		/// retries on a clash. A new Random on each call is seeded from the clock, so quick retries
-		/// can return the same value again and recurse further.
+		/// retries on a clash. One Random serves every call, so a retry draws a new value.
 		/// </summary>
 		private int GetRandomTransferID()
 		{
-			Random rand = new Random();
-			int id = rand.Next(10000,99999);
+			int id = rndTransferID.Next(10000,99999);
 			int limit = this.arrTransferQueue.Count;
 			for(int i=0; i<limit; i++)
 			{
@@ -749,6 +749,8 @@ namespace DownloadHandler
 					{
 						this.intTotalFilesTransfered ++;
 						this.lTotalBytesTransfered += e.SizeInBytes;
+						this.intTotalFilesTransferedToday ++;
+						this.lTotalBytesTransferedToday += e.SizeInBytes;
 
 						History hst = new History();
 						hst.AverageSpeed = e.Speed;
@@ -1130,6 +1132,10 @@ namespace DownloadHandler
 			{
 				queue.Status = "Paused";
 			}
+			else if(queue.Status == "Paused")
+			{
+				queue.Status = "Locally Queued"; //As every transfer that is not paused comes back
+			}
 
 			lock(this.objQueueFileLock)
 			try
@@ -1156,8 +1162,8 @@ namespace DownloadHandler
 						if(tstatus == DCCFileTransfer.TRANSFER_STATUS.PAUSED)
 						{
 							queue.Status = "Paused";
-							row["Status"] = queue.Status;
 						}
+						row["Status"] = queue.Status;
 						if(queue.Title == "???")
 						{
 							row["Title"] = "[No Title]";
@@ -1201,7 +1207,7 @@ namespace DownloadHandler
 				// Only these fields trigger a rewrite of the queue file, so the XML is not
 				// reloaded on every progress tick. Progress, speed and time remaining are never
 				// saved.
-				if(q.File != e.FileName || e.StatusType == DCCFileTransfer.TRANSFER_STATUS.PAUSED || q.TimesResumed != e.TimesResumed || q.Resume != e.Resumable || q.Size == "???"|| q.Title == "???")
+				if(q.File != e.FileName || e.StatusType == DCCFileTransfer.TRANSFER_STATUS.PAUSED || q.Status == "Paused" || q.TimesResumed != e.TimesResumed || q.Resume != e.Resumable || q.Size == "???"|| q.Title == "???")
 				{
 					this.UpdateQueue(q, e.FileName, e.StatusType, e.TimesResumed, e.Resumable, e.Size);
 				}

@@ -140,10 +140,10 @@ namespace DownloadHandler
         }
         public void RemoveAt(int index)
         {
-            // An index outside the list throws before any event fires. Only the first equal entry
-            // is removed, and that entry is the one passed to handlers.
+            // An index outside the list throws before any event fires. The entry at the index is
+            // removed, and that entry is the one passed to handlers.
             History tmphistoryitem = historyitems[index] as History;
-            historyitems.Remove(tmphistoryitem);
+            historyitems.RemoveAt(index);
             if (OnHistoryRemovedEvent != null)
                 OnHistoryRemovedEvent(tmphistoryitem);
         }

@@ -141,7 +141,7 @@ namespace DownloadHandler
         {
             // An out-of-range index throws here, before the list changes or any event fires.
             Queue tmpqueue = queues[index] as Queue;
-            queues.Remove(tmpqueue);
+            queues.RemoveAt(index);
             if (OnQueueRemovedEvent != null)
                 OnQueueRemovedEvent(tmpqueue);
         }
