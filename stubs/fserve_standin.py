@@ -8,6 +8,8 @@
 # formats, "!<nick>" said in the channel for the "channel" format) is answered with a DCC CHAT
 # offer. Over that chat it serves a real directory with the commands FServeBrowser sends:
 #   dir      "[\path\*.*]", one line per folder, "name  size" per file, "End of list ..."
+#            (with --page N, N lines at a time, each page but the last ending in the prompt
+#            "['C' for more, 'S' to stop]"; "c" sends the next page, "s" drops the rest)
 #   cd X     "[\path]" on arrival, "Invalid folder." otherwise (names match ignoring case)
 #   cd ..    one folder up, "[\path]"
 #   get F    "Sending F." and a DCC SEND, or "Queuing F. ... queue slot #N, ..." when all
@@ -221,6 +223,7 @@ class Session:
         self.nick = nick
         self.sock = sock
         self.parts = []          # folder names below the root, as on disk
+        self.more = []           # listing lines not yet sent (--page)
 
     def say(self, text):
         self.sock.sendall((text + "\n").encode("utf-8"))
@@ -258,6 +261,14 @@ class Session:
                 return e
         return None
 
+    def page(self):
+        n = self.fs.a.page or len(self.more)
+        out, self.more = self.more[:n], self.more[n:]
+        if self.more:
+            out.append("['C' for more, 'S' to stop]")
+        if out:
+            self.sock.sendall(("\n".join(out) + "\n").encode("utf-8"))
+
     def command(self, text):
         print("chat %s: %s" % (self.nick, text))
         low = text.lower()
@@ -269,7 +280,12 @@ class Session:
             lines += dirs
             lines += ["%s  %s" % (f, size_text(os.path.getsize(os.path.join(self.path(), f)))) for f in files]
             lines.append("End of list: %d folders, %d files." % (len(dirs), len(files)))
-            self.sock.sendall(("\n".join(lines) + "\n").encode("utf-8"))
+            self.more = lines
+            self.page()
+        elif low in ("c", "s") and self.more:
+            if low == "s":
+                self.more = []
+            self.page()
         elif low == "cd .." or low == "cd..":
             if self.parts:
                 self.parts.pop()
@@ -313,6 +329,7 @@ def main():
     p.add_argument("--sends", type=int, default=1)
     p.add_argument("--queues", type=int, default=5)
     p.add_argument("--interval", type=int, default=30, help="seconds between ads")
+    p.add_argument("--page", type=int, default=0, help="listing lines per page (0: no pages)")
     p.add_argument("--delay", type=float, default=0, help="seconds between 8 KB blocks of a send (keeps its slot busy)")
     a = p.parse_args()
     if not os.path.isdir(a.root):

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -51,14 +52,32 @@ namespace Spider.Tests
 			Assert.Equal("Ask for more", f.Note);
 		}
 
+		[Fact]
+		public void AdCutBeforeItsTriggerEndIsTakenAndARemovedServerIsNoLongerCountedOnline()
+		{
+			FServeManager fsm = new FServeManager();
+			ArrayList created = new ArrayList();
+			fsm.OnFServeCreate += delegate(FServe fs) { created.Add(fs); };
+			fsm.ProcessFServeAdMessage("Disk", "#b", "Net", "(FServe Online) Sends:(1/3) Queues:(0/5) Trigger:(/ctcp Disk docs");
+			Assert.Equal(new string[] { "/ctcp Disk docs" }, ((FServe)created[0]).Triggers);
+			Assert.Equal(1, fsm.GetTotalOnlineFServes());
+
+			FServeCollection fserves = (FServeCollection)typeof(FServeManager).GetField("fserves", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fsm);
+			fserves.Remove((FServe)created[0]);
+			Assert.Equal(0, fsm.GetTotalOnlineFServes());
+		}
+
 		/// <summary>
-		/// A file server's chat end: answers dir, cd and get from a small fixed tree, line by line,
-		/// and keeps the commands it got.
+		/// A file server's chat end: answers dir, cd and get from a small fixed tree, line by line
+		/// (the root listing in two pages when Paged), and keeps the commands it got.
 		/// </summary>
 		private class ChatPeer
 		{
 			public TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
 			public ArrayList Commands = ArrayList.Synchronized(new ArrayList());
+			public string Greeting = "Welcome\n";
+			public int Wait;
+			public bool Paged;
 			private string strDir = "";
 
 			public void Serve()
@@ -70,14 +89,19 @@ namespace Spider.Tests
 						NetworkStream ns = client.GetStream();
 						ns.ReadTimeout = 5000;
 						StreamReader reader = new StreamReader(ns);
-						Say(ns, "Welcome\n[\\]\n");
+						Thread.Sleep(Wait);
+						Say(ns, Greeting + "[\\]\n");
 						string line;
 						while((line = reader.ReadLine()) != null)
 						{
 							if(line == "quit")
 								break;
 							Commands.Add(line);
-							if(line == "dir" && strDir == "")
+							if(line == "dir" && strDir == "" && Paged)
+							Say(ns, "[\\*.*]\nDocs\n['C' for more, 'S' to stop]\n");
+						else if(line == "c")
+							Say(ns, "Movies\nreadme.txt  6 b\nEnd of list.\n");
+						else if(line == "dir" && strDir == "")
 								Say(ns, "[\\*.*]\nDocs\nMovies\nreadme.txt  6 b\nEnd of list.\n");
 							else if(line == "dir")
 								Say(ns, "[\\" + strDir + "\\*.*]\nclip.bin  292 kb\nEnd of list.\n");
@@ -167,6 +191,76 @@ namespace Spider.Tests
 					browser.Connect("127.0.0.1", ((IPEndPoint)peer.Listener.LocalEndpoint).Port);
 					Assert.Equal("\\MOVIES", ((FServeBrowser.FServeBrowserDirectoryEventArgs)Next(listings, arrived)).Directory);
 					Assert.Equal(new object[] { "cd MOVIES" }, peer.Commands.ToArray());
+				}
+				finally
+				{
+					browser.Close();
+					thread.Join(5000);
+					peer.Listener.Stop();
+				}
+			}
+		}
+
+		[Fact]
+		public void BrowserListsAPagedListingPastServerLinesThatOnlyLookLikeQueueOrListingLines()
+		{
+			using(new WorkFolder())
+			{
+				ChatPeer peer = new ChatPeer();
+				peer.Greeting = "Welcome. Queues are served in slot order.\nEnd of welcome.\n";
+				peer.Paged = true;
+				peer.Listener.Start();
+				Thread thread = new Thread(new ThreadStart(peer.Serve));
+				thread.IsBackground = true;
+				thread.Start();
+
+				Queue listings = Queue.Synchronized(new Queue());
+				AutoResetEvent arrived = new AutoResetEvent(false);
+				FServeBrowser browser = new FServeBrowser("127.0.0.1", ((IPEndPoint)peer.Listener.LocalEndpoint).Port, "Stash", "Net");
+				browser.OnDirectoryListingComplete += delegate(object s, FServeBrowser.FServeBrowserDirectoryEventArgs e) { listings.Enqueue(e); arrived.Set(); };
+				try
+				{
+					browser.Connect();
+					FServeBrowser.FServeBrowserDirectoryEventArgs root = (FServeBrowser.FServeBrowserDirectoryEventArgs)Next(listings, arrived);
+					Assert.Equal(2, root.Folders.Length);
+					Assert.Equal("Movies", root.Folders[1].strFolderName);
+					Assert.Equal("readme.txt", root.Files[0].strFileName);
+					Assert.Equal(new object[] { "dir", "c" }, peer.Commands.ToArray());
+				}
+				finally
+				{
+					browser.Close();
+					thread.Join(5000);
+					peer.Listener.Stop();
+				}
+			}
+		}
+
+		[Fact]
+		public void BrowserAskedForAFileBeforeTheServerSaysWhereItIsGoesToItsFolderFirst()
+		{
+			using(new WorkFolder())
+			{
+				ChatPeer peer = new ChatPeer();
+				peer.Wait = 500;
+				peer.Listener.Start();
+				Thread thread = new Thread(new ThreadStart(peer.Serve));
+				thread.IsBackground = true;
+				thread.Start();
+
+				Queue queued = Queue.Synchronized(new Queue());
+				AutoResetEvent arrived = new AutoResetEvent(false);
+				FServeBrowser browser = new FServeBrowser("127.0.0.1", ((IPEndPoint)peer.Listener.LocalEndpoint).Port, "Stash", "Net");
+				browser.OnRemotelyQueued += delegate(object s, FServeBrowser.FServeRemotelyQueuedEventArgs e) { queued.Enqueue(e); arrived.Set(); };
+				try
+				{
+					browser.Connect();
+					DateTime until = DateTime.Now.AddSeconds(5);
+					while(!browser.IsConnected && DateTime.Now < until)
+						Thread.Sleep(20);
+					browser.GetFile("\\Movies", "clip.bin");
+					Assert.Equal("clip.bin", ((FServeBrowser.FServeRemotelyQueuedEventArgs)Next(queued, arrived)).File);
+					Assert.Equal(new object[] { "cd Movies", "get clip.bin" }, peer.Commands.GetRange(0, 2).ToArray());
 				}
 				finally
 				{

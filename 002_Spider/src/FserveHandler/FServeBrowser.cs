@@ -611,23 +611,11 @@ namespace FserveHandler
 
                     if (strLine.ToUpper().StartsWith("THE FILE HAS BEEN QUEUED IN SLOT"))
                     {
-                        // The constant 33 is the length of "THE FILE HAS BEEN QUEUED IN SLOT "
-                        // including the trailing space, so sIndex points at the first digit.
-                        // Because 33 is added before the check, sIndex can never be -1 here; the
-                        // check below does not guard anything.
-                        int sIndex = strLine.ToUpper().IndexOf("THE FILE HAS BEEN QUEUED IN SLOT ") + 33;
-                        // The name suggests an end index, but this value is the count of
-                        // characters from sIndex to the end of the line, which is what Substring
-                        // expects. For "The file has been queued in slot 4" the count is 34 - 33 =
-                        // 1.
-                        int eIndex = strLine.Length - sIndex;
-                        if (sIndex != -1)
+                        // The slot is the number right after the phrase and its space; text
+                        // after the number, such as a period or a trailing '\r', is left out.
+                        int slot = this.ReadSlot(strLine, "THE FILE HAS BEEN QUEUED IN SLOT ");
+                        if (slot != -1)
                         {
-                            // int.Parse throws if anything other than digits follows the slot
-                            // number, including a trailing '\r' left by the split on '\n'. The
-                            // exception is caught and logged by the handler at the bottom of this
-                            // method.
-                            int slot = int.Parse(strLine.Substring(sIndex, eIndex));
                             if (this.remotelyQueuedHandler != null)
                             {
                                 this.remotelyQueuedHandler(this, new FServeRemotelyQueuedEventArgs(this.strNick, "", slot));
@@ -636,14 +624,11 @@ namespace FserveHandler
                     }
                     else if (strLine.ToUpper().IndexOf(" IN SLOT") != -1)
                     {
-                        // The search here includes a trailing space that the test above does not.
-                        // When " IN SLOT" is followed by something other than a space, IndexOf
-                        // returns -1, and adding 9 gives 8, which points at the wrong text.
-                        int sIndex = strLine.ToUpper().IndexOf(" IN SLOT ") + 9;
-                        int eIndex = strLine.Length - sIndex;
-                        if (sIndex != -1)
+                        // Only " in slot " followed by a number names a queue slot; other lines
+                        // with the phrase ("served in slot order", "in slots") are passed over.
+                        int slot = this.ReadSlot(strLine, " IN SLOT ");
+                        if (slot != -1)
                         {
-                            int slot = int.Parse(strLine.Substring(sIndex, eIndex));
                             if (this.remotelyQueuedHandler != null)
                             {
                                 this.remotelyQueuedHandler(this, new FServeRemotelyQueuedEventArgs(this.strNick, "", slot));
@@ -653,24 +638,19 @@ namespace FserveHandler
                     if (strLine.ToUpper().StartsWith("QUEUING"))
                     {
                         // The value 8 is the length of "QUEUING ". The filename runs from there up
-                        // to the first ". " in the line. If that separator is missing, difference
-                        // is negative and Substring throws.
+                        // to the first ". " in the line; without that separator it stays empty.
                         int sIndex = strLine.ToUpper().IndexOf("QUEUING ") + 8;
                         int eIndex = strLine.IndexOf(". ");
                         int difference = eIndex - sIndex;
                         string filename = "";
-                        if (sIndex != -1)
+                        if (difference >= 0)
                         {
                             filename = strLine.Substring(sIndex, difference);
                         }
-                        // The value 12 is the length of "QUEUE SLOT #". The slot number is read up
-                        // to the first ", " in the line.
-                        sIndex = strLine.ToUpper().IndexOf("QUEUE SLOT #") + 12;
-                        eIndex = strLine.IndexOf(", ");
-                        difference = eIndex - sIndex;
-                        if (sIndex != -1)
+                        // The slot number is the one right after "queue slot #".
+                        int slot = this.ReadSlot(strLine, "QUEUE SLOT #");
+                        if (slot != -1)
                         {
-                            int slot = int.Parse(strLine.Substring(sIndex, difference));
                             if (this.remotelyQueuedHandler != null)
                             {
                                 this.remotelyQueuedHandler(this, new FServeRemotelyQueuedEventArgs(this.strNick, filename, slot));
@@ -685,9 +665,9 @@ namespace FserveHandler
                     {
                         if (strLine.IndexOf("['C' for more") != -1)
                         {
-                            // The server pages long listings, and "dir" is sent back to fetch the
-                            // next page.
-                            this.sckFServe.SendText("dir\r\n");
+                            // The server pages long listings, and "c" is sent back, as its prompt
+                            // asks, to fetch the next page.
+                            this.sckFServe.SendText("c\r\n");
                         }
                         else if (strLine.IndexOf(@"\*.*") != -1)
                         {
@@ -766,9 +746,9 @@ namespace FserveHandler
                         }
                     }
                     // The whole arrived chunk is appended, not just this line, so the footer is
-                    // still included in the text that gets parsed. If started is false at this
-                    // point, the text is kept but not processed.
-                    if (strLine.IndexOf("End of") != -1)
+                    // still included in the text that gets parsed. An "End of" line outside a
+                    // listing ends nothing.
+                    if (this.started && strLine.IndexOf("End of") != -1)
                     {
                         this.strTempDir += strArrived;
                         this.finished = true;
@@ -830,6 +810,30 @@ namespace FserveHandler
             // The session is marked idle after each chunk. The next arrival clears the flag, and
             // the one-second timer reports IDLE for as long as the flag stays set.
             bIsIdle = true;
+        }
+
+        /// <summary>
+        /// The slot number whose digits follow strMarker (upper case) in the line, or -1 when the
+        /// marker is missing or no digit follows it
+        /// </summary>
+        private int ReadSlot(string strLine, string strMarker)
+        {
+            int sIndex = strLine.ToUpper().IndexOf(strMarker);
+            if (sIndex == -1)
+            {
+                return -1;
+            }
+            sIndex += strMarker.Length;
+            int eIndex = sIndex;
+            while (eIndex < strLine.Length && Char.IsDigit(strLine[eIndex]))
+            {
+                eIndex++;
+            }
+            if (eIndex == sIndex)
+            {
+                return -1;
+            }
+            return int.Parse(strLine.Substring(sIndex, eIndex - sIndex));
         }
 
         private void SaveDirectoriesToArray(string strDirectories)
@@ -918,9 +922,9 @@ namespace FserveHandler
         /// <param name="DirList">Array of STRINGS -- Contains the raw list of the FSERVE's command response "DIR", enumerated into arrays based on lines</param>
         private void ProcessDirList(string[] DirList)
         {
-            // The first pass counts lines to drop, namely blank lines and header lines, so the
-            // filtered array can be given its exact size. Both passes must use the same test or
-            // the copy will overrun or leave nulls.
+            // The first pass counts lines to drop, namely blank lines, header lines and the
+            // "more" prompts of a paged listing, so the filtered array can be given its exact
+            // size. Both passes must use the same test or the copy will overrun or leave nulls.
             int lineexclusioncounter = 0;
             foreach (string s in DirList)
             {
@@ -928,7 +932,7 @@ namespace FserveHandler
                 {
                     lineexclusioncounter++;
                 }
-                if (s.IndexOf(@"\*.*]") != -1)
+                if (s.IndexOf(@"\*.*]") != -1 || s.IndexOf("['C' for more") != -1)
                 {
                     lineexclusioncounter++;
                 }
@@ -939,7 +943,7 @@ namespace FserveHandler
             
             foreach (string s in DirList)
             {
-                if (s != "" && s.IndexOf(@"\*.*]") == -1)
+                if (s != "" && s.IndexOf(@"\*.*]") == -1 && s.IndexOf("['C' for more") == -1)
                 {
                     tempArray[i] = s;
                     i++;
@@ -1048,7 +1052,7 @@ namespace FserveHandler
         /// <param name="strDirectory"></param>
         public void GetFile(string strDirectory, string strFileName)
         {
-            if (this.IsConnected)
+            if (this.IsConnected && this.strCurrentDirectory != null)
             {
                 this.strSelectedDirectory = strDirectory;
                 if (this.strSelectedDirectory != this.strCurrentDirectory)
@@ -1087,12 +1091,13 @@ namespace FserveHandler
             }
             else
             {
-                // While offline, the target folder and file are stored, and the host is asked to
-                // reconnect. The new session navigates to strStartDirectory, and the file is fetched
-                // once the directory line confirms arrival.
+                // While offline, or before the server has reported its directory, the target
+                // folder and file are stored, and an offline browser asks the host to reconnect.
+                // The session's first directory line leads on to strStartDirectory, and the file
+                // is fetched once the directory line confirms arrival.
                 this.strStartDirectory = strDirectory;
                 this.arrGetRequestedFiles.Add(strFileName);
-                if (this.reconnectionRequestHandler != null)
+                if (this.reconnectionRequestHandler != null && !this.IsConnected)
                 {
                     this.reconnectionRequestHandler(this, new FServeBrowserReconnectEventArgs(this.strTrigger, FServeReconnectionType.FILE));
                 }
@@ -1122,7 +1127,7 @@ namespace FserveHandler
         /// <param name="strDirectory">Full directory location</param>
         public void GoToDirectory(string strDirectory)
         {
-            if (this.IsConnected)
+            if (this.IsConnected && this.strCurrentDirectory != null)
             {
                 this.strSelectedDirectory = strDirectory;
                 if (this.strSelectedDirectory != this.strCurrentDirectory)
@@ -1152,9 +1157,10 @@ namespace FserveHandler
             else
             {
                 // Connect checks strStartDirectory to pick between RECONNECTING and CONNECTING;
-                // the new session then navigates to it and clears it.
+                // the session's first directory line then navigates to it and clears it, so a
+                // session that has not reported its directory yet goes there too.
                 this.strStartDirectory = strDirectory;
-                if (this.reconnectionRequestHandler != null)
+                if (this.reconnectionRequestHandler != null && !this.IsConnected)
                 {
                     this.reconnectionRequestHandler(this, new FServeBrowserReconnectEventArgs(this.strTrigger, FServeReconnectionType.FOLDER));
                 }

@@ -289,9 +289,13 @@ namespace FserveHandler
 			// Assumes intType is not -1. Callers reach this only after GetFserveType matched, and
 			// the start string then surely occurs in the ad.
 			intStartPos = strFserveAd.IndexOf(FserveTypeArray[intType].TriggerStartString) + FserveTypeArray[intType].TriggerStartString.Length;
-			// If the end string is missing, intEndPos is -1 and Substring throws. Unlike the other
-			// fields, there is no fall back to the end of the ad.
+			// As with the other fields, a missing end string lets the triggers run to the end of
+			// the ad.
 			intEndPos = strFserveAd.IndexOf(FserveTypeArray[intType].TriggerEndString, intStartPos);
+			if(intEndPos == -1)
+			{
+				intEndPos = strFserveAd.Length;
+			}
 			int intTotalLength = intEndPos - intStartPos;
 			b1 = strFserveAd.Substring(intStartPos, intTotalLength);
 			
@@ -484,7 +488,7 @@ namespace FserveHandler
 
 		private void fserves_OnFServeAdded(FServe fserve) 
 		{
-			// Both totals rise on every add, but the online count is never lowered on removal.
+			// Both totals rise on every add; a removal lowers the online count.
 			this.intTotalFileServers++;
 			this.intTotalFileServersOnline++;
 			if(OnFServeCreate != null)
@@ -500,6 +504,7 @@ namespace FserveHandler
 		}
 		private void fserves_OnFServeRemoved(FServe fserve)
 		{
+			this.intTotalFileServersOnline--;
 			if(this.OnFServeRemoved != null)
 				this.OnFServeRemoved(fserve);
 		}
