@@ -193,6 +193,73 @@ namespace Spider.Tests
 			}
 		}
 
+		private ManualResetEvent evClosedNotice = new ManualResetEvent(false);
+
+		private void n_OnConnectionClosedNotice(object sender, Network.XDCCConnectionCloseEventArgs e)
+		{
+			evClosedNotice.Set();
+		}
+
+		[Fact]
+		public void ReadsOnPastABadLineHearsABotCloseAndReconnectsAfterEachDrop()
+		{
+			int interval = Network.RECONNECT_INTERVAL, retries = Network.MAX_RETRIES;
+			Network.RECONNECT_INTERVAL = 300;
+			Network.MAX_RETRIES = 2;
+			try
+			{
+				using(new WorkFolder())
+				using(IrcPeer peer = new IrcPeer())
+				{
+					Network n = new Network("Tester", new string[] { "spider_" }, "tester@localhost", "spider", false, new ServerInfo("Local", "127.0.0.1", peer.Port, true));
+					n.OnConnectionClosedNotice += new Network.NetworkXDCCConnectionCloseEventHandler(n_OnConnectionClosedNotice);
+					n.Connect();
+					peer.Accept();
+					peer.Expect("NICK spider");
+
+					// A JOIN without a channel fails to parse; the PING behind it in the same read is answered.
+					peer.Send(":x!u@h JOIN\r\nPING :after");
+					peer.Expect("PONG :after");
+					peer.Send(":Bot!b@h NOTICE spider :** Closing Connection: Transfer Canceled By User");
+					IrcPeer.WaitFor(evClosedNotice);
+
+					// Every drop is followed by a reconnect, however many drops came before.
+					for(int i = 0; i < 2; i++)
+					{
+						peer.Close();
+						peer.Accept();
+						peer.Expect("NICK spider");
+					}
+					n.Disconnect();
+				}
+			}
+			finally
+			{
+				Network.RECONNECT_INTERVAL = interval;
+				Network.MAX_RETRIES = retries;
+			}
+		}
+
+		[Fact]
+		public void ServerListLoadsPastABadRowAndTellsWhenItCannotWrite()
+		{
+			using(new WorkFolder())
+			{
+				File.WriteAllText("networks.xml", "<Networks><NetworkInfo><Network>bad</Network><Host>h</Host></NetworkInfo>"
+					+ "<NetworkInfo><Network>good</Network><Host>irc.good.net</Host><Port>6667</Port><AutoConnect>true</AutoConnect></NetworkInfo></Networks>");
+				ServerList list = new ServerList();
+				list.LoadServersList();
+				Assert.Equal(1, list.Count);
+				Assert.Equal("irc.good.net", list[0].Host);
+				Assert.True(list.SaveServersList());
+
+				File.Delete("networks.xml");
+				Directory.CreateDirectory("networks.xml");
+				Assert.False(list.SaveServersList());
+				Assert.False(list.AddServerInfo(new ServerInfo("other", "irc.other.net", 6667, true)));
+			}
+		}
+
 		[Fact]
 		public void IrcLinksAddNetworksAndChannelsThatAreSavedAndLoadedBack()
 		{
@@ -240,6 +307,12 @@ namespace Spider.Tests
 			Assert.Equal("bob", channels.Nick);
 			Assert.Equal(new DateTime(2001, 9, 9, 1, 46, 40, DateTimeKind.Utc).ToLocalTime(),
 				ServerResponses.ReplyWhoIsIdle(":srv 317 me bob 5 1000000000 :seconds idle").SignOnTime);
+			Assert.Equal("h.example", ServerResponses.Quit(":bob!b@h.example QUIT :bye").UserInformation.Host);
+
+			// A sender whose host is an IPv6 address.
+			PRIVMSG msg = ServerResponses.PrivateMessage(":bob!b@2001:db8::1 PRIVMSG me :hi: there");
+			Assert.Equal("2001:db8::1", msg.UserInformation.Host);
+			Assert.Equal("hi: there", msg.Message);
 
 			Network.XDCCFileSendNoticeEventArgs notice = new Network.XDCCFileSendNoticeEventArgs(
 				"*** Sending you pack #3 (\"file.bin\"), which is 12MB. (resume supported)", "bot", "Local");

@@ -1695,8 +1695,9 @@ namespace NetworkHandler
 				}
 			}
 
-			// A successful connect cancels the pending retry.
+			// A successful connect cancels the pending retry and starts a new run of retries.
 			DisableMonitor();
+			intRetryCount = 0;
 
 			networkstatus = NETWORK_STATUS.CONNECTED;
 
@@ -1879,8 +1880,8 @@ namespace NetworkHandler
 		/// <summary>
 		/// Handles every chunk the socket delivers. It rebuilds complete lines, counts the traffic,
 		/// optionally logs each line, and dispatches known commands by numeric id. Any exception in
-		/// parsing or in a handler is caught here, so one bad line ends processing of the rest of
-		/// that chunk but never escapes to the socket.
+		/// parsing or in a handler is caught for its line, so one bad line is skipped, the rest of
+		/// that chunk is still handled, and nothing escapes to the socket.
 		/// </summary>
 		private void sckNetwork_DataArrival(object sender, System.EventArgs e)
 		{
@@ -1959,35 +1960,35 @@ namespace NetworkHandler
 
 			string strLine = "";
 
-			try
+			string text = sckNetwork.GetArrivedText(true,ClientSocket.TextEncodingTypes.Utf8);
+			// Returns null until a chunk ends in CRLF, so a line split across reads is held
+			// back and parsed only once it is complete.
+			string line = BuildServerLine(text);
+			// The count uses ASCII byte length, which is one byte per character, so multi-byte
+			// UTF-8 text is counted by characters and not by wire bytes.
+			byte[] bytesReceived = System.Text.Encoding.ASCII.GetBytes(text);
+			lBytesReceived = bytesReceived.LongLength;
+			lTotalBytesReceived += bytesReceived.LongLength;
+
+			if(BytesStatusChange != null)
 			{
-				string text = sckNetwork.GetArrivedText(true,ClientSocket.TextEncodingTypes.Utf8);
-				// Returns null until a chunk ends in CRLF, so a line split across reads is held
-				// back and parsed only once it is complete.
-				string line = BuildServerLine(text);
-				// The count uses ASCII byte length, which is one byte per character, so multi-byte
-				// UTF-8 text is counted by characters and not by wire bytes.
-				byte[] bytesReceived = System.Text.Encoding.ASCII.GetBytes(text);
-				lBytesReceived = bytesReceived.LongLength;
-				lTotalBytesReceived += bytesReceived.LongLength;
+				BytesStatusChange(this,new EventArgs());
+			}
 
-				if(BytesStatusChange != null)
-				{
-					BytesStatusChange(this,new EventArgs());
-				}
+			// The "current" figure is non-zero only while BytesStatusChange handlers run.
+			// GetBytesStatus called at any other time reports 0 for it.
+			lBytesReceived = 0;
 
-				// The "current" figure is non-zero only while BytesStatusChange handlers run.
-				// GetBytesStatus called at any other time reports 0 for it.
-				lBytesReceived = 0;
+			if(line != null)
+			{
+				ArrayList arrLines = GetServerLines(line);
 
-				if(line != null)
-				{
-					ArrayList arrLines = GetServerLines(line);
+				for(int i = 0; i < arrLines.Count; i++)
+				{					
+					string linedata = (string)arrLines[i];
 
-					for(int i = 0; i < arrLines.Count; i++)
-					{					
-						string linedata = (string)arrLines[i];
-
+					try
+					{
 						if(bLogEvents)
 						{
 							try
@@ -2180,18 +2181,15 @@ namespace NetworkHandler
 													}
 													else
 													{
-														// A "Closing Connection" notice goes to the
-														// queue-status handler, not to
-														// ProcessXDCCConnectionCloseNotice.
 														if(notice.Message.StartsWith("*** Closing Connection"))
 														{
-															ProcessXDCCQueueStatusNotice(notice);
+															ProcessXDCCConnectionCloseNotice(notice);
 														}
 														else
 														{
 															if(notice.Message.StartsWith("** Closing Connection"))
 															{
-																ProcessXDCCQueueStatusNotice(notice);
+																ProcessXDCCConnectionCloseNotice(notice);
 															}
 															else
 															{
@@ -2465,41 +2463,40 @@ namespace NetworkHandler
 							}
 						}
 					}
-				}
-
-			}
-			catch(Exception ex)
-			{				
-				// Errors are logged with the last line that passed HasCommand, which is often the
-				// line that failed.
-				if(bLogErrors)
-				{
-					try
-					{
-						StreamWriter swLogger;
-
-						if(!File.Exists(@"Logs\Error-" + serverinfo.Name + ".log"))
+					catch(Exception ex)
+					{				
+						// Errors are logged with the last line that passed HasCommand, which is often the
+						// line that failed.
+						if(bLogErrors)
 						{
-							if(!Directory.Exists("Logs"))
+							try
 							{
-								DirectoryInfo di = new DirectoryInfo(".");
-								di.CreateSubdirectory("Logs");
+								StreamWriter swLogger;
+
+								if(!File.Exists(@"Logs\Error-" + serverinfo.Name + ".log"))
+								{
+									if(!Directory.Exists("Logs"))
+									{
+										DirectoryInfo di = new DirectoryInfo(".");
+										di.CreateSubdirectory("Logs");
+									}
+
+									swLogger = File.CreateText(@"Logs\Error-" + serverinfo.Name + ".log");
+								}
+								else
+								{
+									swLogger = File.AppendText(@"Logs\Error-" + serverinfo.Name + ".log");
+								}
+
+								swLogger.WriteLine("[" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + "] " + ex.Source + "\n" + ex.StackTrace + "\n" + ex.Message + "\n" + strLine);
+								swLogger.WriteLine(swLogger.NewLine);
+								swLogger.Close();
 							}
+							catch
+							{
 
-							swLogger = File.CreateText(@"Logs\Error-" + serverinfo.Name + ".log");
+							}
 						}
-						else
-						{
-							swLogger = File.AppendText(@"Logs\Error-" + serverinfo.Name + ".log");
-						}
-
-						swLogger.WriteLine("[" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + "] " + ex.Source + "\n" + ex.StackTrace + "\n" + ex.Message + "\n" + strLine);
-						swLogger.WriteLine(swLogger.NewLine);
-						swLogger.Close();
-					}
-					catch
-					{
-
 					}
 				}
 			}
@@ -3398,8 +3395,8 @@ namespace NetworkHandler
 		/// <summary>
 		/// Fires once per interval because AutoReset is false. Each call to NetworkConnect restarts
 		/// it, so failed attempts repeat every intReconnectInterval ms (60000 by default). On the
-		/// 30th elapse, NetworkReconnectTimedout is raised and no further attempt is made. Connect
-		/// resets the count.
+		/// 30th elapse in a row, NetworkReconnectTimedout is raised and no further attempt is made.
+		/// Connect and each successful connect reset the count.
 		/// </summary>
 		private void tmrMonitor_Elapsed(object sender, ElapsedEventArgs e)
 		{

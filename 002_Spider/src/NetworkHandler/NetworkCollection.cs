@@ -128,14 +128,18 @@ namespace NetworkHandler
 			return networks.GetEnumerator();
 		}
 		private void OnAdded(int index, Network network) {
-			// Index is set only here, so after Insert or Remove the networks behind the changed
-			// position keep their old Index values.
-			network.Index = index;			
+			// The networks from the changed position on are numbered again, so each Index stays its
+			// position after Add or Insert.
+			for(int i = index; i < networks.Count; i++)
+				((Network)networks[i]).Index = i;
 			if (addedHandler != null) {
 				addedHandler(index, network);
 			}
 		}
 		private void OnDeleted(int index, Network network) {
+			// The networks behind a removed one move up a place; a network not found (-1) moves none.
+			for(int i = index; i >= 0 && i < networks.Count; i++)
+				((Network)networks[i]).Index = i;
 			if (removedHandler != null) {
 				removedHandler(index, network);
 			}

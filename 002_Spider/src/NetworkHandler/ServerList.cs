@@ -125,7 +125,8 @@ namespace NetworkHandler
   private string strNetworksSchemaResource = "Spider.Components.NetworkHandler.Networks.xsd";
   /// <summary>
   /// Appends to the current list without clearing it, so calling this twice duplicates every
-  /// server. Any failure is swallowed, keeping the servers added up to that point.
+  /// server. Any failure is swallowed: a network whose row cannot be read is skipped, and a
+  /// file that cannot be read keeps the servers added up to that point.
   /// </summary>
   public void LoadServersList()
   {
@@ -150,33 +151,38 @@ namespace NetworkHandler
       // Loop through the networks first...
       foreach(DataRow dr in ds.Tables[0].Rows)
       {
-       // A missing value comes back as DBNull and makes the cast throw, which ends the whole load.
-       int nid = (int) dr["NetworkInfo_Id"];
-       string host = (string) dr["Host"];
-       string network = (string) dr["Network"];
-       bool autoconnect = (bool) dr["AutoConnect"];
-       int port = (int) dr["Port"];
+       try
+       {
+        // A missing value comes back as DBNull and makes the cast throw; that network is skipped
+        // and the rest still load.
+        int nid = (int) dr["NetworkInfo_Id"];
+        string host = (string) dr["Host"];
+        string network = (string) dr["Network"];
+        bool autoconnect = (bool) dr["AutoConnect"];
+        int port = (int) dr["Port"];
 
-       ServerInfo si = new ServerInfo( network, host, port, autoconnect );
-       // Loop through the channels
-       foreach(DataRow drC in ds.Tables[1].Rows)
-        {
-         int cid = (int) drC["NetworkInfo_Id"];
-         // Channel rows are expected sorted by NetworkInfo_Id, as SaveServersList writes them; a
-         // row for this network placed after a higher id is never reached.
-         if(cid == nid)
+        ServerInfo si = new ServerInfo( network, host, port, autoconnect );
+        // Loop through the channels
+        foreach(DataRow drC in ds.Tables[1].Rows)
          {
-          // add a new channel
-          string chan = (string) drC["Channel"];
-          string key = (string) drC["Key"];
-          bool autojoin = (bool) drC["AutoJoin"];
-          ChannelInfo ci = new ChannelInfo( chan, key, autojoin );
-          si.Channels.Add(ci);
+          int cid = (int) drC["NetworkInfo_Id"];
+          // Channel rows are expected sorted by NetworkInfo_Id, as SaveServersList writes them; a
+          // row for this network placed after a higher id is never reached.
+          if(cid == nid)
+          {
+           // add a new channel
+           string chan = (string) drC["Channel"];
+           string key = (string) drC["Key"];
+           bool autojoin = (bool) drC["AutoJoin"];
+           ChannelInfo ci = new ChannelInfo( chan, key, autojoin );
+           si.Channels.Add(ci);
 
-         }else if( cid > nid )
-          break;
-        }
-       Add(si);
+          }else if( cid > nid )
+           break;
+         }
+        Add(si);
+       }
+       catch{}
       }
      }
     }
@@ -184,9 +190,10 @@ namespace NetworkHandler
   }
 
   /// <summary>
-  /// Writes one server straight into the file; the in-memory list is left unchanged.
+  /// Writes one server straight into the file; the in-memory list is left unchanged. Returns
+  /// false when the file could not be read or written.
   /// </summary>
-  public void AddServerInfo(ServerInfo sinfo)
+  public bool AddServerInfo(ServerInfo sinfo)
   {
    // Load the list of known servers from the networks.xml file
     try
@@ -234,14 +241,17 @@ namespace NetworkHandler
 
      // Write the modified XML File
      ds.WriteXml(strNetworksLocation);
+     return true;
     }
    }catch{}
+   return false;
   }
 
   /// <summary>
-  /// Rewrites the whole file from the in-memory list, replacing its previous contents.
+  /// Rewrites the whole file from the in-memory list, replacing its previous contents. Returns
+  /// false when the file could not be written.
   /// </summary>
-  public void SaveServersList()
+  public bool SaveServersList()
   {
   // Save the known list of servers to the networks.xml file
    try
@@ -285,8 +295,10 @@ namespace NetworkHandler
 
      // Write the modified XML File
      ds.WriteXml(strNetworksLocation);
+     return true;
     }
    }catch{}
+   return false;
   }
 
   /// <summary>

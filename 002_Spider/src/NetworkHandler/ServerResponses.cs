@@ -1268,9 +1268,10 @@ namespace NetworkHandler
 			if(temp1.EndsWith("\r"))
 				temp1 = temp1.Remove(temp1.Length -1, 1);	
 
-			// Everything before the first colon (after the leading one is stripped) is the prefix;
-			// everything after it is the new nick. Without a colon both stay empty.
-			int pos1 = temp1.IndexOf(":");
+			// Everything before the first " :" (after the leading colon is stripped) is the prefix,
+			// whose host may hold colons; everything after it is the new nick. Without it both stay
+			// empty.
+			int pos1 = temp1.IndexOf(" :");
 			if(pos1 != -1)
 			{
 				int blen1 = pos1;
@@ -1280,8 +1281,8 @@ namespace NetworkHandler
 				if(brray1.Length > 0)
 					user = brray1[0];
 
-				int l = temp1.Length - (blen1 + 1);
-				message = temp1.Substring(blen1 + 1, l);
+				int l = temp1.Length - (blen1 + 2);
+				message = temp1.Substring(blen1 + 2, l);
 			}
 
 			return new NICK(user, message);
@@ -1305,16 +1306,15 @@ namespace NetworkHandler
 				temp1 = temp1.Remove(temp1.Length -1, 1);	
 
 
-			int pos1 = temp1.IndexOf(":");
+			int pos1 = temp1.IndexOf(" :");
 			if(pos1 != -1)
 			{
 				int blen1 = pos1;
-				// The whole text before the colon, "prefix QUIT" included, is passed as the user
-				// string.
-				user = temp1.Substring(0, blen1).Trim();
+				// The sender prefix is the first word before the message.
+				user = temp1.Substring(0, blen1).Trim().Split(' ')[0];
 
-				int l = temp1.Length - (blen1 + 1);
-				message = temp1.Substring(blen1 + 1, l);
+				int l = temp1.Length - (blen1 + 2);
+				message = temp1.Substring(blen1 + 2, l);
 			}
 
 
@@ -1376,9 +1376,9 @@ namespace NetworkHandler
 			if(temp.EndsWith("\r"))
 				temp = temp.Remove(temp.Length -1, 1);
 
-			// First colon after the prefix starts the message body, which may itself contain
-			// colons; a prefix without command and target throws.
-			int cut = temp.IndexOf(":");
+			// The first " :" after the prefix (whose host may hold colons) starts the message body,
+			// which may itself contain colons; a prefix without command and target throws.
+			int cut = temp.IndexOf(" :");
 			if(cut != -1)
 			{
 				temp1 = temp.Substring(0, cut);
@@ -1387,7 +1387,7 @@ namespace NetworkHandler
 				user = strCut[0];
 				cmd = strCut[1];
 				dest = strCut[2];
-				message = temp.Substring(cut + 1, temp.Length - cut - 1);
+				message = temp.Substring(cut + 2, temp.Length - cut - 2);
 			}
 
 			return new PRIVMSG(user, cmd, dest, message, line);
@@ -1418,9 +1418,9 @@ namespace NetworkHandler
 			if(temp.EndsWith("\r"))
 				temp = temp.Remove(temp.Length -1, 1);
 
-			// Same layout as PRIVMSG: sender, command and target before the first colon, body
+			// Same layout as PRIVMSG: sender, command and target before the first " :", body
 			// after.
-			int cut = temp.IndexOf(":");
+			int cut = temp.IndexOf(" :");
 			if(cut != -1)
 			{
 				temp1 = temp.Substring(0, cut);
@@ -1429,7 +1429,7 @@ namespace NetworkHandler
 				user = strCut[0];
 				cmd = strCut[1];
 				dest = strCut[2];
-				message = temp.Substring(cut + 1, temp.Length - cut - 1);
+				message = temp.Substring(cut + 2, temp.Length - cut - 2);
 			}
 
 			return new NOTICE(user, cmd, dest, message, line);
