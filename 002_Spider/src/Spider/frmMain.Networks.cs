@@ -270,13 +270,14 @@ namespace Spider
 		}
 
 		/// <summary>
-		/// Disconnects all networks and saves the server list.
+		/// Disconnects all networks and saves the server list (a list that cannot be written is reported).
 		/// </summary>
 		private void CloseNetworks()
 		{
 			tmrClipboard.Stop();
 			networkManager.DisconnectAllNetworks();
-			networkManager.servers.SaveServersList();
+			if(!networkManager.servers.SaveServersList())
+				MessageBox.Show(this, "The server list could not be saved to networks.xml.", "Networks", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		}
 
 		/// <summary>
