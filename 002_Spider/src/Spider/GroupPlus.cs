@@ -46,13 +46,15 @@ namespace Spider
 			// Height follows the measured caption on every paint, so a text or font change resizes
 			// the control.
 			this.Height=height;
-			g.DrawString(this.strText,this.Font,(Brush)new SolidBrush(this.ForeColor),0,0);
+			using(SolidBrush brush = new SolidBrush(this.ForeColor))
+				g.DrawString(this.strText,this.Font,brush,0,0);
 
 			int halfheight=(int)this.Height/2;
 			// The divider starts 2 pixels past the caption, so a 60-pixel caption starts it at
 			// x=62 and runs it to the right edge.
 			int xlinebegin=width+2;
-			g.DrawLine(new Pen(Color.FromKnownColor(KnownColor.ControlDark)),xlinebegin,halfheight,this.Width,halfheight);
+			using(Pen pen = new Pen(Color.FromKnownColor(KnownColor.ControlDark)))
+				g.DrawLine(pen,xlinebegin,halfheight,this.Width,halfheight);
 
 		}
 		private SizeF GetTextSize(string text)
@@ -65,6 +67,7 @@ namespace Spider
 			// Passing the control width as the limit wraps long captions, so the measured height
 			// grows.
 			SizeF sizeF=g.MeasureString(text,font,this.Width);
+			g.Dispose();
 			return sizeF;
 
 		}

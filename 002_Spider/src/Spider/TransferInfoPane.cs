@@ -221,8 +221,10 @@ namespace Spider
 			System.Drawing.Graphics g = e.Graphics;
 			// Same rectangle the Extension setter invalidates; change both together.
 			Rectangle rPaint = new Rectangle(8, 16, 80, 88);
-			g.FillRectangle(new SolidBrush(System.Drawing.SystemColors.Info), rPaint);
-			g.DrawRectangle(new Pen(System.Drawing.Color.Black), rPaint);
+			using(SolidBrush brush = new SolidBrush(System.Drawing.SystemColors.Info))
+				g.FillRectangle(brush, rPaint);
+			using(Pen pen = new Pen(System.Drawing.Color.Black))
+				g.DrawRectangle(pen, rPaint);
 
 			Rectangle rIcon;
 			// An empty extension draws image 0 of imageList1, centred: 80/2-24 = 16 and 88/2-24 =

@@ -65,7 +65,10 @@ namespace Spider
 			Stream stream = this.GetType().Assembly.GetManifestResourceStream(name);
 			if (stream != null)
 			{
-				img = System.Drawing.Image.FromStream(stream);
+				// A copy, so that the stream and the image read from it are released here.
+				using(stream)
+				using(Image loaded = System.Drawing.Image.FromStream(stream))
+					img = new Bitmap(loaded);
 			}
 			return img;
 		}
@@ -111,6 +114,8 @@ namespace Spider
 			Rectangle rectangle=new Rectangle(DisplayRectangle.Right - imageAreaWidth, DisplayRectangle.Bottom - imageAreaHeight, imageAreaWidth, imageAreaHeight);
 
 			g.DrawImage(img,rectangle, 0, 0, imageHeight, imageWidth, GraphicsUnit.Pixel, imageAtt);
+			img.Dispose();
+			imageAtt.Dispose();
 		}
 
 		protected Image GetImageFromResourcesA(string name)

@@ -128,11 +128,13 @@ namespace TabBarPlus
 			{
 				// The selected tab's label is drawn bold at (4, 23), and only while the index is
 				// in range.
-				g.DrawString(tabs[SelectedTabIndex].Text,
-					new Font("Tahoma",9f,FontStyle.Bold),
-					new SolidBrush(Color.White),
-					4,
-					23);
+				using(Font font = new Font("Tahoma",9f,FontStyle.Bold))
+				using(SolidBrush brush = new SolidBrush(Color.White))
+					g.DrawString(tabs[SelectedTabIndex].Text,
+						font,
+						brush,
+						4,
+						23);
 			}
 			else if(SelectedTabIndex >= tabs.Count)
 			{
@@ -152,16 +154,18 @@ namespace TabBarPlus
 			// test that picks the black fill.
 			if (arrow1Highlighted && arrow1Clickable)
 			{
-				g.FillRectangle(new SolidBrush(Color.White), arrow1Rect);
-				g.DrawRectangle(new Pen(XPSelectionBorder), arrow1Rect);
+				g.FillRectangle(Brushes.White, arrow1Rect);
+				using(Pen pen = new Pen(XPSelectionBorder))
+					g.DrawRectangle(pen, arrow1Rect);
 			}
 
 			DrawArrow1(g);
 
 			if (arrow2Highlighted && arrow2Clickable)
 			{
-				g.FillRectangle(new SolidBrush(Color.White), arrow2Rect);
-				g.DrawRectangle(new Pen(XPSelectionBorder), arrow2Rect);
+				g.FillRectangle(Brushes.White, arrow2Rect);
+				using(Pen pen = new Pen(XPSelectionBorder))
+					g.DrawRectangle(pen, arrow2Rect);
 			}
 
 			DrawArrow2(g);
@@ -195,6 +199,8 @@ namespace TabBarPlus
             
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			g.FillPath(brush, graph);
+			brush.Dispose();
+			graph.Dispose();
 		}
 
 		private void DrawArrow1(Graphics g)
@@ -225,6 +231,8 @@ namespace TabBarPlus
 
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			g.FillPath(brush, graph);
+			brush.Dispose();
+			graph.Dispose();
 
 		}
 

@@ -99,8 +99,13 @@ namespace TabBarPlus
 		private void DrawTabs(Graphics g)
 		{
 			int ImageIndex;
+			// One border pen and fill brush per paint, and one text brush per tab, disposed below.
+			Pen border = new Pen(XPSelectionBorder);
+			SolidBrush fill = new SolidBrush(XPSelectionFill);
+			SolidBrush fillDark = new SolidBrush(XPSelectionFillDark);
 			foreach (Tab tab in tabs)
 			{
+				SolidBrush text = new SolidBrush(tab.TextColor);
 				// Despite its name, ImageIndex holds the width left for text: the tab width less
 				// 18 for an icon and 20 for a close image. A 120-pixel tab with both gets 82.
 				ImageIndex = tab.Bounds.Width - ((imagelist!=null && tab.ImageIndex!=-1)?18:0) - ((imagelist!=null && intCloseImageIndex!=-1)?20:0);
@@ -114,17 +119,17 @@ namespace TabBarPlus
 						// one it is always drawn, shortened.
 						if (ImageIndex >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
 					// Border and fill come after the icon and text, so they tint over them. The
 					// fill's alpha of 78 or 100 lets the label show through.
-					g.DrawRectangle(new Pen(XPSelectionBorder),tab.Bounds);
-					g.FillRectangle(new SolidBrush(XPSelectionFill),tab.Bounds);
+					g.DrawRectangle(border,tab.Bounds);
+					g.FillRectangle(fill,tab.Bounds);
 				}
 				else if ( !tab.Selected && tab.Highlighted )		// if highlight
 				{
@@ -141,15 +146,15 @@ namespace TabBarPlus
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
 						if (ImageIndex >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
-					g.DrawRectangle(new Pen(XPSelectionBorder),tab.Bounds);
-					g.FillRectangle(new SolidBrush(XPSelectionFill),tab.Bounds);
+					g.DrawRectangle(border,tab.Bounds);
+					g.FillRectangle(fill,tab.Bounds);
 				}
 				else if ( tab.Selected && tab.Highlighted )			// if highlighted and selected
 				{
@@ -164,15 +169,15 @@ namespace TabBarPlus
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
 						if (ImageIndex >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
-					g.DrawRectangle(new Pen(XPSelectionBorder),tab.Bounds);
-					g.FillRectangle(new SolidBrush(XPSelectionFillDark),tab.Bounds);
+					g.DrawRectangle(border,tab.Bounds);
+					g.FillRectangle(fillDark,tab.Bounds);
 				}
 				else											// not selected and not highlighted
 				{
@@ -181,15 +186,19 @@ namespace TabBarPlus
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
 						if (ImageIndex >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,new SolidBrush(tab.TextColor),tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
 				}
+				text.Dispose();
 			}
+			border.Dispose();
+			fill.Dispose();
+			fillDark.Dispose();
 		}
 
 

@@ -65,14 +65,20 @@ namespace ToolTipPlus
 			// write text and border
 
 			Color colBackground = SystemColors.Info;
-			e.Graphics.FillRectangle(new SolidBrush(colBackground), 0,0, this.Width, this.Height);
+			Brush brushBackground = new SolidBrush(colBackground);
+			e.Graphics.FillRectangle(brushBackground, 0,0, this.Width, this.Height);
 
 			Brush brushText = new SolidBrush(Color.Black);
-			e.Graphics.DrawString(strToolTipText, new Font("Tahoma", 9, FontStyle.Bold), brushText, new PointF(1,1));
+			Font fontText = new Font("Tahoma", 9, FontStyle.Bold);
+			e.Graphics.DrawString(strToolTipText, fontText, brushText, new PointF(1,1));
 			// Width and height less one keep the right and bottom edges inside the client area.
-			e.Graphics.DrawRectangle(new Pen(brushText), 0,0, ClientRectangle.Width - 1, ClientRectangle.Height - 1);
+			Pen penBorder = new Pen(brushText);
+			e.Graphics.DrawRectangle(penBorder, 0,0, ClientRectangle.Width - 1, ClientRectangle.Height - 1);
 
+			penBorder.Dispose();
+			fontText.Dispose();
 			brushText.Dispose();
+			brushBackground.Dispose();
 		} // OnPaint
 
 		private string strToolTipText = "";
@@ -93,11 +99,15 @@ namespace ToolTipPlus
 		public void GetToolTipDimensions(string text, ref int width, ref int height)
 		{
 			Graphics gr = Graphics.FromHwnd(Handle); // get graphics object
+			Font font = new Font("Tahoma", 9, FontStyle.Bold);
 
 			// Uses the same font as OnPaint so the size fits the drawn text; fractions are
 			// truncated, so 57.8 becomes 57.
-			height = (int) gr.MeasureString(text, new Font("Tahoma", 9, FontStyle.Bold)).Height;
-			width = (int) gr.MeasureString(text, new Font("Tahoma", 9, FontStyle.Bold)).Width;
+			height = (int) gr.MeasureString(text, font).Height;
+			width = (int) gr.MeasureString(text, font).Width;
+
+			font.Dispose();
+			gr.Dispose();
 		} // GetToolTipDimensions
 
 		/// <summary>

@@ -95,7 +95,10 @@ namespace Spider.Controls.UserControls
 			Stream stream = typeof(TransferSidePanel).Assembly.GetManifestResourceStream(name);
 			if (stream != null)
 			{
-				img = Image.FromStream(stream);
+				// A copy, so that the stream and the image read from it are released here.
+				using(stream)
+				using(Image loaded = Image.FromStream(stream))
+					img = new Bitmap(loaded);
 			}
 			return img;
 		}
@@ -148,6 +151,8 @@ namespace Spider.Controls.UserControls
 
 			// The source region is stretched to fill the target square.
 			g.DrawImage(img,rectangle, 0, 0, imageHeight, imageWidth, GraphicsUnit.Pixel, imageAtt);
+			img.Dispose();
+			imageAtt.Dispose();
 		}
 
 		/// <summary>
