@@ -4,11 +4,49 @@ using System.Windows.Forms;
 using Xunit;
 using ListViewPlus;
 using Spider.Controls.UserControls;
+using TabBarPlus;
 
 namespace Spider.Tests
 {
 	public class ControlTests
 	{
+		[Fact]
+		public void PanelExDrawsItsInformationInItsStrip()
+		{
+			PanelEx panel = new PanelEx();
+			panel.Size = new Size(300, 120);
+			panel.Information = "HHHH";
+			Bitmap bmp = new Bitmap(300, 120);
+			panel.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 120));
+			// The gradient has no white: only the letters are.
+			int white = 0;
+			for(int x = 10; x < 150; x++)
+				for(int y = 95; y < 115; y++)
+					if(bmp.GetPixel(x, y).ToArgb() == Color.White.ToArgb())
+						white++;
+			Assert.True(white > 0);
+		}
+
+		[Fact]
+		public void ClearingATabBarsTabsLeavesNoneSelected()
+		{
+			TabBar bar = new TabBar();
+			bar.Tabs.Add(new Tab("one"));
+			bar.Tabs.Add(new Tab("two"));
+			bar.SelectedTabIndex = 1;
+			bar.Tabs.Clear();
+			Assert.Equal(-1, bar.SelectedTabIndex);
+		}
+
+		[Fact]
+		public void TransferPanePlacesItsRightColumnFromItsWidthAtAnyLeft()
+		{
+			TransferInfoPane info = new TransferInfoPane();
+			info.Left = 100;
+			info.Width = 600;
+			Assert.Equal(600 - 136, info.lblServer.Left);
+		}
+
 		[Fact]
 		public void RowsAddedAndRemovedThroughListViewExReachTheList()
 		{

@@ -65,7 +65,13 @@ namespace Spider
 
             // Title inset 10 left and right, 20 top, 5 bottom. A 200x100 panel gives a 180x75 box.
             Rectangle RTop = new Rectangle(10, 20, Width - 20, Height - 25);     
-            graphics.DrawString(strText, new Font("Tahoma", 9, FontStyle.Bold), new SolidBrush(Color.White), RTop);
+            Font font = new Font("Tahoma", 9, FontStyle.Bold);
+            SolidBrush brush = new SolidBrush(Color.White);
+            graphics.DrawString(strText, font, brush, RTop);
+            // The information goes in the status strip its setter repaints.
+            graphics.DrawString(strInformation, font, brush, new Rectangle(10, 95, Width - 10, 20));
+            font.Dispose();
+            brush.Dispose();
         }
 
         private void InitializeComponent()

@@ -67,6 +67,10 @@ namespace TabBarPlus
 		public void Clear()
 		{
 			tabs.Clear();
+
+			// Every tab from position 0 on is gone, so listeners lay out and select again.
+			if (OnTabRemoved != null)
+				OnTabRemoved(0);
 		} // Clear
 
 		public IEnumerator GetEnumerator() 
