@@ -54,6 +54,9 @@ namespace Spider
 			uint cbfileInfo, 
 			ShellGetFileInformationFlags uFlags);
 
+		[DllImport("user32.dll", EntryPoint="DestroyIcon")]
+		public static extern bool DestroyIcon(IntPtr hIcon);
+
 		public static void GetFileInformation(string strPath, bool bSIcon, out string strTypeName, out string strDisplayName, out Icon iIcon)
 			{			
 			SHFILEINFO info = new SHFILEINFO();
@@ -70,9 +73,15 @@ namespace Spider
 
 			strTypeName = info.szTypeName;
 			strDisplayName = info.szDisplayName;
-			// The shell icon handle is wrapped but never destroyed. Each call leaves a handle
-			// owned by the process. If the call fails, hIcon is zero.
-			iIcon = System.Drawing.Icon.FromHandle(info.hIcon);
+			// The icon is copied and the shell's handle destroyed. If the call fails, hIcon is
+			// zero and there is no icon.
+			iIcon = null;
+			if(info.hIcon != IntPtr.Zero)
+			{
+				using(Icon shellIcon = System.Drawing.Icon.FromHandle(info.hIcon))
+					iIcon = (Icon)shellIcon.Clone();
+				DestroyIcon(info.hIcon);
+			}
 			}
 
 		public static void GetFileInformation(string strPath, out string strTypeName, out string strDisplayName)
@@ -98,7 +107,11 @@ namespace Spider
 
 			int cbFileInfo = Marshal.SizeOf(typeof(SHFILEINFO));
 			int ret = SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
-			Icon iIcon = System.Drawing.Icon.FromHandle(info.hIcon);
+			Icon iIcon;
+			// The icon is copied and the shell's handle destroyed.
+			using(Icon shellIcon = System.Drawing.Icon.FromHandle(info.hIcon))
+				iIcon = (Icon)shellIcon.Clone();
+			DestroyIcon(info.hIcon);
 			return iIcon;
 			}
 
@@ -114,7 +127,11 @@ namespace Spider
 
 			int cbFileInfo = Marshal.SizeOf(info);
 			int ret = SHGetFileInfo(strPath, FILE_ATTRIBUTE_DIRECTORY, out info, (uint)cbFileInfo, flags);
-			Icon iIcon = System.Drawing.Icon.FromHandle(info.hIcon);
+			Icon iIcon;
+			// The icon is copied and the shell's handle destroyed.
+			using(Icon shellIcon = System.Drawing.Icon.FromHandle(info.hIcon))
+				iIcon = (Icon)shellIcon.Clone();
+			DestroyIcon(info.hIcon);
 			return iIcon;		
 			}		
 		}
