@@ -229,3 +229,18 @@ int DeleteObject(void *obj)
 {
 	return 0;
 }
+
+/*
+ * user32 DestroyIcon (APIFunctions): the icons SHGetFileInfo hands out are libgdiplus images,
+ * so destroying one disposes that image. Nonzero on success, 0 for a NULL handle, as Windows.
+ */
+int DestroyIcon(void *hIcon)
+{
+	typedef int (*DisposeImageFn)(void *);
+	void *gdiplus = dlopen("libgdiplus.so.0", RTLD_NOW);
+	DisposeImageFn disposeImage = gdiplus ? (DisposeImageFn)dlsym(gdiplus, "GdipDisposeImage") : 0;
+
+	if (hIcon == 0 || disposeImage == 0)
+		return 0;
+	return disposeImage(hIcon) == 0;
+}
