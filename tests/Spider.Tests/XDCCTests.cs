@@ -116,6 +116,43 @@ namespace Spider.Tests
 		}
 
 		[Fact]
+		public void SlotSummaryWithManyPacksGivesSlotsAndSpeeds()
+		{
+			XDCCBotManager m = NewManager();
+			m.ProcessXDCCAdMessage("Bot", "Net", "** 121 packs **  0 of 4 slots open, Queue: 3/10, Min: 5.0KB/s, Max: 20.0KB/s");
+			XDCCBot bot = m.XDCCBots["Bot"];
+			Assert.Equal("0", bot.FreeSlots);
+			Assert.Equal("4", bot.TotalSlots);
+			Assert.Equal("121", bot.ServedPacks);
+			Assert.Equal("5.0KB/s", bot.MinSpeed);
+		}
+
+		[Fact]
+		public void SendsQueuesLineWithoutNextSendGivesSlots()
+		{
+			XDCCBotManager m = NewManager();
+			m.ProcessXDCCAdMessage("Bot", "Net", "** 2 packs **  4 of 4 slots open");
+			m.ProcessXDCCAdMessage("Bot", "Net", "++ [XDCC] (2) Sends[0 /5].Used.[167K/s].Queues[1 /5].Idle.[0].Max.Cps.[5120K].");
+			Assert.Equal("4", m.XDCCBots["Bot"].FreeSlots);
+			Assert.Equal("5", m.XDCCBots["Bot"].TotalSlots);
+		}
+
+		[Fact]
+		public void SameNickOnTwoNetworksGivesTwoBots()
+		{
+			XDCCBotManager m = NewManager();
+			m.ProcessXDCCAdMessage("Bot", "NetA", "** 2 packs **  4 of 4 slots open");
+			m.ProcessXDCCAdMessage("Bot", "NetB", "** 2 packs **  1 of 4 slots open");
+			m.ProcessXDCCAdMessage("Bot", "NetB", "#1  0x [1.5M] Some_Test_File.bin");
+			m.ProcessXDCCAdMessage("Bot", "NetB", "** 2 packs **  1 of 4 slots open");
+			Assert.Equal(2, m.XDCCBots.Count);
+			Assert.Equal(2, intCreated);
+			Assert.Equal("4", m.XDCCBots[0].FreeSlots);
+			Assert.Equal("1", m.XDCCBots[1].FreeSlots);
+			Assert.Equal(1, m.XDCCBots[1].Packs.Count);
+		}
+
+		[Fact]
 		public void BotGoesOfflineOnQuitAndFollowsNickChange()
 		{
 			XDCCBotManager m = NewManager();

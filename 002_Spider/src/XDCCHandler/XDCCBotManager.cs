@@ -228,17 +228,12 @@ namespace XDCCHandler
 		/// </summary>
 		private bool XDCCBotExists(string nick, string network)
 		{
-			XDCCBot bot;
-			bot = xdccbots[nick];
-			if (bot != null)
+			foreach (XDCCBot bot in xdccbots)
 			{
-				if (bot.Network == network)
+				if (bot.Nick == nick && bot.Network == network)
 					return true;
-				else
-					return false;
 			}
-			else
-				return false;
+			return false;
 		}
 
 		/// <summary>
@@ -274,9 +269,13 @@ namespace XDCCHandler
 			if (create && !XDCCBotExists(nick, network))
 				CreateXDCCBot(nick, network);
 			
-			XDCCBot xdccbot;
-			// Lookup is by nick only, so the network passed in is not compared here.
-			xdccbot = this.xdccbots[nick];
+			XDCCBot xdccbot = null;
+			// Lookup is by nick and network, as in XDCCBotExists.
+			foreach (XDCCBot bot in xdccbots)
+			{
+				if (bot.Nick == nick && bot.Network == network)
+					xdccbot = bot;
+			}
 			if (xdccbot == null)
 				return;
 			// Type 0 tries the two pack layouts in order and returns on the first match; only a
@@ -335,14 +334,14 @@ namespace XDCCHandler
 				
 				//try to get more info
 				//broadcast message
-				//formats:
+				//formats (the pattern reads iroffer's "** packs **  free of total" shape, the first):
+				//** 121 packs **  0 of 4 slots open, Queue: 3/10, Min: 5.0KB/s, Max: 20.0KB/s, Record: 20.0KB/s
 				//**  46  of 60 sends queued. **  - Min: 30.0k/s, Max: 60.0G/s Max, Record: 60.0G/s Record.
 				//** 25 of 100 sends queued ** - Min: 44.9k/s, Max: 480.2K/s, Record: 480.2K/s.
 				//BW 25/100  FX 25/100
 				
-				regpack = @"\*\*\s(\d{1,2})\s.+?\*\*\s+.(\d{1,2})\sof\s(\d{1,2}).+";
-				// Served, free and total counts are limited to one or two digits, so a bot
-				// reporting 100 or more will not match this pattern.
+				regpack = @"\*\*\s(\d+)\s.+?\*\*\s+.(\d+)\sof\s(\d+).+";
+				// Served (the pack count), free and total counts may have any number of digits.
 				mpm = Regex.Match(message, regpack);
 				if (mpm.Success)
 				{
@@ -405,9 +404,9 @@ namespace XDCCHandler
 				Match mpm;
 				string regpack;
 				
-				// The pattern requires Sends, Queues, Next.Send and Used in that order; a line
-				// lacking any of them falls through to the pack pattern.
-				regpack = @"\+\+.+?Sends.\[(\d+)\s/\s(\d+)\].+?Queues.\[(\d+)\s/\s(\d+)\].+?Next\.Send.\[(.+?)\].+?Used.\[(.+?)\]";
+				// The pattern requires Sends and then Queues; Next.Send and Used are read when they
+				// follow them. A line lacking Sends or Queues falls through to the pack pattern.
+				regpack = @"\+\+.+?Sends.?\[\s*(\d+)\s*/\s*(\d+)\].+?Queues.?\[\s*(\d+)\s*/\s*(\d+)\](?:.+?Next\.Send.\[(.+?)\])?(?:.+?Used.\[(.+?)\])?";
 				mpm = Regex.Match(message, regpack);
 				if (mpm.Success)
 				{
