@@ -116,7 +116,7 @@ namespace Spider.Tests
 		}
 
 		[Fact]
-		public void SlotSummaryWithManyPacksGivesSlotsAndSpeeds()
+		public void SlotLinesOfManyPacksOrWithoutNextSendGiveSlots()
 		{
 			XDCCBotManager m = NewManager();
 			m.ProcessXDCCAdMessage("Bot", "Net", "** 121 packs **  0 of 4 slots open, Queue: 3/10, Min: 5.0KB/s, Max: 20.0KB/s");
@@ -125,16 +125,11 @@ namespace Spider.Tests
 			Assert.Equal("4", bot.TotalSlots);
 			Assert.Equal("121", bot.ServedPacks);
 			Assert.Equal("5.0KB/s", bot.MinSpeed);
-		}
 
-		[Fact]
-		public void SendsQueuesLineWithoutNextSendGivesSlots()
-		{
-			XDCCBotManager m = NewManager();
-			m.ProcessXDCCAdMessage("Bot", "Net", "** 2 packs **  4 of 4 slots open");
+			// The sends/queues line without a next-send field.
 			m.ProcessXDCCAdMessage("Bot", "Net", "++ [XDCC] (2) Sends[0 /5].Used.[167K/s].Queues[1 /5].Idle.[0].Max.Cps.[5120K].");
-			Assert.Equal("4", m.XDCCBots["Bot"].FreeSlots);
-			Assert.Equal("5", m.XDCCBots["Bot"].TotalSlots);
+			Assert.Equal("4", bot.FreeSlots);
+			Assert.Equal("5", bot.TotalSlots);
 		}
 
 		[Fact]
