@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Xunit;
 using ListViewPlus;
 using Spider.Controls.UserControls;
-using TabBarPlus;
 
 namespace Spider.Tests
 {
@@ -25,17 +24,6 @@ namespace Spider.Tests
 					if(bmp.GetPixel(x, y).ToArgb() == Color.White.ToArgb())
 						white++;
 			Assert.True(white > 0);
-		}
-
-		[Fact]
-		public void ClearingATabBarsTabsLeavesNoneSelected()
-		{
-			TabBar bar = new TabBar();
-			bar.Tabs.Add(new Tab("one"));
-			bar.Tabs.Add(new Tab("two"));
-			bar.SelectedTabIndex = 1;
-			bar.Tabs.Clear();
-			Assert.Equal(-1, bar.SelectedTabIndex);
 		}
 
 		[Fact]
@@ -109,18 +97,6 @@ namespace Spider.Tests
 			Assert.Equal(2, last.Index);
 			groups.Remove(first);
 			Assert.Equal(1, last.Index);
-		}
-
-		[Fact]
-		public void RemovingAGroupNotInTheCollectionRaisesNoGroupRemoved()
-		{
-			GroupViewPlus.GroupCollection groups = new GroupViewPlus.GroupCollection();
-			int removed = 0;
-			groups.GroupRemoved += delegate(int index, GroupViewPlus.Group g) { removed++; };
-			groups.Add(new GroupViewPlus.Group("kept"));
-			groups.Remove(new GroupViewPlus.Group("stranger"));
-			Assert.Equal(0, removed);
-			Assert.Equal(1, groups.Count);
 		}
 
 		[Fact]

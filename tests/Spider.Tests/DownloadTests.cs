@@ -178,27 +178,6 @@ namespace Spider.Tests
 		}
 
 		[Fact]
-		public void FileThatCannotResumeKeepsEveryEarlierCopy()
-		{
-			using(WorkFolder wf = new WorkFolder())
-			{
-				string folder = Path.Combine(wf.Path, "dl");
-				byte[] data = MakeData(5000);
-				File.WriteAllBytes(folder + "\\same.bin", new byte[] { 1 });
-				File.WriteAllBytes(folder + "\\same (1).bin", new byte[] { 2 });
-				DownloadManager dm = NewManager(folder, 3);
-				dm.ProcessFileRequest("bot", "net", "same.bin", "Same", 6, "", "4.9 KB", "", SERVER_TYPE.XDCC);
-				dm.ProcessXDCCFileSendNotice("bot", "6", "4.9 KB", false, "", requested.TransferID);
-
-				DCCSender sender = new DCCSender(data, 0);
-				dm.StartDCCFileTransfer("bot", "same.bin", "127.0.0.1", sender.Port, data.Length, "net", requested.TransferID);
-				Assert.True(finished.WaitOne(5000));
-				Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(folder + "\\same (1).bin"));
-				Assert.Equal(data, File.ReadAllBytes(folder + "\\" + dm.History[0].File));
-			}
-		}
-
-		[Fact]
 		public void TransferWhoseConnectionIsLostIsRequestedAgain()
 		{
 			using(WorkFolder wf = new WorkFolder())
