@@ -98,10 +98,10 @@ namespace Spider.Tests
 								break;
 							Commands.Add(line);
 							if(line == "dir" && strDir == "" && Paged)
-							Say(ns, "[\\*.*]\nDocs\n['C' for more, 'S' to stop]\n");
-						else if(line == "c")
-							Say(ns, "Movies\nreadme.txt  6 b\nEnd of list.\n");
-						else if(line == "dir" && strDir == "")
+								Say(ns, "[\\*.*]\nDocs\n['C' for more, 'S' to stop]\n");
+							else if(line == "c")
+								Say(ns, "Movies\nreadme.txt  6 b\nEnd of list.\n");
+							else if(line == "dir" && strDir == "")
 								Say(ns, "[\\*.*]\nDocs\nMovies\nreadme.txt  6 b\nEnd of list.\n");
 							else if(line == "dir")
 								Say(ns, "[\\" + strDir + "\\*.*]\nclip.bin  292 kb\nEnd of list.\n");
