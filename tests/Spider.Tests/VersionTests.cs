@@ -86,7 +86,7 @@ namespace Spider.Tests
 		}
 
 		[Fact]
-		public void ServerAnswerIsReadWholeAndTrimmed()
+		public void ServerAnswerIsReadWholeAndTrimmedAndAnEmptyOneAsEmptyText()
 		{
 			IWebProxy old = WebRequest.DefaultWebProxy;
 			ProxyPeer peer = new ProxyPeer("YES 1.12.345.6789\r\n");
@@ -95,21 +95,9 @@ namespace Spider.Tests
 				WebRequest.DefaultWebProxy = peer.Proxy;
 				string s = new CheckForNewVersion("").GetDataFromServer("http://www.updates.example/newversion.aspx?version=1.0.0.0");
 				Assert.Equal("YES 1.12.345.6789", s);
-			}
-			finally
-			{
-				WebRequest.DefaultWebProxy = old;
-			}
-		}
 
-		[Fact]
-		public void EmptyAnswerIsReadAsEmptyText()
-		{
-			IWebProxy old = WebRequest.DefaultWebProxy;
-			ProxyPeer peer = new ProxyPeer("");
-			try
-			{
-				WebRequest.DefaultWebProxy = peer.Proxy;
+				// An empty body is read as empty text.
+				WebRequest.DefaultWebProxy = new ProxyPeer("").Proxy;
 				Assert.Equal("", new CheckForNewVersion("").GetDataFromServer("http://www.updates.example/newversion.aspx?version=1.0.0.0"));
 			}
 			finally
