@@ -75,7 +75,7 @@ namespace Spider
 
 			InitializeSearch();
 
-			InitializeRest();
+			InitializeHelp();
 
 			InitializeJoins();
 			tabBar.SelectedTabIndex = 0;

@@ -22,7 +22,7 @@ namespace Spider
 		private int intToolTipIndex = -1;
 		#endregion
 
-		private void InitializeRest()
+		private void InitializeHelp()
 		{
 			this.mnuHelp = new System.Windows.Forms.MenuItem();
 			this.mnuCheckForNewVersion = new System.Windows.Forms.MenuItem();
