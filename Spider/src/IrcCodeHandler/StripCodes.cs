@@ -30,8 +30,8 @@ namespace IrcCodeHandler
 			text = text.Replace(((char)31).ToString(), "");
 			text = text.Replace(((char)22).ToString(), "");
 
-			var position = 0;
-			var length = 0;
+			int position = 0;
+			int length = 0;
 
 			int firstPosition = 0;
 			
@@ -40,10 +40,8 @@ namespace IrcCodeHandler
 			text += "     ";
 			int totalLength = text.Length;
 
-			string strTemp = text;
 			int intCodeLength = 5;
 			string sub = "";
-			bool success = false;
 
 			// Each colour marker is handled in turn. Digits after it are removed longest pattern
 			// first: "12,05", then "1,05" or "12,5", then "1,5", "12", "1".
@@ -64,66 +62,54 @@ namespace IrcCodeHandler
 					// substring counts and removes the whole prefix. For example, "x1,23" removes
 					// five characters.
 					Match m1 = Regex.Match(sub, @"(\d\d,\d\d)", RegexOptions.IgnoreCase);
-					success = m1.Success;
-					if(success)
+					if(m1.Success)
 					{
-						strTemp = text.Remove(firstPosition + 1, 5);
-						text = strTemp;
+						text = text.Remove(firstPosition + 1, 5);
 						totalLength = totalLength - 5;
 					}
 					else
 					{
 						sub = text.Substring((firstPosition + 1), 4);
 						m1 = Regex.Match(sub, @"(\d,\d\d)", RegexOptions.IgnoreCase);
-						success = m1.Success;
-						if(success)
+						if(m1.Success)
 						{
-							strTemp = text.Remove(firstPosition + 1, 4);
-							text = strTemp;
+							text = text.Remove(firstPosition + 1, 4);
 							totalLength = totalLength - 4;
 						}
 						else
 						{
 							sub = text.Substring((firstPosition + 1), 4);
 							m1 = Regex.Match(sub, @"(\d\d,\d)", RegexOptions.IgnoreCase);
-							success = m1.Success;
-							if(success)
+							if(m1.Success)
 							{
-								strTemp = text.Remove(firstPosition + 1, 4);
-								text = strTemp;
+								text = text.Remove(firstPosition + 1, 4);
 								totalLength = totalLength - 4;
 							}
 							else
 							{
 								sub = text.Substring((firstPosition + 1), 3);
 								m1 = Regex.Match(sub, @"(\d,\d)", RegexOptions.IgnoreCase);
-								success = m1.Success;
-								if(success)
+								if(m1.Success)
 								{
-									strTemp = text.Remove(firstPosition + 1, 3);
-									text = strTemp;
+									text = text.Remove(firstPosition + 1, 3);
 									totalLength = totalLength - 3;
 								}
 								else
 								{
 									sub = text.Substring((firstPosition + 1), 2);
 									m1 = Regex.Match(sub, @"(\d\d)", RegexOptions.IgnoreCase);
-									success = m1.Success;
-									if(success)
+									if(m1.Success)
 									{
-										strTemp = text.Remove(firstPosition + 1, 2);
-										text = strTemp;
+										text = text.Remove(firstPosition + 1, 2);
 										totalLength = totalLength - 2;
 									}
 									else
 									{
 										sub = text.Substring((firstPosition + 1), 1);
 										m1 = Regex.Match(sub, @"(\d)", RegexOptions.IgnoreCase);
-										success = m1.Success;
-										if(success)
+										if(m1.Success)
 										{
-											strTemp = text.Remove(firstPosition + 1, 1);
-											text = strTemp;
+											text = text.Remove(firstPosition + 1, 1);
 											totalLength = totalLength - 1;
 										}
 									}
@@ -136,8 +122,8 @@ namespace IrcCodeHandler
 			}
 
 			// Drops every remaining marker, including those whose digits were removed.
-			strTemp = strTemp.Replace(((char)3).ToString(), "");
-			return strTemp.Substring(0, strTemp.Length - 5);
+			text = text.Replace(((char)3).ToString(), "");
+			return text.Substring(0, text.Length - 5);
 		}
 	}
 }

@@ -193,7 +193,7 @@ namespace NetworkHandler
 		{
 			private string strNick;
 			private string strIp;
-			private string strHost;
+			private string strNetwork;
 			private int intPort;
 			private string strTrigger;
 
@@ -201,7 +201,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -243,7 +243,7 @@ namespace NetworkHandler
 				strNick = nick;
 				strIp = ip;
 				intPort = port;
-				strHost = network;
+				strNetwork = network;
 				strTrigger = trigger;
 			}
 		}
@@ -252,7 +252,7 @@ namespace NetworkHandler
 		{
 			private string strNick;
 			private string strIp;
-			private string strHost;
+			private string strNetwork;
 
 			public string Nick
 			{
@@ -274,7 +274,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -282,7 +282,7 @@ namespace NetworkHandler
 			{
 				strNick = nick;
 				strIp = ip;
-				strHost = network;
+				strNetwork = network;
 			}
 
 
@@ -295,7 +295,7 @@ namespace NetworkHandler
 			private string strFileName;
 			private int intPort;
 			private long lResumePoint;
-			private string strHost;
+			private string strNetwork;
 			private int intTID;
 
 			public int TID
@@ -330,7 +330,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -357,7 +357,7 @@ namespace NetworkHandler
 				strFileName = fname;
 				intPort = port;
 				lResumePoint = resumep;
-				strHost = network;
+				strNetwork = network;
 			}
 		}
 
@@ -366,7 +366,7 @@ namespace NetworkHandler
 			private string strNick;
 			private string strIP;
 			private string strFileName;
-			private string strHost;
+			private string strNetwork;
 
 
 			public string Nick
@@ -397,7 +397,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -414,7 +414,7 @@ namespace NetworkHandler
 				strNick = nick;
 				strIP = ip;
 				strFileName = fname;
-				strHost = network;
+				strNetwork = network;
 			}
 		}
 
@@ -425,7 +425,7 @@ namespace NetworkHandler
 			private string strFileName;
 			private int intPort;
 			private long lFileSize;
-			private string strHost;
+			private string strNetwork;
 			private int intTID;
 
 			public int TID
@@ -468,7 +468,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -496,7 +496,7 @@ namespace NetworkHandler
 				strFileName = fname;
 				intPort = port;
 				lFileSize = fsize;
-				strHost = network;
+				strNetwork = network;
 			}
 		}
 
@@ -521,7 +521,7 @@ namespace NetworkHandler
 		public class NetworkDataArriveEventArgs
 		{
 			private string strLine;
-			private string strHost;
+			private string strNetwork;
 			private string strTo;
 			private string strFrom;
 			private int intPort;
@@ -547,7 +547,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -577,7 +577,7 @@ namespace NetworkHandler
 
 			public NetworkDataArriveEventArgs(string network,int port,string line,DATARECIEVER reciever,string to,string from)
 			{
-				strHost = network;
+				strNetwork = network;
 				intPort = port;
 				drReciever = reciever;
 				strLine = line;
@@ -629,7 +629,7 @@ namespace NetworkHandler
 		{
 			private string strNick;
 			private string strChannel;
-			private string strHost;
+			private string strNetwork;
 			private int intPort;
 
 			public string Nick
@@ -644,7 +644,7 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -668,22 +668,22 @@ namespace NetworkHandler
 			{
 				strNick = nick;
 				strChannel = channel;
-				strHost = network;
+				strNetwork = network;
 				intPort = port;
 			}
 		}
 
 		public class NetworkErrorEventArgs : EventArgs
 		{
-			private Exception e;
-			private string strHost;
+			private Exception exError;
+			private string strNetwork;
 			private int intPort;
 
 			public string Network
 			{
 				get
 				{
-					return strHost;
+					return strNetwork;
 				}
 			}
 
@@ -699,15 +699,15 @@ namespace NetworkHandler
 			{
 				get
 				{
-					return e;
+					return exError;
 				}
 			}
 
 			public NetworkErrorEventArgs(string network,int port,Exception ex)
 			{
-				strHost = network;
+				strNetwork = network;
 				intPort = port;
-				e = ex;
+				exError = ex;
 			}
 		}
 
@@ -1839,17 +1839,14 @@ namespace NetworkHandler
 			ArrayList lines = new ArrayList();
 
 			int index = 0;
-			int stringindex = 0;
 			int lastindex = text.Length;
 
-			stringindex = text.IndexOf(Crlf,index);
+			int stringindex = text.IndexOf(Crlf,index);
 
 			while(stringindex != -1 && index < lastindex)
 			{
 				int newlength = stringindex - index;
-				string newtext = "";
-
-				newtext = text.Substring(index,newlength);
+				string newtext = text.Substring(index,newlength);
 
 				lines.Add(newtext);
 
@@ -2914,12 +2911,9 @@ namespace NetworkHandler
 		{
 			string line = msgPriv.Message;
 			string strIP = DecodeIP(line.Split(' ')[3]);
-			string strPort = msgPriv.Message;
-			int intPort = int.Parse(strPort.Split(' ')[4]);
-			string strFileSize = msgPriv.Message;
-			long lFileSize = long.Parse(strFileSize.Split(' ')[5]);
-			string strFname = msgPriv.Message;
-			string strFileName = strFname.Split(' ')[2];
+			int intPort = int.Parse(line.Split(' ')[4]);
+			long lFileSize = long.Parse(line.Split(' ')[5]);
+			string strFileName = line.Split(' ')[2];
 
 			if(NetworkDCCFileSendMessage != null)
 			{
@@ -2936,8 +2930,7 @@ namespace NetworkHandler
 		{
 			string line = msgPriv.Message;
 			string strIP = DecodeIP(line.Split(' ')[3]);
-			string strPort = msgPriv.Message;
-			int intPort = int.Parse(strPort.Split(' ')[4]);
+			int intPort = int.Parse(line.Split(' ')[4]);
 			string trigger = GetRecentTrigger(msgPriv.UserInformation.Nick);
 
 			if(NetworkDCCFServeChatMessage != null)
@@ -2983,16 +2976,16 @@ namespace NetworkHandler
 
 					if(member.StartsWith("@"))
 					{
-						string mmember = member.Replace("@","");
-						User u = new User(mmember,User.UserMode.OP,name.Channel);
+						string nick = member.Replace("@","");
+						User u = new User(nick,User.UserMode.OP,name.Channel);
 						currentChannel.Users.Add(u);
 					}
 					else
 					{
 						if(member.StartsWith("+"))
 						{
-							string mmember = member.Replace("+","");
-							User u = new User(mmember,User.UserMode.VOICE,name.Channel);
+							string nick = member.Replace("+","");
+							User u = new User(nick,User.UserMode.VOICE,name.Channel);
 							currentChannel.Users.Add(u);
 						}
 						else
@@ -3279,15 +3272,9 @@ namespace NetworkHandler
 			long third = temp / 256;
 			temp -= third * 256;
 
-			long four = temp;
+			long fourth = temp;
 
-			string fip = first.ToString().Trim();
-			string sip = second.ToString().Trim();
-			string tip = third.ToString().Trim();
-			string ffip = four.ToString().Trim();
-
-			string strresult = fip + "." + sip + "." + tip + "." + ffip;
-			return strresult;
+			return first + "." + second + "." + third + "." + fourth;
 
 		}
 
@@ -3351,7 +3338,6 @@ namespace NetworkHandler
 		{
 			int nSecondsLikeHMS = 0;
 
-			long lCalc = lDuration / (60 * 60 * 24);
 			nSecondsLikeHMS = (int)(lDuration % (60 * 60 * 24));
 			int hh = nSecondsLikeHMS / (60 * 60);
 			nSecondsLikeHMS %= (60 * 60);
@@ -3363,9 +3349,7 @@ namespace NetworkHandler
 			string strMM = mm.ToString("00");
 			string strSS = ss.ToString("00");
 
-			string strResult = strHH + ":" + strMM + ":" + strSS;
-
-			return strResult;
+			return strHH + ":" + strMM + ":" + strSS;
 		}
 
 		/// <summary>

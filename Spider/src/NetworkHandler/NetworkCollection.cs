@@ -81,8 +81,7 @@ namespace NetworkHandler
 			OnDeleted(index, network);
 		}
 		public void Remove(int index) {
-			Network curNetwork;
-			curNetwork = (Network)networks[index];
+			Network curNetwork = (Network)networks[index];
 			networks.RemoveAt(index);
 			OnDeleted(index, curNetwork);
 		}

@@ -30,7 +30,7 @@ namespace NetworkHandler
 		}
 
 		private NetworkCollection networks; // Networks of connected servers
-		private ContainerControl sender; // a.k.a. the caller form
+		private ContainerControl owner; // a.k.a. the caller form
 		private NoticeCollection notices;
 
 		public event Network.NetworkEventHandler OnNetworkConnected;
@@ -158,7 +158,7 @@ namespace NetworkHandler
 
 		public NetworkManager(ContainerControl cc)
 		{
-			sender = cc;
+			owner = cc;
 
 			// The pending collection must exist before any ConnectNetwork call, since every
 			// connect checks and adds to it.
@@ -225,9 +225,7 @@ namespace NetworkHandler
 		/// <returns>True if network is connected, otherwise false.</returns>
 		public bool CheckIfNetworkIsConnected(string network)
 		{
-			Network n = networks[network];
-			if (n != null) return true;
-			return false;
+			return networks[network] != null;
 		}
 		/// <summary>
 		/// Quick check to see if user is online.
@@ -295,9 +293,7 @@ namespace NetworkHandler
 		/// <returns>Returns the ServerInfo structure in use by the connected network.</returns>
 		public ServerInfo GetServerInfo(string network)
 		{
-			ServerInfo sinfo = servers.GetServerInfoByNetwork(network);
-			if (sinfo != null) return sinfo;
-			return null;
+			return servers.GetServerInfoByNetwork(network);
 		}
 		/// <summary>
 		/// Gets a list of servers that the application supports.
@@ -321,9 +317,7 @@ namespace NetworkHandler
 		/// <returns>Returns the ServerInfo structure in use by the connected network.</returns>
 		public ServerInfo GetServerInfo(int index)
 		{
-			ServerInfo sinfo = servers[index];
-			if (sinfo != null) return sinfo;
-			return null;
+			return servers[index];
 		}
 		public ServerInfo.ChannelCollection GetChannelsList(string network)
 		{
@@ -357,13 +351,12 @@ namespace NetworkHandler
 		{
 			link = link.Replace("irc://", "");
 
-			string ircaddress = link;
-			string[] ircaddress2 = ircaddress.Split(new char[]{'/'});
+			string[] linkparts = link.Split(new char[]{'/'});
 			
 			string server = "";
-			if (ircaddress2.Length > 0) server = ircaddress2[0];
-			string chanpreserv = "";
-			if (ircaddress2.Length > 1) chanpreserv = ircaddress2[1];
+			if (linkparts.Length > 0) server = linkparts[0];
+			string channel = "";
+			if (linkparts.Length > 1) channel = linkparts[1];
 
 			string network = "";
 			// A link with no host is ignored.
@@ -389,13 +382,13 @@ namespace NetworkHandler
 			}
 
 			// The channel name gets one "#", also when the link path already holds it.
-			ChannelInfo cinfoTemp = new ChannelInfo("#" + chanpreserv.TrimStart('#'), "n/a", true);
+			ChannelInfo cinfoTemp = new ChannelInfo("#" + channel.TrimStart('#'), "n/a", true);
 			// The server list is indexed here by host name, while the other lookups go through
 			// GetServerInfoByNetwork.
 			ServerInfo sinfoTemp = servers[server];
 			// A known server with a link that has no channel falls into the else branch below and
 			// is added to the list again.
-			if (sinfoTemp != null && chanpreserv != "")
+			if (sinfoTemp != null && channel != "")
 			{
 				ChannelInfo cinfoT = sinfoTemp.Channels[cinfoTemp.Channel];
 				if (cinfoT == null)
@@ -413,7 +406,7 @@ namespace NetworkHandler
 			{
 				// Without a port in the link the default IRC port 6667 is used.
 				sinfoTemp = new ServerInfo(network, server, port, true);
-				if (chanpreserv != "") sinfoTemp.Channels.Add(cinfoTemp);
+				if (channel != "") sinfoTemp.Channels.Add(cinfoTemp);
 				// The entry is passed to both Add and AddServerInfo.
 				servers.Add(sinfoTemp);
 				servers.AddServerInfo(sinfoTemp);
@@ -503,8 +496,8 @@ namespace NetworkHandler
 			int i = 0;
 			foreach(ServerInfo sinfo in servers)
 			{
-				Network ntemp = networks[sinfo.Name];
-				if (ntemp == null)
+				Network nconnected = networks[sinfo.Name];
+				if (nconnected == null)
 				{
 					names[i] = sinfo.Name;
 					i++;
@@ -544,11 +537,11 @@ namespace NetworkHandler
 
 			// A network that is already connecting or reconnecting is left alone, so repeated
 			// calls do not open a second connection.
-			Network ntmp = tmpnetworks[sinfo.Name];
-			if (ntmp != null) return;
+			Network npending = tmpnetworks[sinfo.Name];
+			if (npending != null) return;
 
-			Network ntemp = networks[sinfo.Name];
-			if (ntemp == null)
+			Network nconnected = networks[sinfo.Name];
+			if (nconnected == null)
 			{
 				// All handlers are attached before Connect, so events raised during the connect
 				// are not missed.
@@ -984,9 +977,7 @@ namespace NetworkHandler
 				// Duration ticks are forwarded only for the network picked with
 				// ReceiveNetworkNotifications, with the name compared without regard to case.
 				if (n.Name.ToUpper() != strCurrentNotificationNetwork.ToUpper()) return;
-				string host = n.Host;
-				int port = n.Port;
-				if (OnNetworkDurationTick != null) OnNetworkDurationTick(this, new Network.NetworkEventArgs(n.Name, host, port));
+				if (OnNetworkDurationTick != null) OnNetworkDurationTick(this, new Network.NetworkEventArgs(n.Name, n.Host, n.Port));
 			}
 		}
 
@@ -1003,9 +994,7 @@ namespace NetworkHandler
 			Network n = sender as Network;
 			if (n != null)
 			{
-				string host = n.Host;
-				int port = n.Port;
-				if (OnNetworkBytesStatusChange != null) OnNetworkBytesStatusChange(this, new Network.NetworkEventArgs(n.Name, host, port));
+				if (OnNetworkBytesStatusChange != null) OnNetworkBytesStatusChange(this, new Network.NetworkEventArgs(n.Name, n.Host, n.Port));
 			}
 		}
 
@@ -1087,8 +1076,6 @@ namespace NetworkHandler
 
 		void n_OnNetworkDisonnected(object sender, Network.NetworkEventArgs e)
 		{
-			// This total is computed before the network is removed but is not used afterwards.
-			int totaluserslost = GetTotalUsersFromNetwork(e.Network);
 			// If the network never reached the connected set, the indexer may return null and
 			// Remove is called with it.
 			networks.Remove(networks[e.Network]);
@@ -1106,8 +1093,8 @@ namespace NetworkHandler
 			Network n = sender as Network;
 			// The sender is assumed to be a Network. A reconnecting network goes back into the
 			// pending set, which stops ConnectNetwork from starting a second connection meanwhile.
-			Network ntmp = tmpnetworks[n.Name];
-			if (ntmp == null)
+			Network npending = tmpnetworks[n.Name];
+			if (npending == null)
 			{
 				tmpnetworks.Add(n);
 			}
@@ -1124,8 +1111,8 @@ namespace NetworkHandler
 		void n_OnNetworkReconnectTimedout(object sender, EventArgs e)
 		{
 			Network n = sender as Network;
-			Network ntmp = tmpnetworks[n.Name];
-			if (ntmp != null)
+			Network npending = tmpnetworks[n.Name];
+			if (npending != null)
 			{
 				// Once reconnecting gives up, the network leaves the pending set so a later
 				// ConnectNetwork can create a new connection.

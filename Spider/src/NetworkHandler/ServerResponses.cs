@@ -849,16 +849,16 @@ namespace NetworkHandler
 		/// <returns>An object containing all RPL_WHOISCHANNELS information.</returns>
 		public static RPL_WHOISCHANNELS ReplyWhoIsChannels(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
 			// Only the text between the first and second colon is kept as the trailing part, so a
 			// trailing value that itself holds a colon is truncated.
-			string[] strcut = temp1.Split(':');
+			string[] strcut = text.Split(':');
 
 			string server = "";
 			string command = "";
@@ -897,14 +897,14 @@ namespace NetworkHandler
 		/// <returns>An object containing all RPL_WHOISUSER information.</returns>
 		public static RPL_WHOISUSER ReplyWhoIsUser(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			string[] strcut = temp1.Split(':');
+			string[] strcut = text.Split(':');
 
 			string server = "";
 			string command = "";
@@ -949,14 +949,14 @@ namespace NetworkHandler
 		/// <returns>An object containing all ERROR No Such Nick information.</returns>
 		public static ERR_NOSUCHNICK ErrorNoSuchNick(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			string[] strcut = temp1.Split(':');
+			string[] strcut = text.Split(':');
 
 			string server = "";
 			string command = "";
@@ -994,14 +994,14 @@ namespace NetworkHandler
 		/// <returns>An object containing all RPL_ENDOFWHOIS information.</returns>
 		public static RPL_ENDOFWHOIS ReplyEndOfWhoIs(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			string[] strcut = temp1.Split(':');
+			string[] strcut = text.Split(':');
 
 			string server = "";
 			string command = "";
@@ -1039,26 +1039,26 @@ namespace NetworkHandler
 		/// <returns>An object containing all RPL_WHOISIDLE information.</returns>
 		public static RPL_WHOISIDLE ReplyWhoIsIdle(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			string[] strcut = temp1.Split(':');
+			string[] strcut = text.Split(':');
 
 			string server = "";
 			string command = "";
 			string user = "";
 			string nick = "";
-			string signonTime = "";
+			string message = "";
 			int idleSeconds = 0;
-			long strsignonTimeseconds = 0;
+			long signonTime = 0;
 
 			if(strcut.Length > 1)
 			{
-				signonTime = strcut[1].Trim();
+				message = strcut[1].Trim();
 			}
 
 			// Unlike the other parsers, guards here match the index, so every present token is
@@ -1084,12 +1084,12 @@ namespace NetworkHandler
 					idleSeconds = int.Parse(strcut2[4]);
 			
 				if(strcut2.Length > 5)
-					strsignonTimeseconds = long.Parse(strcut2[5]);
+					signonTime = long.Parse(strcut2[5]);
 
 			} 
 			catch{}
 
-			return new RPL_WHOISIDLE(server, command, user, nick, idleSeconds, strsignonTimeseconds, signonTime, line);
+			return new RPL_WHOISIDLE(server, command, user, nick, idleSeconds, signonTime, message, line);
 		}
 
 		/// <summary>
@@ -1099,14 +1099,14 @@ namespace NetworkHandler
 		/// <returns>An object containing all RPL_NAMREPLY information.</returns>
 		public static RPL_NAMREPLY ReplyName(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			string[] strcut = temp1.Split(':');
+			string[] strcut = text.Split(':');
 
 			string server = "";
 			string command = "";
@@ -1143,21 +1143,21 @@ namespace NetworkHandler
 
 		public static RPL_TOPIC ReplyTopic(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			int pos1 = temp1.IndexOf(":", 0);
+			int pos1 = text.IndexOf(":", 0);
 			if(pos1 != -1)
 			{
 				// we found the topic
-				string t1 = temp1.Substring(0, pos1);
+				string prefix = text.Substring(0, pos1);
 				// Assumes four space-separated words before the colon; fewer throws
 				// IndexOutOfRange.
-				string[] strcut2 = t1.Trim().Split(' ');
+				string[] strcut2 = prefix.Trim().Split(' ');
 
 				string server = strcut2[0];
 				string command = strcut2[1];
@@ -1166,11 +1166,11 @@ namespace NetworkHandler
 				string topic = "";
 
 				// Topic is everything after the first colon, colons included; a one-character
-				// topic (l == 1) is dropped and stays empty.
-				int l = temp1.Length - (pos1 + 1);
-				if(l > 1)
+				// topic (length == 1) is dropped and stays empty.
+				int length = text.Length - (pos1 + 1);
+				if(length > 1)
 				{
-					topic = temp1.Substring(pos1 + 1, l);
+					topic = text.Substring(pos1 + 1, length);
 				}
 				
 
@@ -1183,12 +1183,12 @@ namespace NetworkHandler
 		
 		public static RPL_TOPICWHOTIME ReplyTopicWhoTime(string line)
 		{
-			string temp1 = line;
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			string text = line;
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
 			string server = "";
 			string command = "";
@@ -1199,7 +1199,7 @@ namespace NetworkHandler
 
 			// No colon handling; the reply is split on spaces only, so host and time are tokens 4
 			// and 5.
-			string[] strcut2 = temp1.Split(' ');
+			string[] strcut2 = text.Split(' ');
 
 			if(strcut2.Length > 1)
 				server = strcut2[0];
@@ -1232,21 +1232,21 @@ namespace NetworkHandler
 		/// <returns>An object containing all PART information.</returns>
 		public static PART Part(string line)
 		{
-			string temp1 = line;
+			string text = line;
 			string user = "";
 			string channel = "";
 
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
 
 			// Token 0 is the sender prefix, token 2 the channel; a line with fewer than three
 			// words throws. A colon before the channel is kept.
-			user = temp1.Split(' ')[0];
-			channel = temp1.Split(' ')[2];
+			user = text.Split(' ')[0];
+			channel = text.Split(' ')[2];
 
 			return new PART(user, channel, line);
 		}
@@ -1258,34 +1258,33 @@ namespace NetworkHandler
 		/// <returns>An object containing all NICK information.</returns>
 		public static NICK Nick(string line)
 		{
-			string temp1 = line;
-			string message = "";
+			string text = line;
+			string newnick = "";
 			string user = "";
 
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);	
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);	
 
 			// Everything before the first " :" (after the leading colon is stripped) is the prefix,
 			// whose host may hold colons; everything after it is the new nick. Without it both stay
 			// empty.
-			int pos1 = temp1.IndexOf(" :");
+			int pos1 = text.IndexOf(" :");
 			if(pos1 != -1)
 			{
-				int blen1 = pos1;
-				string b1 = temp1.Substring(0, blen1).Trim();
-				string[] brray1 = b1.Split(' ');
+				string prefix = text.Substring(0, pos1).Trim();
+				string[] words = prefix.Split(' ');
 
-				if(brray1.Length > 0)
-					user = brray1[0];
+				if(words.Length > 0)
+					user = words[0];
 
-				int l = temp1.Length - (blen1 + 2);
-				message = temp1.Substring(blen1 + 2, l);
+				int length = text.Length - (pos1 + 2);
+				newnick = text.Substring(pos1 + 2, length);
 			}
 
-			return new NICK(user, message);
+			return new NICK(user, newnick);
 		}
 
 		/// <summary>
@@ -1295,26 +1294,25 @@ namespace NetworkHandler
 		/// <returns>An object containing all QUIT information.</returns>
 		public static QUIT Quit(string line)
 		{
-			string temp1 = line;
+			string text = line;
 			string message = "";
 			string user = "";
 
-			if(temp1.StartsWith(":"))
-				temp1 = temp1.Remove(0, 1);
+			if(text.StartsWith(":"))
+				text = text.Remove(0, 1);
 
-			if(temp1.EndsWith("\r"))
-				temp1 = temp1.Remove(temp1.Length -1, 1);	
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);	
 
 
-			int pos1 = temp1.IndexOf(" :");
+			int pos1 = text.IndexOf(" :");
 			if(pos1 != -1)
 			{
-				int blen1 = pos1;
 				// The sender prefix is the first word before the message.
-				user = temp1.Substring(0, blen1).Trim().Split(' ')[0];
+				user = text.Substring(0, pos1).Trim().Split(' ')[0];
 
-				int l = temp1.Length - (blen1 + 2);
-				message = temp1.Substring(blen1 + 2, l);
+				int length = text.Length - (pos1 + 2);
+				message = text.Substring(pos1 + 2, length);
 			}
 
 
@@ -1328,16 +1326,16 @@ namespace NetworkHandler
 		/// <returns>An object containing all JOIN information.</returns>
 		public static JOIN Join(string line)
 		{
-			string temp = line;
+			string text = line;
 
-			if(temp.StartsWith(":"))
-				temp = temp.Remove(0,1);
+			if(text.StartsWith(":"))
+				text = text.Remove(0,1);
 
 			// Remove \r
-			if(temp.EndsWith("\r"))
-				temp = temp.Remove(temp.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
-			string[] strcut = temp.Split(' ');
+			string[] strcut = text.Split(' ');
 			// A channel written with a leading colon, ":#chan", is accepted by stripping it.
 			string strChan = strcut[2].Trim();
 
@@ -1345,10 +1343,10 @@ namespace NetworkHandler
 				strChan = strChan.Remove(0,1);
 
 			string user = strcut[0];
-			string cmds = strcut[1];
+			string command = strcut[1];
 
 
-			return new JOIN(user, cmds, strChan, line);
+			return new JOIN(user, command, strChan, line);
 		}
 
 		/// <summary>
@@ -1358,7 +1356,7 @@ namespace NetworkHandler
 		/// <returns>An object containing all PRIVMSG information.</returns>
 		public static PRIVMSG PrivateMessage(string line)
 		{
-			string temp1 = "";
+			string prefix = "";
 			string[] strCut = null;
 			
 			string dest = "";
@@ -1366,28 +1364,28 @@ namespace NetworkHandler
 			string cmd = "";
 			string message = "";
 
-			string temp = line;
+			string text = line;
 
-			if(temp.StartsWith(":"))
-				temp = temp.Remove(0,1);
+			if(text.StartsWith(":"))
+				text = text.Remove(0,1);
 
 
 			// Remove \r
-			if(temp.EndsWith("\r"))
-				temp = temp.Remove(temp.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
 			// The first " :" after the prefix (whose host may hold colons) starts the message body,
 			// which may itself contain colons; a prefix without command and target throws.
-			int cut = temp.IndexOf(" :");
+			int cut = text.IndexOf(" :");
 			if(cut != -1)
 			{
-				temp1 = temp.Substring(0, cut);
-				strCut = temp1.Trim().Split(' ');
+				prefix = text.Substring(0, cut);
+				strCut = prefix.Trim().Split(' ');
 
 				user = strCut[0];
 				cmd = strCut[1];
 				dest = strCut[2];
-				message = temp.Substring(cut + 2, temp.Length - cut - 2);
+				message = text.Substring(cut + 2, text.Length - cut - 2);
 			}
 
 			return new PRIVMSG(user, cmd, dest, message, line);
@@ -1401,7 +1399,7 @@ namespace NetworkHandler
 		/// <returns>An object containing all NOTICE information.</returns>
 		public static NOTICE Notice(string line)
 		{
-			string temp1 = "";
+			string prefix = "";
 			string[] strCut = null;
 
 			string dest = "";
@@ -1409,27 +1407,27 @@ namespace NetworkHandler
 			string cmd = "";
 			string message = "";
 
-			string temp = line;
+			string text = line;
 
-			if(temp.StartsWith(":"))
-				temp = temp.Remove(0,1);
+			if(text.StartsWith(":"))
+				text = text.Remove(0,1);
 
 			// Remove \r
-			if(temp.EndsWith("\r"))
-				temp = temp.Remove(temp.Length -1, 1);
+			if(text.EndsWith("\r"))
+				text = text.Remove(text.Length -1, 1);
 
 			// Same layout as PRIVMSG: sender, command and target before the first " :", body
 			// after.
-			int cut = temp.IndexOf(" :");
+			int cut = text.IndexOf(" :");
 			if(cut != -1)
 			{
-				temp1 = temp.Substring(0, cut);
-				strCut = temp1.Trim().Split(' ');
+				prefix = text.Substring(0, cut);
+				strCut = prefix.Trim().Split(' ');
 
 				user = strCut[0];
 				cmd = strCut[1];
 				dest = strCut[2];
-				message = temp.Substring(cut + 2, temp.Length - cut - 2);
+				message = text.Substring(cut + 2, text.Length - cut - 2);
 			}
 
 			return new NOTICE(user, cmd, dest, message, line);

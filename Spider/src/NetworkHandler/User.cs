@@ -62,11 +62,11 @@ namespace NetworkHandler
   #endregion
 
 
-  public User( string nick, UserMode mo, string channel )
+  public User( string nick, UserMode usermode, string channel )
   {
    strChannel = channel;
    strNick = nick;
-   mode = mo;
+   mode = usermode;
    userInfo = new UserInformation();
    userInfo.Nick = nick;
 
@@ -76,11 +76,11 @@ namespace NetworkHandler
   /// Keeps the given object as is and does not copy nick into it, so its Nick may differ until Nick
   /// is set.
   /// </summary>
-  public User( string nick, UserMode mo, string channel, UserInformation userinfo)
+  public User( string nick, UserMode usermode, string channel, UserInformation userinfo)
   {
    strChannel = channel;
    strNick = nick;
-   mode = mo;
+   mode = usermode;
    userInfo = userinfo;
   }
 
