@@ -92,7 +92,7 @@ namespace XDCCHandler
 			get{return xdccbots;}
 		}
 
-		private ContainerControl sender;
+		private ContainerControl owner;
 
 		public event XDCCBot.XDCCBotEventHandler OnXDCCBotPackAdded;
 		public event XDCCBot.XDCCBotHandler OnXDCCBotCreated;
@@ -109,7 +109,7 @@ namespace XDCCHandler
 
 		public XDCCBotManager(ContainerControl container)
 		{
-			sender = container;
+			owner = container;
 			xdccbots = new XDCCBotCollection();
 			xdccbots.OnXDCCBotAdded+=new XDCCHandler.XDCCBotEventHandler(xdccbots_OnXDCCBotAdded);
 			xdccbots.OnXDCCBotRemoved+=new XDCCHandler.XDCCBotEventHandler(xdccbots_OnXDCCBotRemoved);
@@ -293,15 +293,15 @@ namespace XDCCHandler
 				{
 					string packnum;
 					string packgets;
-					string packfilename;
 					string packsize;
+					string packtitle;
 
 					packnum = mpm.Groups[1].Value;
 					packgets = mpm.Groups[2].Value;
-					packfilename = mpm.Groups[3].Value.Trim();
-					packsize = mpm.Groups[4].Value;
+					packsize = mpm.Groups[3].Value.Trim();
+					packtitle = mpm.Groups[4].Value;
 					
-					Pack pkt = new Pack(packnum, packgets, packfilename, packsize, xdccbot);
+					Pack pkt = new Pack(packnum, packgets, packsize, packtitle, xdccbot);
 					if (!xdccbot.PackExists(pkt))
 						xdccbot.Packs.Add(pkt);
 					return;
@@ -317,15 +317,15 @@ namespace XDCCHandler
 					{
 						string packnum;
 						string packgets;
-						string packfilename;
 						string packsize;
+						string packtitle;
 
 						packnum = mpm.Groups[1].Value;
-						packfilename = mpm.Groups[2].Value;
-						packsize = mpm.Groups[3].Value.Trim();
+						packsize = mpm.Groups[2].Value;
+						packtitle = mpm.Groups[3].Value.Trim();
 						packgets = mpm.Groups[4].Value;
 						
-						Pack pkt = new Pack(packnum, packgets, packfilename, packsize, xdccbot);
+						Pack pkt = new Pack(packnum, packgets, packsize, packtitle, xdccbot);
 						if (!xdccbot.PackExists(pkt))
 							xdccbot.Packs.Add(pkt);
 						return;
@@ -350,7 +350,7 @@ namespace XDCCHandler
 					string packtotalslots = "";
 					string minspeed = "";
 					string maxspeed = "";
-					string cbw = "";
+					string recordspeed = "";
 					
 					packserved = mpm.Groups[1].Value;
 					packfreeslots = mpm.Groups[2].Value;
@@ -384,7 +384,7 @@ namespace XDCCHandler
 					if (mpm.Success)
 					{
 						if (mpm.Groups.Count > 1)
-						cbw = mpm.Groups[1].Value;
+						recordspeed = mpm.Groups[1].Value;
 					}
 
 					xdccbot.MinSpeed = minspeed;
@@ -414,12 +414,8 @@ namespace XDCCHandler
 					string slotused="";
 					string slottotal="";
 					
-					slotused= mpm.Groups[1].Value;
-					string slotsfree=mpm.Groups[2].Value;
 					slotused=mpm.Groups[3].Value;
 					slottotal=mpm.Groups[4].Value;
-					string nextsend=mpm.Groups[5].Value;
-					string sendused=mpm.Groups[6].Value;
 					
 					xdccbot.TotalSlots = slottotal;
 					// Free slots are derived from the queue pair, not the sends pair: for
@@ -436,15 +432,15 @@ namespace XDCCHandler
 					{
 						string packnum;
 						string packgets;
-						string packfilename;
 						string packsize;
+						string packtitle;
 
 						packnum = mpm.Groups[1].Value;
 						packgets = mpm.Groups[2].Value;
-						packfilename = mpm.Groups[3].Value.Trim();
-						packsize = mpm.Groups[4].Value;
+						packsize = mpm.Groups[3].Value.Trim();
+						packtitle = mpm.Groups[4].Value;
 						
-						Pack pkt = new Pack(packnum, packgets, packfilename, packsize, xdccbot);
+						Pack pkt = new Pack(packnum, packgets, packsize, packtitle, xdccbot);
 						if (!xdccbot.PackExists(pkt))
 							xdccbot.Packs.Add(pkt);
 						return;
@@ -458,9 +454,7 @@ namespace XDCCHandler
 						{
 							string servedpacks = "";
 
-							string packfilename = mpm.Groups[1].Value;
 							servedpacks = mpm.Groups[2].Value;
-							string packsize = mpm.Groups[3].Value;
 
 							xdccbot.ServedPacks = servedpacks;
 							return;
@@ -483,12 +477,6 @@ namespace XDCCHandler
 				tmpm = Regex.Match(message, regtype);
 				if (tmpm.Success)
 				{
-					string slot = "";
-					string tslot = "";
-
-					slot = tmpm.Groups[1].Value;
-					tslot = tmpm.Groups[2].Value;
-
 					string qslot = tmpm.Groups[3].Value;
 					string tqslot = tmpm.Groups[4].Value;
 

@@ -37,9 +37,9 @@ namespace SolsaVex.Net
 		bool boBotIsComplete;
 		public string strPrevFreeSlots = "";
 		public string strPrev = "";
-		bool Level1 = false;
-		bool Level2 = false;
-		bool Level3 = false;
+		bool boSummarySeen = false;
+		bool boAllPacksRead = false;
+		bool boAdvertSeen = false;
 		ArrayList arrPackList = new ArrayList();
 		bool botUsesMSG;
 		bool botUsesCTCP;
@@ -295,7 +295,7 @@ namespace SolsaVex.Net
 				{
 					strBotRecord = "";
 				}
-				Level1 = true;
+				boSummarySeen = true;
 
 			}
 				// Check For Packs, only lines that really hold a pack record
@@ -363,17 +363,15 @@ namespace SolsaVex.Net
 
 
 			
-				Packs tempPack = new Packs(PackNumber,PackDownloads,PackSize,PackTitle);
-			
-				AddPack(tempPack);
+				AddPack(new Packs(PackNumber,PackDownloads,PackSize,PackTitle));
 			
 				if(strBotServedPacks !="")
 				{
-					// Level2 is set once the unique pack count equals the summary's count. This
+					// boAllPacksRead is set once the unique pack count equals the summary's count. This
 					// throws if ServedPacks is not a number.
 					if(arrPackList.Count == int.Parse(strBotServedPacks))
 					{
-						Level2 = true;
+						boAllPacksRead = true;
 					}
 
 				}
@@ -388,7 +386,7 @@ namespace SolsaVex.Net
 			else if(Message.ToUpper().StartsWith("** BROUGHT"))
 			{
 				strBotAdvertisement = Message;
-				Level3 = true;
+				boAdvertSeen = true;
 
 			}
 			else if(Message.ToUpper().StartsWith("TOTAL OFFERED"))
@@ -398,19 +396,19 @@ namespace SolsaVex.Net
 			{
 				// Set the advert
 				strBotAdvertisement = Message.Remove(Message.Length-1,1);
-				Level3 = true;
+				boAdvertSeen = true;
 			}
 
 			// Invoke Complete Handler
 
-			if(Level1 && Level2 && Level3)
+			if(boSummarySeen && boAllPacksRead && boAdvertSeen)
 			{
 				if(OnComplete!=null)
 					OnComplete(this,new BotEventArgs(this));
 			} 
-			else if(strBotServedPacks!="" && Level1 && Level3) 
-			{ // This bot has no packages to offer, all we need is level 1 + 3
-				// A bot that serves 0 packs never sets Level2, so summary plus advert is enough
+			else if(strBotServedPacks!="" && boSummarySeen && boAdvertSeen) 
+			{ // This bot has no packages to offer, all we need is boSummarySeen + boAdvertSeen
+				// A bot that serves 0 packs never sets boAllPacksRead, so summary plus advert is enough
 				// for it to complete.
 				if(int.Parse(strBotServedPacks) == 0)
 				{
