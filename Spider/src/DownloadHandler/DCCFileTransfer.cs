@@ -30,7 +30,7 @@ namespace DownloadHandler
 		private int intReconnectInterval = 60000; //60 seconds
 		private int intConnectInterval = 60000; //60 seconds
 		private int intRequestInterval = 180000; //3 minutes
-		private int intTotalRetries = 10; //Total retries
+		private int intTotalRetries = intMaxRetries; //Total retries
         private int intPercentCompleted = 0;
         private int intCountDown = 0;
 
@@ -280,7 +280,7 @@ namespace DownloadHandler
 
             public DCCFileTransferStatusEventArgs(string filename, string nick, string size, string progress, TRANSFER_STATUS statustype, string speed, 
                                                   string downloadedovertotal, string timeremaining, int pack, string title, string message, int id,
-                                                  int completed, int timesresumed, bool resumable)
+                                                  int percentcompleted, int timesresumed, bool resumable)
             {
                 strFileName = filename;
                 strNick = nick;
@@ -294,7 +294,7 @@ namespace DownloadHandler
                 intPack = pack;
                 strTitle = title;
                 intTransferID = id;
-                intPercentCompleted = completed;
+                intPercentCompleted = percentcompleted;
                 intTimesResumed = timesresumed;
                 bResumable = resumable;
             }
@@ -569,7 +569,7 @@ namespace DownloadHandler
 
             strFileName = CheckFileName(filename).Replace(" ", "_");
 
-            string p; //p = Path
+            string strPath;
 
             if (stServerType == SERVER_TYPE.FSERVE && bKeepFServeDirStructure)
             {
@@ -583,11 +583,11 @@ namespace DownloadHandler
 
                 strServerDirectory = GetRelativeServerDirectory(strServerDirectory);
 
-                p = strDefaultDirectory + "\\" + strDir + "\\" + strServerDirectory;
+                strPath = strDefaultDirectory + "\\" + strDir + "\\" + strServerDirectory;
 
-                if (Directory.Exists(p)) 
+                if (Directory.Exists(strPath)) 
                 {
-                    strDefaultDirectory = p;
+                    strDefaultDirectory = strPath;
                 }
                 else
                 {
@@ -648,7 +648,7 @@ namespace DownloadHandler
             sckFileTransfer.ConnectSuccess += new System.EventHandler(Connected);
             sckFileTransfer.ErrorOccuring += new ClientSocket.ErrorEventHandler(ErrorOccuring);
             sckFileTransfer.DataArrival += new System.EventHandler(DataArrival);
-            sckFileTransfer.Closed += new System.EventHandler(Close);
+            sckFileTransfer.Closed += new System.EventHandler(Closed);
         }
 		#endregion
 
@@ -824,10 +824,7 @@ namespace DownloadHandler
         {
             StopTimers();
 
-            if (port != intPort)
-            {
-                intPort = port;
-            }
+            intPort = port;
 
             strStatusMessage = "Resuming";
             tsStatus = TRANSFER_STATUS.RESUMING;
@@ -943,15 +940,12 @@ namespace DownloadHandler
             }
 
 			//Timer Monitor - Gets the Total Retries back to 10
-			if (intTotalRetries != intMaxRetries) 
-			{
-				intTotalRetries = intMaxRetries;	
-			}   
+			intTotalRetries = intMaxRetries;
 		
 			byte[] btData = sckFileTransfer.GetArrivedData();
 			int intBytesReceived = btData.Length;
 
-            if (flCurrentDiskSpace < (((lBytesTotal-lBytesReceived)/1024))) 
+            if (flCurrentDiskSpace < (lBytesTotal-lBytesReceived)/1024) 
             {
                 tsStatus = TRANSFER_STATUS.INSUFFICIENT_DISK_SPACE;
                 CloseConnection();
@@ -974,7 +968,6 @@ namespace DownloadHandler
             
             TimeSpan diffDT = dtNow - dtStartTime;
 
-            dbKBytesPerSecond = 0;
             if (diffDT.TotalSeconds == 0)
             {
                 dbKBytesPerSecond = dbTempKBReceived;
@@ -1053,7 +1046,7 @@ namespace DownloadHandler
 		#endregion
 
 		#region Socket Closed
-		private void Close(object sender, EventArgs e)
+		private void Closed(object sender, EventArgs e)
 		{
             strStatusMessage = "";
 
@@ -1150,9 +1143,9 @@ namespace DownloadHandler
             if (File.Exists(strFileAndDirectoryName))
             {
                 FileInfo fiFileInfo = new FileInfo(strFileAndDirectoryName);
-                long lDescLoc = fiFileInfo.Length;
+                long lResumePosition = fiFileInfo.Length;
 
-                strResumeMessage = "PRIVMSG " + strNick + " :" + (char)0x0001 + "DCC RESUME " + strFileName + " " + intPort.ToString() + " " + lDescLoc.ToString() + (char)0x0001 + "\r\n";
+                strResumeMessage = "PRIVMSG " + strNick + " :" + (char)0x0001 + "DCC RESUME " + strFileName + " " + intPort.ToString() + " " + lResumePosition.ToString() + (char)0x0001 + "\r\n";
             }
 
             return strResumeMessage;

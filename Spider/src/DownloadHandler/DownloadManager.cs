@@ -20,159 +20,159 @@ namespace DownloadHandler
 		public delegate void RequestTimeOutEventHandler(object sender, RequestTimeOutEventArgs e);
 		public delegate void RemoveRemoteQueueHandler(object sender, RemoveRemoteQueueEventArgs e);
 
-		private DCCFileTransferRequestEventHandler ak;
+		private DCCFileTransferRequestEventHandler fileTransferRequestHandler;
 		public event DCCFileTransferRequestEventHandler OnDCCFileTransferRequest
 		{
 			add
 			{
-				ak += value;
+				fileTransferRequestHandler += value;
 			}
 			remove
 			{
-				ak -= value;
+				fileTransferRequestHandler -= value;
 			}
 		}
 
-		private DCCFileTransferRequestResumeEventHandler al;
+		private DCCFileTransferRequestResumeEventHandler fileTransferRequestResumeHandler;
 		public event DCCFileTransferRequestResumeEventHandler OnDCCFileTransferRequestResume
 		{
 			add
 			{
-				al += value;
+				fileTransferRequestResumeHandler += value;
 			}
 			remove
 			{
-				al -= value;
+				fileTransferRequestResumeHandler -= value;
 			}
 		}
 
-		private DCCFileTransferAddedEventHandler am;
+		private DCCFileTransferAddedEventHandler fileTransferAddedHandler;
 		public event DCCFileTransferAddedEventHandler OnDCCFileTransferAdded
 		{
 			add
 			{
-				am += value;
+				fileTransferAddedHandler += value;
 			}
 			remove
 			{
-				am -= value;
+				fileTransferAddedHandler -= value;
 			}
 		}
 	
-		private DCCFileTransferStatusChangeEventHandler an;
+		private DCCFileTransferStatusChangeEventHandler fileTransferStatusChangeHandler;
 		public event DCCFileTransferStatusChangeEventHandler OnDCCFileTransferStatusChange
 		{
 			add
 			{
-				an += value;
+				fileTransferStatusChangeHandler += value;
 			}
 			remove
 			{
-				an -= value;
+				fileTransferStatusChangeHandler -= value;
 			}
 		}
 
-		private DCCUnauthorizedFileTransferEventHandler ao;
+		private DCCUnauthorizedFileTransferEventHandler unauthorizedFileTransferHandler;
 		public event DCCUnauthorizedFileTransferEventHandler OnDCCUnauthorizedFileTransfer
 		{
 			add
 			{
-				ao += value;
+				unauthorizedFileTransferHandler += value;
 			}
 			remove
 			{
-				ao -= value;
+				unauthorizedFileTransferHandler -= value;
 			}
 		}
 
-		private EventHandler ap;
+		private EventHandler fileTransferCompleteHandler;
 		public event EventHandler OnDCCFileTransferComplete
 		{
 			add
 			{
-				ap += value;
+				fileTransferCompleteHandler += value;
 			}
 			remove
 			{
-				ap -= value;
+				fileTransferCompleteHandler -= value;
 			}
 		}
 
-		private HistoryEventHandler aq;
+		private HistoryEventHandler historyAddedHandler;
 		public event HistoryEventHandler HistoryAdded
 		{
 			add
 			{
-				aq += value;
+				historyAddedHandler += value;
 			}
 			remove
 			{
-				aq -= value;
+				historyAddedHandler -= value;
 			}
 		}
 
-		private HistoryEventHandler at;
+		private HistoryEventHandler historyRemovedHandler;
 		public event HistoryEventHandler HistoryRemoved
 		{
 			add
 			{
-				at += value;
+				historyRemovedHandler += value;
 			}
 			remove
 			{
-				at -= value;
+				historyRemovedHandler -= value;
 			}
 		}
 
-		private QueueEventHandler au;
+		private QueueEventHandler queueAddedHandler;
 		public event QueueEventHandler QueueAdded
 		{
 			add
 			{
-				au += value;
+				queueAddedHandler += value;
 			}
 			remove
 			{
-				au -= value;
+				queueAddedHandler -= value;
 			}
 		}
 
-		private QueueEventHandler av;
+		private QueueEventHandler queueRemovedHandler;
 		public event QueueEventHandler QueueRemoved
 		{
 			add
 			{
-				av += value;
+				queueRemovedHandler += value;
 			}
 			remove
 			{
-				av -= value;
+				queueRemovedHandler -= value;
 			}
 		}
 
-		private RequestTimeOutEventHandler aw;
+		private RequestTimeOutEventHandler requestTimeOutHandler;
 		public event RequestTimeOutEventHandler RequestTimeOut
 		{
 			add
 			{
-				aw += value;
+				requestTimeOutHandler += value;
 			}
 			remove
 			{
-				aw -= value;
+				requestTimeOutHandler -= value;
 			}
 		}
 
-		private RemoveRemoteQueueHandler ax;
+		private RemoveRemoteQueueHandler removeRemoteQueueHandler;
 		public event RemoveRemoteQueueHandler RemoveRemoteQueue
 		{
 			add
 			{
-				ax += value;
+				removeRemoteQueueHandler += value;
 			}
 			remove
 			{
-				ax -= value;
+				removeRemoteQueueHandler -= value;
 			}
 		}
 
@@ -210,7 +210,7 @@ namespace DownloadHandler
 
 		private ArrayList arrTransferQueue = new ArrayList();
 		private ArrayList arrRequestedTransfers = new ArrayList();
-		private ArrayList arrTransfersRequested = new ArrayList();
+		private ArrayList arrTransfersRequestedOnJoin = new ArrayList();
 
 		private int intTotalFilesTransfered = 0;
 		private long lTotalBytesTransfered = 0;
@@ -279,10 +279,6 @@ namespace DownloadHandler
 				catch
 				{}
 			}
-			else
-			{
-				open = false;
-			}
 			return open;
 		}
 
@@ -313,17 +309,12 @@ namespace DownloadHandler
 				catch
 				{}
 			}
-			else
-			{
-				open = false;
-			}
 			return open;
 		}
 
 		public void RemoveHistory(string filelocation)
 		{
-			History hst = new History();
-			hst = this.history.GetHistoryFromFileLocation(filelocation);
+			History hst = this.history.GetHistoryFromFileLocation(filelocation);
 			if(hst != null)
 			{
 				this.RemoveFromHistory(hst);
@@ -335,19 +326,19 @@ namespace DownloadHandler
 		/// </summary>
 		private void RemoveTransferQueue(int id)
 		{
-			int i = -1;
+			int pos = -1;
 			int limit = this.arrTransferQueue.Count;
-			for(int j=0; j<limit; j++)
+			for(int i=0; i<limit; i++)
 			{
-				DCCFileTransfer dccFileTrans = (DCCFileTransfer) this.arrTransferQueue[j];
+				DCCFileTransfer dccFileTrans = (DCCFileTransfer) this.arrTransferQueue[i];
 				if(dccFileTrans.TransferID == id)
 				{
-					i = j;
+					pos = i;
 				}
 			}
-			if(i != -1)
+			if(pos != -1)
 			{
-				this.arrTransferQueue.RemoveAt(i);
+				this.arrTransferQueue.RemoveAt(pos);
 			}
 		}
 
@@ -369,9 +360,9 @@ namespace DownloadHandler
 					remids.Add(id);
 					Queue q = new Queue();
 					q.ID = id;
-					if(av != null)
+					if(queueRemovedHandler != null)
 					{
-						av(q);
+						queueRemovedHandler(q);
 					}
 				}
 			}
@@ -399,9 +390,9 @@ namespace DownloadHandler
 			{
 				q = new Queue();
 				q.ID = id;
-				if(av != null)
+				if(queueRemovedHandler != null)
 				{
-					av(q);
+					queueRemovedHandler(q);
 				}
 			}
 		}
@@ -433,16 +424,16 @@ namespace DownloadHandler
 			for(int i=0; i<limit; i++)
 			{
 				DCCFileTransfer dccTrans = (DCCFileTransfer)arrTransferQueue[i];
-				// A transfer is re-requested at most once per entry in arrTransfersRequested,
+				// A transfer is re-requested at most once per entry in arrTransfersRequestedOnJoin,
 				// which nothing in this class ever clears. Paused, completed and canceled
 				// transfers are skipped.
-				if(!arrTransfersRequested.Contains(dccTrans.TransferID) && dccTrans.Nick.ToLower() == usernick.ToLower() && 
+				if(!arrTransfersRequestedOnJoin.Contains(dccTrans.TransferID) && dccTrans.Nick.ToLower() == usernick.ToLower() && 
 					dccTrans.Status != DCCFileTransfer.TRANSFER_STATUS.PAUSED &&
 					dccTrans.Status != DCCFileTransfer.TRANSFER_STATUS.COMPLETED &&
 					dccTrans.Status != DCCFileTransfer.TRANSFER_STATUS.CANCELED)
 				{	
 					dccTrans.RequestFile();
-					this.arrTransfersRequested.Add(dccTrans.TransferID);
+					this.arrTransfersRequestedOnJoin.Add(dccTrans.TransferID);
 					if(!arrRequestedTransfers.Contains(dccTrans.TransferID))
 					{
 						arrRequestedTransfers.Add(dccTrans.TransferID);
@@ -509,7 +500,7 @@ namespace DownloadHandler
 				dccFileTrans.OnRetryTimedOut += new EventHandler(dccFileTrans_OnRetryTimedOut);
 				dccFileTrans.OnRequestTimedOut += new EventHandler(dccFileTrans_OnRequestTimedOut);
 				dccFileTrans.OnTransferRequest += new EventHandler(dccFileTrans_OnTransferRequest);
-				dccFileTrans.OnTransferStatusChange += new DownloadHandler.DCCFileTransfer.DCCFileTransferStatusChangeEventHandler(dccFileTrans_OnTransferStatusChange);
+				dccFileTrans.OnTransferStatusChange += new DCCFileTransfer.DCCFileTransferStatusChangeEventHandler(dccFileTrans_OnTransferStatusChange);
 				dccFileTrans.RemoveTransferFromRemoteQueue += new EventHandler(dccFileTrans_RemoveTransferFromRemoteQueue);
 				dccFileTrans.OnTransferComplete += new DCCFileTransfer.DCCFileTransferCompleteEventHandler(this.OnFileTransferComplete);
 				this.arrTransferQueue.Add(dccFileTrans);
@@ -535,9 +526,9 @@ namespace DownloadHandler
 				}
 				q.Status = dccFileTrans.GetStatus();
 				this.AddToQueues(q);
-				if(am != null)
+				if(fileTransferAddedHandler != null)
 				{
-					am(this, new DownloadManager.DCCFileTransferAddedEventArgs(dccFileTrans));
+					fileTransferAddedHandler(this, new DCCFileTransferAddedEventArgs(dccFileTrans));
 				}
 			}
 			// Only transfers whose status is DOWNLOADING count against the limit. Requested,
@@ -678,9 +669,9 @@ namespace DownloadHandler
 				if(dccFileTrans.CanResume())
 				{
 					string resumemessage = dccFileTrans.GetResumeMessage();
-					if(al != null)
+					if(fileTransferRequestResumeHandler != null)
 					{
-						al(this, new DownloadManager.DCCFileTransferRequestResumeEventArgs(dccFileTrans.Network, resumemessage, dccFileTrans.TransferID, dccFileTrans.Nick));
+						fileTransferRequestResumeHandler(this, new DCCFileTransferRequestResumeEventArgs(dccFileTrans.Network, resumemessage, dccFileTrans.TransferID, dccFileTrans.Nick));
 					}
 				}
 				else
@@ -700,9 +691,9 @@ namespace DownloadHandler
 					if(dccFileTrans.CanResume())
 					{
 						string resumemessage = dccFileTrans.GetResumeMessage();
-						if(al != null)
+						if(fileTransferRequestResumeHandler != null)
 						{
-							al(this, new DownloadManager.DCCFileTransferRequestResumeEventArgs(dccFileTrans.Network, resumemessage, dccFileTrans.TransferID, dccFileTrans.Nick));
+							fileTransferRequestResumeHandler(this, new DCCFileTransferRequestResumeEventArgs(dccFileTrans.Network, resumemessage, dccFileTrans.TransferID, dccFileTrans.Nick));
 						}
 					}
 					else
@@ -733,7 +724,7 @@ namespace DownloadHandler
 			}
 		}
 
-		public void OnFileTransferComplete(object sender, DownloadHandler.DCCFileTransfer.DCCFileTransferCompleteEventArgs e)
+		public void OnFileTransferComplete(object sender, DCCFileTransfer.DCCFileTransferCompleteEventArgs e)
 		{
 			lock(this.objCompleteLock)
 			{
@@ -773,9 +764,9 @@ namespace DownloadHandler
 						this.autoQueueClear = false;
 						this.AddToHistory(hst);
 						this.autoQueueClear = clear;
-						if(ap != null)
+						if(fileTransferCompleteHandler != null)
 						{
-							ap(e.Title, new System.EventArgs());
+							fileTransferCompleteHandler(e.Title, new System.EventArgs());
 						}
 						// This call runs while the finished transfer is still in arrTransferQueue and
 						// arrRequestedTransfers. It only starts a LOCALLY_QUEUED transfer, so the
@@ -809,12 +800,8 @@ namespace DownloadHandler
 					if(!this.arrRequestedTransfers.Contains(dccTrans.TransferID))
 					{
 						this.arrRequestedTransfers.Add(dccTrans.TransferID);
-						break;
 					}
-					else
-					{
-						break;
-					}
+					break;
 				}
 			}
 		}
@@ -879,7 +866,7 @@ namespace DownloadHandler
 								dccTrans.PauseTransfer();
 							}
 							dccTrans.IsResumable = q.Resume;
-							dccTrans.OnTransferStatusChange += new DownloadHandler.DCCFileTransfer.DCCFileTransferStatusChangeEventHandler(dccFileTrans_OnTransferStatusChange);
+							dccTrans.OnTransferStatusChange += new DCCFileTransfer.DCCFileTransferStatusChangeEventHandler(dccFileTrans_OnTransferStatusChange);
 							dccTrans.OnRetryTimedOut += new EventHandler(dccFileTrans_OnRetryTimedOut);
 							dccTrans.OnRequestTimedOut += new EventHandler(dccFileTrans_OnRequestTimedOut);
 							dccTrans.OnTransferRequest += new EventHandler(dccFileTrans_OnTransferRequest);
@@ -954,7 +941,7 @@ namespace DownloadHandler
 									// The float parse goes through the current culture, so a saved
 									// size using a different decimal separator fails and is
 									// skipped.
-									long s = (long)((float.Parse(values[0]) * 1024) * 1024);
+									long s = (long)(float.Parse(values[0]) * 1024 * 1024);
 									this.lTotalBytesTransfered += s;
 									if(today)
 									{
@@ -972,7 +959,7 @@ namespace DownloadHandler
 								}
 								if(type == "GB")
 								{
-									long s = (long)((((float.Parse(values[0]) * 1024) * 1024) * 1024));
+									long s = (long)(float.Parse(values[0]) * 1024 * 1024 * 1024);
 									this.lTotalBytesTransfered += s;
 									if(today)
 									{
@@ -993,8 +980,7 @@ namespace DownloadHandler
 
 		private void AddToHistory(History hst)
 		{
-			Queue q = new Queue();
-			q = this.queues.GetQueueFromID(hst.ID);
+			Queue q = this.queues.GetQueueFromID(hst.ID);
 			if(q != null)
 			{
 				this.queues.Remove(q);
@@ -1022,9 +1008,7 @@ namespace DownloadHandler
 		/// </summary>
 		public string GetTotalSizeTransfered()
 		{
-			string str = "";
-			str = (this.lTotalBytesTransfered/1024f/1024f).ToString("0.0") + "MB";
-			return str;			
+			return (this.lTotalBytesTransfered/1024f/1024f).ToString("0.0") + "MB";
 		}
 
 		public int GetTotalFilesTransfered()
@@ -1034,9 +1018,7 @@ namespace DownloadHandler
 
 		public string GetTotalSizeTransferedToday()
 		{
-			string str = "";
-			str = (this.lTotalBytesTransferedToday/1024f/1024f).ToString("0.0") + "MB";
-			return str;		
+			return (this.lTotalBytesTransferedToday/1024f/1024f).ToString("0.0") + "MB";
 		}
 
 		public int GetTotalFilesTransferedToday()
@@ -1183,23 +1165,23 @@ namespace DownloadHandler
 
 		public int GetCurrentTransfers()
 		{
-			int no = 0;
+			int count = 0;
 			foreach(DCCFileTransfer dccTrans in this.arrTransferQueue)
 			{
 				if(dccTrans.Status == DCCFileTransfer.TRANSFER_STATUS.DOWNLOADING)
 				{
-					no ++;
+					count ++;
 				}
 			}
-			return no;
+			return count;
 		}
 
 		#region Transfer Events
-		private void dccFileTrans_OnTransferStatusChange(object sender, DownloadHandler.DCCFileTransfer.DCCFileTransferStatusEventArgs e)
+		private void dccFileTrans_OnTransferStatusChange(object sender, DCCFileTransfer.DCCFileTransferStatusEventArgs e)
 		{
-			if(an != null)
+			if(fileTransferStatusChangeHandler != null)
 			{
-				an(this, new DownloadManager.DCCFileTransferStatusChangeEventArgs(e));
+				fileTransferStatusChangeHandler(this, new DCCFileTransferStatusChangeEventArgs(e));
 			}
 			Queue q = this.queues.GetQueueFromID(e.TransferID);
 			if(q != null)
@@ -1278,9 +1260,9 @@ namespace DownloadHandler
 				catch
 				{}
 			}
-			if(au != null)
+			if(queueAddedHandler != null)
 			{
-				au(queue);
+				queueAddedHandler(queue);
 			}
 		}
 
@@ -1325,9 +1307,9 @@ namespace DownloadHandler
 				// from Queues.xml above happens either way.
 				if(this.autoQueueClear)
 				{
-					if(av != null)
+					if(queueRemovedHandler != null)
 					{
-						av(queue);
+						queueRemovedHandler(queue);
 					}
 				}
 			}catch
@@ -1398,9 +1380,9 @@ namespace DownloadHandler
 				catch
 				{}
 			}
-			if(aq != null)
+			if(historyAddedHandler != null)
 			{
-				aq(historyitem);
+				historyAddedHandler(historyitem);
 			}
 		}
 
@@ -1441,9 +1423,9 @@ namespace DownloadHandler
 			}
 			catch
 			{}
-			if(at != null)
+			if(historyRemovedHandler != null)
 			{
-				at(historyitem);
+				historyRemovedHandler(historyitem);
 			}
 		}
 		#endregion
@@ -1508,9 +1490,8 @@ namespace DownloadHandler
 						int index = dccTrans.FileName.LastIndexOf(".");
 						if(index != -1)
 						{
-							int le = dccTrans.FileName.Length - index;
-							string extension = dccTrans.FileName.Substring(index, le);
-							return extension;
+							int length = dccTrans.FileName.Length - index;
+							return dccTrans.FileName.Substring(index, length);
 						}
 						else
 						{
@@ -1526,26 +1507,26 @@ namespace DownloadHandler
 
 		private void dccFileTrans_OnTransferRequest(object sender, EventArgs e)
 		{
-			if(this.ak != null)
+			if(this.fileTransferRequestHandler != null)
 			{
-				this.ak(this, new DownloadManager.DCCFileTransferRequestEventArgs((DCCFileTransfer)sender));
+				this.fileTransferRequestHandler(this, new DCCFileTransferRequestEventArgs((DCCFileTransfer)sender));
 			}
 		}
 		private void dccFileTrans_OnRequestTimedOut(object sender, EventArgs e)
 		{
-			if(this.aw != null)
+			if(this.requestTimeOutHandler != null)
 			{
 				DCCFileTransfer dccTrans = sender as DCCFileTransfer;
-				this.aw(this, new RequestTimeOutEventArgs(dccTrans.Nick, dccTrans.Network, dccTrans.TransferID));
+				this.requestTimeOutHandler(this, new RequestTimeOutEventArgs(dccTrans.Nick, dccTrans.Network, dccTrans.TransferID));
 			}
 		}
 
 		private void dccFileTrans_RemoveTransferFromRemoteQueue(object sender, EventArgs e)
 		{
-			if(this.ax != null)
+			if(this.removeRemoteQueueHandler != null)
 			{
 				DCCFileTransfer dccTrans = sender as DCCFileTransfer;
-				this.ax(this, new RemoveRemoteQueueEventArgs(dccTrans.Nick, dccTrans.Network, dccTrans.TransferID));
+				this.removeRemoteQueueHandler(this, new RemoveRemoteQueueEventArgs(dccTrans.Nick, dccTrans.Network, dccTrans.TransferID));
 			}
 		}
 

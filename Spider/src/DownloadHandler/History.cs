@@ -188,7 +188,7 @@ namespace DownloadHandler
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)historyitems.GetEnumerator();
+            return historyitems.GetEnumerator();
         }
     }
 }

@@ -168,7 +168,7 @@ namespace DownloadHandler
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)queues.GetEnumerator();
+            return queues.GetEnumerator();
         }
     }
 }

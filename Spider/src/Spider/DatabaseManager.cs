@@ -162,10 +162,10 @@ namespace Spider
 				// RemoveEmptyEntries keeps the AND joining correct. If the input is all spaces,
 				// the array is empty and "WHERE ()" fails; the catch turns that into an empty
 				// result.
-				string[] strSplit = (strQuery.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));		
+				string[] strSplit = strQuery.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);		
 				for (int i = 0; i < strSplit.Length; i++) 
 					{	
-					string sp = (string) strSplit[i];		
+					string sp = strSplit[i];		
 					if (sp != "")
 						{
 						// Wildcard characters in a word, such as % or _, are not escaped, so they
