@@ -106,10 +106,10 @@ namespace FserveHandler
         }
         #endregion
 
-        public FServe(string nick, string[] channels, string network, string servername, string[] triggers, string sends, string queues, string motd, string note, int fservetype, string ad)
+        public FServe(string nick, string[] channels, string network, string fservename, string[] triggers, string sends, string queues, string motd, string note, int fservetype, string ad)
         {
             strTriggers = triggers;
-            strFserveName = servername;
+            strFserveName = fservename;
             strMOTD = motd;
             strNote = note;
             strAd = ad;

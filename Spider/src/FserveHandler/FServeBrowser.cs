@@ -23,7 +23,7 @@ namespace FserveHandler
         private bool started, finished;
         private string strCurrentDirectory;
         private string strPreviousDirectory;
-        private string strTempDir;
+        private string strListingText;
         private string strSelectedDirectory;
         private bool bIsIdle;
         private string strTrigger;
@@ -472,7 +472,7 @@ namespace FserveHandler
             this.strListing = new string[] { };
             started = false; finished = false;
             this.strPreviousDirectory = "";
-            this.strTempDir = "";
+            this.strListingText = "";
             this.strSelectedDirectory = @"\";
             this.arrRecentDirectories = new ArrayList();
             this.arrGetRequestedFiles = new ArrayList();
@@ -671,11 +671,11 @@ namespace FserveHandler
                         }
                         else if (strLine.IndexOf(@"\*.*") != -1)
                         {
-                            // Text is collected into strTempDir from here until a line containing
+                            // Text is collected into strListingText from here until a line containing
                             // "End of" appears. The two flags together mark one listing in
                             // progress.
                             this.started = true;
-                            this.strTempDir = "";
+                            this.strListingText = "";
                             if (this.statusChangedHandler != null)
                             {
                                 this.statusChangedHandler(this, new FServeBrowserStatusEventArgs(this.strNick, CURRENT_STATUS.LISTING, "Listing..."));
@@ -750,7 +750,7 @@ namespace FserveHandler
                     // listing ends nothing.
                     if (this.started && strLine.IndexOf("End of") != -1)
                     {
-                        this.strTempDir += strArrived;
+                        this.strListingText += strArrived;
                         this.finished = true;
                     }
                 }
@@ -760,7 +760,7 @@ namespace FserveHandler
                 // straight away.
                 if (this.started && !this.finished)
                 {
-                    this.strTempDir += strArrived;
+                    this.strListingText += strArrived;
                 }
                 else if (this.started && this.finished)
                 {
@@ -768,8 +768,8 @@ namespace FserveHandler
                     this.finished = false;
                     // Parsing happens before caching. Every finished listing is appended to the
                     // cache, even if an equal one is already there.
-                    this.ProcessList(this.strTempDir);
-                    this.SaveDirectoriesToArray(this.strTempDir);
+                    this.ProcessList(this.strListingText);
+                    this.SaveDirectoriesToArray(this.strListingText);
                     if (this.statusChangedHandler != null)
                     {
                         this.statusChangedHandler(this, new FServeBrowserStatusEventArgs(this.strNick, CURRENT_STATUS.LISTINGCOMPLETE, "Listing complete."));
@@ -802,8 +802,7 @@ namespace FserveHandler
                 {
                     SW = File.AppendText(@"Logs\FServe.log");
                 }
-                StreamWriter SW2 = SW;
-                SW2.WriteLine("[" + DateTime.Now.ToShortTimeString() + "] " + ex.Source + "\n" + ex.StackTrace + "\n" + ex.Message + "\nAn error has occured in the FServe");
+                SW.WriteLine("[" + DateTime.Now.ToShortTimeString() + "] " + ex.Source + "\n" + ex.StackTrace + "\n" + ex.Message + "\nAn error has occured in the FServe");
                 SW.Close();
             }
 
@@ -952,12 +951,11 @@ namespace FserveHandler
 
             DirList = tempArray;
 
-            int facount = 0;
-            int fiCount = 0;
+            int fileCount = 0;
+            int folderCount = 0;
 
             // A line containing a double space and ending in a size counts as a file, and any
-            // other line counts as a folder. Note the reversed names: facount counts files and
-            // fiCount counts folders. EndsWith("b") also matches " kb" and " mb", and it is
+            // other line counts as a folder. EndsWith("b") also matches " kb" and " mb", and it is
             // case-sensitive, so "KB" does not match.
             foreach (string s in DirList)
             {
@@ -965,26 +963,26 @@ namespace FserveHandler
                 {
                     if (s.EndsWith(" kb") || s.EndsWith(" mb") || s.EndsWith("b"))
                     {
-                        facount++;
+                        fileCount++;
                     }
                     else
                     {
-                        fiCount++;
+                        folderCount++;
                     }
                 }
                 else
                 {
-                    fiCount++;
+                    folderCount++;
                 }
             }
 
             // The arrays are sized from the counts above and are replaced on every parse, so an
             // event raised earlier keeps the arrays it was given.
-            this.fsFolders = new FServeFolder[fiCount];
-            this.fsFiles = new FServeFile[facount];
+            this.fsFolders = new FServeFolder[folderCount];
+            this.fsFiles = new FServeFile[fileCount];
 
-            facount = 0;
-            fiCount = 0;
+            fileCount = 0;
+            folderCount = 0;
 
             foreach (string s in DirList)
             {
@@ -1026,21 +1024,21 @@ namespace FserveHandler
                             }
                         }
 
-                        this.fsFiles[facount].strFileName = filename;
-                        this.fsFiles[facount].strFileSize = filesize.ToUpper();
-                        this.fsFiles[facount].strFileExtension = fileextension;
-                        facount++;
+                        this.fsFiles[fileCount].strFileName = filename;
+                        this.fsFiles[fileCount].strFileSize = filesize.ToUpper();
+                        this.fsFiles[fileCount].strFileExtension = fileextension;
+                        fileCount++;
                     }
                     else
                     {
-                        this.fsFolders[fiCount].strFolderName = s;
-                        fiCount++;
+                        this.fsFolders[folderCount].strFolderName = s;
+                        folderCount++;
                     }
                 }
                 else
                 {
-                    this.fsFolders[fiCount].strFolderName = s;
-                    fiCount++;
+                    this.fsFolders[folderCount].strFolderName = s;
+                    folderCount++;
                 }
             }
         }
@@ -1203,9 +1201,8 @@ namespace FserveHandler
             {
                 SW = File.AppendText(@"Logs\FServe.log");
             }
-            StreamWriter SW2 = SW;
             // Socket errors are appended to the same log file used for parsing failures.
-            SW2.WriteLine("[" + DateTime.Now.ToShortTimeString() + "] " + e.Error.Source + "\n" + e.Error.StackTrace + "\n" + e.Error.Message + "\n\n\n");
+            SW.WriteLine("[" + DateTime.Now.ToShortTimeString() + "] " + e.Error.Source + "\n" + e.Error.StackTrace + "\n" + e.Error.Message + "\n\n\n");
             SW.Close();
         }
     }

@@ -15,11 +15,11 @@ namespace FserveHandler
 
 			//create fserves collection (for FServes)
 			fserves = new FServeCollection();
-			fserves.OnFServeAdded += new FserveHandler.FServeEventHandler(fserves_OnFServeAdded);
-			this.fserves.OnFServeRemoved += new FserveHandler.FServeEventHandler(fserves_OnFServeRemoved);
+			fserves.OnFServeAdded += new FServeEventHandler(fserves_OnFServeAdded);
+			this.fserves.OnFServeRemoved += new FServeEventHandler(fserves_OnFServeRemoved);
         }
 
-		#region FServe Collection
+		#region FserveTypes
 		public struct FserveTypes
 		{
 			private string strFserveName;
@@ -183,7 +183,7 @@ namespace FserveHandler
 		{
 			// Builds a whole manager just to reach the type table, so each call rebuilds the types
 			// and a fresh empty collection.
-			FServeManager fsm = new FserveHandler.FServeManager();
+			FServeManager fsm = new FServeManager();
 			if(fsm.GetFserveType(message) != -1)
 				return true;
 			else
@@ -284,7 +284,7 @@ namespace FserveHandler
 			int intStartPos = 0;
 			int intEndPos = 0;
 			int intCount;
-			string b1;
+			string strTriggerText;
 			string[] strsplit;
 			// Assumes intType is not -1. Callers reach this only after GetFserveType matched, and
 			// the start string then surely occurs in the ad.
@@ -297,7 +297,7 @@ namespace FserveHandler
 				intEndPos = strFserveAd.Length;
 			}
 			int intTotalLength = intEndPos - intStartPos;
-			b1 = strFserveAd.Substring(intStartPos, intTotalLength);
+			strTriggerText = strFserveAd.Substring(intStartPos, intTotalLength);
 			
 			if(FserveTypeArray[intType].TriggerSeparator != null)
 			{
@@ -305,13 +305,13 @@ namespace FserveHandler
 				string trigSep = FserveTypeArray[intType].TriggerSeparator;
 				// Splitting on a multi-character separator is done by mapping it to a newline
 				// first, so any newline already in the text also splits.
-				string trigger = b1.Replace(trigSep, "\n");
+				string trigger = strTriggerText.Replace(trigSep, "\n");
 				strsplit = trigger.Split('\n');
 			}
 			else
 			{
 				strsplit = new string[1];
-				strsplit[0] = b1;
+				strsplit[0] = strTriggerText;
 			}
 			
 			for(intCount = 0; intCount < strsplit.Length; intCount ++) 

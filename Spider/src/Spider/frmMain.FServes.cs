@@ -20,7 +20,7 @@ namespace Spider
 		private System.Windows.Forms.Panel pnlFServesBar;
 		private System.Windows.Forms.Button btnTriggerFServe;
 		private ArrayList arrFServeBrowsers = new ArrayList();
-		private delegate void FServeCreateInvoker(FServe fserve);
+		private delegate void FServeInvoker(FServe fserve);
 		private delegate void FServeAdInvoker(string nick, string channel, string network, string ad);
 		private delegate void FServeChatInvoker(string ip, int port, string nick, string network, string trigger);
 		#endregion
@@ -108,7 +108,7 @@ namespace Spider
 		private void fserveManager_OnFServeCreate(FServe fs)
 		{
 			if(this.InvokeRequired)
-				this.BeginInvoke(new FServeCreateInvoker(AddFServeItem), new object[] {fs});
+				this.BeginInvoke(new FServeInvoker(AddFServeItem), new object[] {fs});
 			else
 				AddFServeItem(fs);
 		}
@@ -119,7 +119,7 @@ namespace Spider
 		private void fserveManager_OnFServeUpdate(FServe fs)
 		{
 			if(this.InvokeRequired)
-				this.BeginInvoke(new FServeCreateInvoker(UpdateFServeItem), new object[] {fs});
+				this.BeginInvoke(new FServeInvoker(UpdateFServeItem), new object[] {fs});
 			else
 				UpdateFServeItem(fs);
 		}
