@@ -212,7 +212,6 @@ namespace GroupViewPlus
                 // original width. Otherwise the width falls back to the original.
                 if( textWidth + 20 > originalWidth )
                 {
-                    widthoffset = originalWidth + ( widthoffset - originalWidth );
                     if( widthoffset > textWidth + 20 )
                     {
                         // Caps the width at the text plus image. For example, with original 100,
@@ -227,9 +226,7 @@ namespace GroupViewPlus
             }
            
             //-------------------------------//
-            Rectangle tmp = new Rectangle( bounds.X, originalY - offset, widthoffset, bounds.Height );
-
-            bounds = tmp;
+            bounds = new Rectangle( bounds.X, originalY - offset, widthoffset, bounds.Height );
         }
 	}
 }

@@ -62,7 +62,7 @@ namespace GroupViewPlus
         private int selectedItemIndex = -1;
         private int selectedGroupIndex = -1;
         private int previousSelectedIndex = -1;
-        private GroupView.SelectionType previousSelectedType;
+        private SelectionType previousSelectedType;
         private ToolTip gvToolTip;
 
         /// <summary>
@@ -236,16 +236,16 @@ namespace GroupViewPlus
 
 			int top = 0; // area of the whole scrollable canvas
 			int bottom = top + this.Height;
-            int t = 0;
+            int itemsHeight = 0;
 
             for (int i = 0; i < groups.Count; i++)
             {
-                // Offset is vscroll.Value minus t, the running total of (Height - 18) for the
+                // Offset is vscroll.Value minus itemsHeight, the running total of (Height - 18) for the
                 // groups above. For example, with groups 54 and 36 high, the third group gets
                 // Value - 54. It is assigned before this group's Bounds are read below.
-                groups[i].Offset = vscroll.Value - t;
+                groups[i].Offset = vscroll.Value - itemsHeight;
 
-                t += groups[i].Height - 18; // aggregate the y => h of each group in the control
+                itemsHeight += groups[i].Height - 18; // aggregate the y => h of each group in the control
 
                 // A group is drawn only while its Y lies between minus its height and the control
                 // height plus its height. So one extra group height on each side is still treated
@@ -324,7 +324,7 @@ namespace GroupViewPlus
 
                                 g.DrawString(TruncatedString(groups[i].Title, groups[i].LabelBounds.Width, groups[i].Font, g), groups[i].Font, new SolidBrush(useXpSelectionColors ? groups[i].ForeColor : Color.White), groups[i].LabelBounds.X, groups[i].LabelBounds.Y + 2);
                             }
-                            else if (!groups[i].Selected)
+                            else
                             {
                                 g.DrawString(TruncatedString(groups[i].Title, groups[i].LabelBounds.Width, groups[i].Font, g), groups[i].Font, new SolidBrush(groups[i].ForeColor), groups[i].LabelBounds.X, groups[i].LabelBounds.Y + 2);
                             }
@@ -343,12 +343,12 @@ namespace GroupViewPlus
 			for(int i = 0; i < items.Count; i++)
 			{
 				// get each item
-				int p_groupindex = items[i].GroupIndex;
-				int p_itemindex = items[i].Index;
+				int groupIndex = items[i].GroupIndex;
+				int index = items[i].Index;
 
 				// from the group collection, get the specfic item
-				int itemIndex = groups[p_groupindex].Items.IndexOf(p_itemindex); // what position is the item on
-				int groupY = groups[p_groupindex].Bounds.Y; // get the group current y
+				int itemIndex = groups[groupIndex].Items.IndexOf(index); // what position is the item on
+				int groupY = groups[groupIndex].Bounds.Y; // get the group current y
 				// Items sit one 18-pixel row below their group header, one row each. For example,
 				// a group at Y 36 puts its item at position 2 at 36 + 36 + 18 = 90. If the item is
 				// missing from the group's list, IndexOf gives -1 and itemY equals the group's own
@@ -395,7 +395,7 @@ namespace GroupViewPlus
                                 g.DrawString(TruncatedString(items[i].Text, items[i].LabelBounds.Width, items[i].Font, g), items[i].Font, new SolidBrush(useXpSelectionColors ? items[i].ForeColor : Color.White), items[i].LabelBounds.X, items[i].LabelBounds.Y + 2);
 
                             }
-                            else if (!items[i].Selected)
+                            else
                             {
                                 if (items[i].LabelBounds.Width <= 5) continue;
                                 g.DrawString(TruncatedString(items[i].Text, items[i].LabelBounds.Width, items[i].Font, g), items[i].Font, new SolidBrush(items[i].ForeColor), items[i].LabelBounds.X, items[i].LabelBounds.Y + 2);
@@ -421,13 +421,9 @@ namespace GroupViewPlus
 
             if (bXPBackground)
             {
-                Rectangle r;
-                r = new Rectangle(0, 0, Width, Height);
-
-                LinearGradientBrush b;
                 // ForwardDiagonal places the first colour at the upper-left corner and blends
                 // towards the lower-right.
-                b = new LinearGradientBrush(DisplayRectangle, paneBottomRightColor, paneTopLeftColor, LinearGradientMode.ForwardDiagonal);
+                LinearGradientBrush b = new LinearGradientBrush(DisplayRectangle, paneBottomRightColor, paneTopLeftColor, LinearGradientMode.ForwardDiagonal);
 
                 pevent.Graphics.FillRectangle (b, DisplayRectangle);
             }
@@ -748,11 +744,11 @@ namespace GroupViewPlus
                             else if (selectedItemIndex > -1)
                             {
                                 int idxPosition = groups[items[selectedItemIndex].GroupIndex].Items.IndexOf(selectedItemIndex);
-                                int previousItem = idxPosition + 1;
+                                int nextItem = idxPosition + 1;
 
-                                if (groups[items[selectedItemIndex].GroupIndex].Items.Count > 0 && previousItem < groups[items[selectedItemIndex].GroupIndex].Items.Count)
+                                if (groups[items[selectedItemIndex].GroupIndex].Items.Count > 0 && nextItem < groups[items[selectedItemIndex].GroupIndex].Items.Count)
                                 {                                    
-                                    int itemIndex = (int)groups[items[selectedItemIndex].GroupIndex].Items[previousItem];
+                                    int itemIndex = (int)groups[items[selectedItemIndex].GroupIndex].Items[nextItem];
                                     items[selectedItemIndex].Selected = false;
                                     items[itemIndex].Selected = true;
                                     Invalidate();
@@ -800,11 +796,11 @@ namespace GroupViewPlus
                                 else
                                 {
                                     int idxPosition = groups[items[previousSelectedIndex].GroupIndex].Items.IndexOf(previousSelectedIndex);
-                                    int previousItem = idxPosition + 1;
+                                    int nextItem = idxPosition + 1;
 
-                                    if (groups[items[previousSelectedIndex].GroupIndex].Items.Count > 0 && previousItem < groups[items[previousSelectedIndex].GroupIndex].Items.Count)
+                                    if (groups[items[previousSelectedIndex].GroupIndex].Items.Count > 0 && nextItem < groups[items[previousSelectedIndex].GroupIndex].Items.Count)
                                     {
-                                        int itemIndex = (int)groups[items[previousSelectedIndex].GroupIndex].Items[previousItem];
+                                        int itemIndex = (int)groups[items[previousSelectedIndex].GroupIndex].Items[nextItem];
                                         items[previousSelectedIndex].Selected = false;
                                         items[itemIndex].Selected = true;
                                         Invalidate();
@@ -930,9 +926,8 @@ namespace GroupViewPlus
 
         private void GenerateGroupRect(int index)
         {
-            int y;
             // A group's base Y comes from its index alone, one 18-pixel row per group.
-            y = index * 18;
+            int y = index * 18;
 
             // measure the extents of the group, plus the textsize, and finally add another hotspt extent
             Graphics localGraphics = Graphics.FromHwnd(this.Handle);
@@ -976,12 +971,9 @@ namespace GroupViewPlus
             int textwidth = (int)localGraphics.MeasureString(groups[groupindex].Title, groups[groupindex].Font).Width;
             groups[groupindex].TextWidth = textwidth;
 
-            int width;
-            width = this.Width - groups[groupindex].Bounds.X - 30;
-            groups[groupindex].WidthOffset = width;
+            groups[groupindex].WidthOffset = this.Width - groups[groupindex].Bounds.X - 30;
 
-            int itemtextwidth;
-            itemtextwidth = (int)localGraphics.MeasureString(items[index].Text, items[index].Font).Width;
+            int itemtextwidth = (int)localGraphics.MeasureString(items[index].Text, items[index].Font).Width;
             localGraphics.Dispose();
             int offsetWidth = 0;
             // Items with a drawn image reserve 60 pixels of the control width, and items without
@@ -1041,9 +1033,7 @@ namespace GroupViewPlus
 			items[index].OnTextChanged += new ItemEventHandler(item_OnTextChanged);
 			items[index].OnImageIndexChanged += new ItemEventHandler(GroupView_OnImageIndexChanged);
 			items[index].OnGroupChanged += new ItemGroupChangeHandler(item_OnGroupChanged);
-            int groupindex = items[index].GroupIndex;
-
-			AddItemToGroup(index, groupindex);
+			AddItemToGroup(index, items[index].GroupIndex);
             AdjustScrollBars();
 		}
 
@@ -1074,16 +1064,11 @@ namespace GroupViewPlus
                     g.Title = g.Text;
                 }
                 
-                Graphics localGraphics;
-                int stringwidth;
-                int width;
-
-                localGraphics = Graphics.FromHwnd(this.Handle);
-                stringwidth = (int)localGraphics.MeasureString(g.Title, g.Font).Width;
+                Graphics localGraphics = Graphics.FromHwnd(this.Handle);
+                int stringwidth = (int)localGraphics.MeasureString(g.Title, g.Font).Width;
                 localGraphics.Dispose();
                 g.TextWidth = stringwidth;
-                width = this.Width - g.Bounds.X - 30;
-                g.WidthOffset = width;
+                g.WidthOffset = this.Width - g.Bounds.X - 30;
             }
 
 
@@ -1103,11 +1088,9 @@ namespace GroupViewPlus
 
             for (int x = 0; x < groups.Count; x++)
             {
-                int width;
                 // The group width reserves 30 pixels at the right of the control, and the item
                 // width reserves 20.
-                width = this.Width - groups[x].Bounds.X - 30;
-                groups[x].WidthOffset = width;
+                groups[x].WidthOffset = this.Width - groups[x].Bounds.X - 30;
             }
         }
 
@@ -1117,9 +1100,7 @@ namespace GroupViewPlus
 
             for (int x = 0; x < items.Count; x++)
             {
-                int width;
-                width = this.Width - items[x].Bounds.X - 20;
-                items[x].WidthOffset = width;
+                items[x].WidthOffset = this.Width - items[x].Bounds.X - 20;
             }
         }
 
@@ -1130,7 +1111,7 @@ namespace GroupViewPlus
             int max = 0;
             for(int i = 0; i < groups.Count; i++)
 			{
-				max += (int)groups[i].Height;
+				max += groups[i].Height;
 			}
 
 			this.vscroll.SmallChange = 18;
@@ -1138,7 +1119,7 @@ namespace GroupViewPlus
 			// Maximum is the sum of all group heights and LargeChange is the visible height, so
 			// one page scroll moves by a whole screen.
 			this.vscroll.Maximum = max;
-			this.vscroll.LargeChange = (int) this.Height;
+			this.vscroll.LargeChange = this.Height;
 
             int heightOffset = 0;
 
@@ -1205,15 +1186,15 @@ namespace GroupViewPlus
             this.selectedGroup = null;
             this.selectedGroupIndex = -1;
 
-            int controlBounds = 0; // this is the scrollable canvas area
-            int bottom = controlBounds + this.Height;
+            int top = 0; // this is the scrollable canvas area
+            int bottom = top + this.Height;
             // Scrolling moves one item height per selection. This keeps keyboard stepping in view,
             // but a single step does not bring a far-off item fully into view.
             if (items[index].Bounds.Y + items[index].Bounds.Height > bottom)
             {
                 vscroll.Value += items[index].Bounds.Height;
             }
-            else if (items[index].Bounds.Y < controlBounds)
+            else if (items[index].Bounds.Y < top)
             {
                 vscroll.Value -= items[index].Bounds.Height;
             }
@@ -1278,13 +1259,13 @@ namespace GroupViewPlus
             this.selectedItemIndex = -1;
             this.selectedItem = null;
 
-            int controlBounds = 0; // this is the scrollable canvas area
-            int bottom = controlBounds + this.Height;
+            int top = 0; // this is the scrollable canvas area
+            int bottom = top + this.Height;
             if (groups[index].Bounds.Y + groups[index].Bounds.Height > bottom)
             {
                 vscroll.Value += groups[index].Bounds.Height;
             }
-            else if (groups[index].Bounds.Y < controlBounds)
+            else if (groups[index].Bounds.Y < top)
             {
                 // The upward scroll is clamped so Value never goes below 0.
                 if (vscroll.Value > 0)

@@ -315,7 +315,6 @@ namespace GroupViewPlus
 			{
 				if(textWidth+20>originalWidth)
 				{
-					widthoffset = originalWidth+(widthoffset-originalWidth);
 					if(widthoffset>textWidth+20)widthoffset=textWidth+20;
 				}
 				else
@@ -323,8 +322,7 @@ namespace GroupViewPlus
 					widthoffset = originalWidth;
 				}
 			}
-			Rectangle r = new Rectangle(bounds.X,yaxis,widthoffset,bounds.Height);
-			bounds = r;
+			bounds = new Rectangle(bounds.X,yaxis,widthoffset,bounds.Height);
 		}
 		/// <summary>
 		/// Subtracts rather than sets, so repeated calls add up: from 20, two calls with 5 leave

@@ -67,8 +67,8 @@ namespace ListViewPlus
 
 			LV_VIEW_TILE = 4,
 
-			TVIM_TILESIZE = 0x1,
-			TVIM_COLUMNS = 0x2,
+			LVTVIM_TILESIZE = 0x1,
+			LVTVIM_COLUMNS = 0x2,
 
 			LVIF_GROUPID = 0x100,
 			LVGF_HEADER = 0x1,

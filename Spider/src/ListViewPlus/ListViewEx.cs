@@ -252,9 +252,7 @@ public class ListViewEx : ListView
 				}
 				else{
 					// Create the Logs dir 
-					if(Directory.Exists("Logs")){
-					}
-					else{
+					if(!Directory.Exists("Logs")){
 						// Create it
 						DirectoryInfo di=new DirectoryInfo(".");
 						di.CreateSubdirectory("Logs");
@@ -413,7 +411,7 @@ public class ListViewEx : ListView
 				}
 				Item item=this.Items[itemIndex];
 				Rectangle b=item.Bounds;
-				Color bgColor=Color.Black,fgColor=Color.Black,borderColor=Color.Black, textColor=Color.Black;
+				Color textColor=Color.Black;
 				// This is the left inset that keeps the selection fill off the row icon. It is 20
 				// pixels when grouped and 18 otherwise, and 0 when the item has no small image.
 				int margin=ShowInGroups ? 20 : 18;
@@ -424,18 +422,14 @@ public class ListViewEx : ListView
 				
 				if(item.Selected && this.Focused){
 					if(base.FullRowSelect){
-						bgColor=Color.FromArgb(00000078,00198,00214,00239);
-						borderColor=Color.FromArgb(000049,000106,000197);
-
-						fgColor=Color.FromArgb(000049,000106,000197);
 						if(this._useXpSelectionColors){
-							g.FillRectangle(new SolidBrush(bgColor),b.X+margin, b.Y,b.Width-margin,b.Height);
+							g.FillRectangle(new SolidBrush(XPSelectionFill),b.X+margin, b.Y,b.Width-margin,b.Height);
 
-							Pen p=new Pen(borderColor);
+							Pen p=new Pen(XPSelectionBorder);
 							g.DrawRectangle(p,b.X+margin,b.Y,b.Width-margin-1,b.Height-1);
 						}
 						else{
-							g.FillRectangle(new SolidBrush(fgColor),b.X+margin,b.Y,b.Width-margin,b.Height);
+							g.FillRectangle(new SolidBrush(NormalSelectionFill),b.X+margin,b.Y,b.Width-margin,b.Height);
 						}
 					}
 					else{
@@ -616,11 +610,11 @@ public class ListViewEx : ListView
 									if(subItem.ShowPercentage){
 										// The percentage text is truncated rather than rounded, so
 										// 0.999 shows as 99%.
-										int tmp=(int) (percentage*100.0F);
-										string txtPercent=tmp.ToString() + "%";
-										float intPosX=(float)(subItemRect.X + ((int)(subItemRect.Width/2))) - (g.MeasureString(txtPercent,new Font("Tahoma",7)).Width / 2.0F) ;
-										float intPosY= subItemRect.Y + 3.5F;
-										g.DrawString(txtPercent,new Font("Tahoma",7),new SolidBrush(Color.White),intPosX,intPosY);
+										int percent=(int) (percentage*100.0F);
+										string txtPercent=percent.ToString() + "%";
+										float posX=subItemRect.X + subItemRect.Width/2 - (g.MeasureString(txtPercent,new Font("Tahoma",7)).Width / 2.0F) ;
+										float posY= subItemRect.Y + 3.5F;
+										g.DrawString(txtPercent,new Font("Tahoma",7),new SolidBrush(Color.White),posX,posY);
 									}
 								}
 			
@@ -633,8 +627,8 @@ public class ListViewEx : ListView
 									if(subItem!=null){
 										if(base.SmallImageList!=null && subItem.Images!=null){
 											int intPosX=subItemRect.X;
-											foreach(int InIndex in subItem.Images){
-												if(InIndex < base.SmallImageList.Images.Count){
+											foreach(int imageIndex in subItem.Images){
+												if(imageIndex < base.SmallImageList.Images.Count){
 													// Status icons are laid out 18 px apart. Any icon
 													// that would pass the column's right edge is
 													// dropped, and so are indices outside the image
@@ -642,7 +636,7 @@ public class ListViewEx : ListView
 													if(intPosX+18 >  (subItemRect.X+cWidth) ){
 														break;
 													}
-													base.SmallImageList.Draw(g, intPosX + 2, subItemRect.Y,16,16,InIndex);
+													base.SmallImageList.Draw(g, intPosX + 2, subItemRect.Y,16,16,imageIndex);
 													intPosX+=18;
 												}
 											}
@@ -671,8 +665,7 @@ public class ListViewEx : ListView
 
 		public void UpdateProgressSubItem(int item,int subitem)
 		{
-			Rectangle r=this.GetSubItemRect(item,subitem);
-			this.Invalidate(r);
+			this.Invalidate(this.GetSubItemRect(item,subitem));
 		}
 
 		protected override void OnPaint (PaintEventArgs e)
@@ -724,9 +717,7 @@ if(this.Items.Count>0){
 		public int GetHoverItemIndex()
 		{
 
-			int index=ListViewAPI.GetHotItem(this.Handle);
-			
-			return index;
+			return ListViewAPI.GetHotItem(this.Handle);
 		}
 		#endregion
 		
@@ -791,7 +782,7 @@ if(this.Items.Count>0){
 			// label.
 			r.Top=col;
 			r.Left=0;
-			int retVal=(int)ListViewAPI.SendMessage(this.Handle,(int) ListViewEnums.LVM_GETSUBITEMRECT,row,ref r);
+			ListViewAPI.SendMessage(this.Handle,ListViewEnums.LVM_GETSUBITEMRECT,row,ref r);
 			
 
 			// For column 0 the message returns the whole row, so the width is replaced with the
@@ -812,7 +803,7 @@ if(this.Items.Count>0){
 			ListViewStructs.RECT r=new ListViewStructs.RECT();
 			r.Top=col;
 			r.Left=2;
-			int retVal=(int)ListViewAPI.SendMessage(this.Handle,(int) ListViewEnums.LVM_GETSUBITEMRECT,row,ref r);
+			ListViewAPI.SendMessage(this.Handle,ListViewEnums.LVM_GETSUBITEMRECT,row,ref r);
 			
 			if(col==0){
 				Rectangle headerItem=this.GetHeaderItemRect(col);
@@ -831,7 +822,7 @@ if(this.Items.Count>0){
 			r.Top=col;
 			r.Left=1;
 			r.Right=1;
-			int retVal=(int)ListViewAPI.SendMessage(this.Handle,(int) ListViewEnums.LVM_GETSUBITEMRECT,row,ref r);
+			ListViewAPI.SendMessage(this.Handle,ListViewEnums.LVM_GETSUBITEMRECT,row,ref r);
 			
 			if(col==0){
 				Rectangle headerItem=this.GetHeaderItemRect(col);
@@ -905,10 +896,10 @@ if(this.Items.Count>0){
 		{
 			IntPtr intArrayPtr=Marshal.AllocHGlobal(columns.Length*4);
 			Marshal.Copy(columns,0,intArrayPtr,columns.Length);
-			this.m_apiRetVal=ListViewAPI.SendMessage(this.Handle,(int)(int)ListViewAPI.ListViewEnums.LVM_SETVIEW,(int)ListViewAPI.ListViewEnums.LV_VIEW_TILE,0);
+			this.m_apiRetVal=ListViewAPI.SendMessage(this.Handle,(int)ListViewAPI.ListViewEnums.LVM_SETVIEW,(int)ListViewAPI.ListViewEnums.LV_VIEW_TILE,0);
 			ListViewStructs.LVTILEVIEWINFO tInfo=new ListViewStructs.LVTILEVIEWINFO();
 			tInfo.cbSize=Marshal.SizeOf(typeof(ListViewStructs.LVTILEVIEWINFO));
-			tInfo.dwMask=(int)(ListViewAPI.ListViewEnums.TVIM_TILESIZE | ListViewAPI.ListViewEnums.TVIM_COLUMNS);
+			tInfo.dwMask=(int)(ListViewAPI.ListViewEnums.LVTVIM_TILESIZE | ListViewAPI.ListViewEnums.LVTVIM_COLUMNS);
 			tInfo.dwFlags=0;
 			tInfo.cLines=columns.Length;
 			this.m_apiRetVal=ListViewAPI.SendMessage(this.Handle,(int)ListViewAPI.ListViewEnums.LVM_SETTILEVIEWINFO,0,ref tInfo);
@@ -1069,7 +1060,7 @@ if(this.Items.Count>0){
 
 				// Check For the Current State ...
 
-				int GroupState=((IntPtr)ListViewAPI.SendMessage(this.Handle,(int)ListViewAPI.ListViewEnums.LVM_ENABLEGROUPVIEW,true,0)).ToInt32();
+				int GroupState=ListViewAPI.SendMessage(this.Handle,(int)ListViewAPI.ListViewEnums.LVM_ENABLEGROUPVIEW,true,0).ToInt32();
 				// The state flags are set from the current mShowInGroups together with the result
 				// of enabling group view. When grouping is on and the result is 1, the flags are
 				// left as they were.
@@ -1139,7 +1130,7 @@ if(this.Items.Count>0){
 				{
 					mGroups[e.item.GroupIndex].Visible=true;
 					mGroups[e.item.GroupIndex].Items.Add(e.item.Index);
-					int retVal=ListViewAPI.AddItemToGroup(this,e.item.Index,e.item.GroupIndex);
+					ListViewAPI.AddItemToGroup(this,e.item.Index,e.item.GroupIndex);
 					this.mShowInGroups=true;
 					return;
 				}

@@ -439,7 +439,7 @@ namespace ListViewPlus
 
 		public void Add(Item Lvi)
 		{
-			ownerItems.Add (Lvi as ListViewItem);
+			ownerItems.Add (Lvi);
 			// Index is read after the add, so it is the item's position in the owning list.
 			if(lep_ItemAdded!=null)lep_ItemAdded(this,new ListViewItemEventArgs(Lvi,Lvi.Index));		
 		}
@@ -464,7 +464,7 @@ namespace ListViewPlus
 
 		public override void Clear()
 		{
-			// Raised before the base clear, so handlers can still walk the items.
+			// Raised before the items are cleared, so handlers can still walk the items.
 			if(eventItemsClearing!=null)eventItemsClearing(this,new EventArgs());
 			ownerItems.Clear();
 			if(eventItemsCleared!=null)eventItemsCleared(this,new EventArgs());
@@ -473,7 +473,7 @@ namespace ListViewPlus
 		public void RemoveAt(int index)
 		{
 			// Fetched before removal. If the entry is not an Item, the event carries null.
-			Item Lvi = this[index] as Item;
+			Item Lvi = this[index];
 			ownerItems.RemoveAt(index);
 			if(lep_ItemRemoved!=null)lep_ItemRemoved(this,new ListViewItemEventArgs(Lvi,index));				
 		}
