@@ -82,8 +82,8 @@ namespace Registration.Controls
 			liBack.Dispose();
 
 			// A panel 200x100 gives a text box of 180x75 at (10,20).
-			Rectangle info = new Rectangle(10, 20, this.Width - 20, this.Height - 25);
-			gObj.DrawString(strText, new Font("Tahoma", 9, FontStyle.Bold), new SolidBrush(Color.White), info);
+			Rectangle rectText = new Rectangle(10, 20, this.Width - 20, this.Height - 25);
+			gObj.DrawString(strText, new Font("Tahoma", 9, FontStyle.Bold), new SolidBrush(Color.White), rectText);
 		}
 	}
 }

@@ -69,7 +69,7 @@ namespace Spider
 			int cbFileInfo = Marshal.SizeOf(typeof(SHFILEINFO));
 			// UseFileAttributes makes the shell answer from the attribute and extension alone, so
 			// the path does not need to exist.
-			int ret = SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
+			SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
 
 			strTypeName = info.szTypeName;
 			strDisplayName = info.szDisplayName;
@@ -90,7 +90,7 @@ namespace Spider
 			ShellGetFileInformationFlags flags;
 			flags = (ShellGetFileInformationFlags.DisplayName|ShellGetFileInformationFlags.Typename|ShellGetFileInformationFlags.AddOverlays|ShellGetFileInformationFlags.UseFileAttributes);			
 			int cbFileInfo = Marshal.SizeOf(typeof(SHFILEINFO));
-			int ret = SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
+			SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
 
 			strTypeName = info.szTypeName;
 			strDisplayName = info.szDisplayName;
@@ -106,7 +106,7 @@ namespace Spider
 				flags = (ShellGetFileInformationFlags.Icon|ShellGetFileInformationFlags.LargeIcon|ShellGetFileInformationFlags.DisplayName|ShellGetFileInformationFlags.Typename|ShellGetFileInformationFlags.UseFileAttributes|ShellGetFileInformationFlags.AddOverlays);
 
 			int cbFileInfo = Marshal.SizeOf(typeof(SHFILEINFO));
-			int ret = SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
+			SHGetFileInfo(strPath, FILE_ATTRIBUTE_NORMAL, out info, (uint)cbFileInfo, flags);
 			Icon iIcon;
 			// The icon is copied and the shell's handle destroyed.
 			using(Icon shellIcon = System.Drawing.Icon.FromHandle(info.hIcon))
@@ -126,7 +126,7 @@ namespace Spider
 				(Directory.Exists(strPath) ? 0 : ShellGetFileInformationFlags.UseFileAttributes);
 
 			int cbFileInfo = Marshal.SizeOf(info);
-			int ret = SHGetFileInfo(strPath, FILE_ATTRIBUTE_DIRECTORY, out info, (uint)cbFileInfo, flags);
+			SHGetFileInfo(strPath, FILE_ATTRIBUTE_DIRECTORY, out info, (uint)cbFileInfo, flags);
 			Icon iIcon;
 			// The icon is copied and the shell's handle destroyed.
 			using(Icon shellIcon = System.Drawing.Icon.FromHandle(info.hIcon))

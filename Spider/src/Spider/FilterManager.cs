@@ -110,11 +110,11 @@ namespace Spider
 		/// <summary>
 		/// The filter is loaded before the bots and database are set. OpenFilter must not use them.
 		/// </summary>
-		public FilterManager(XDCCBotCollection bots, DatabaseManager d)
+		public FilterManager(XDCCBotCollection bots, DatabaseManager database)
 			{ 
 			OpenFilter(); 
 			xdccbots = bots;			
-			dbm = d;
+			dbm = database;
 			}
 
 		/// <summary>
@@ -123,8 +123,7 @@ namespace Spider
 		/// </summary>
 		public bool AnalizePacket(Pack pack)
 			{
-			bool ret = true;
-			ret = CheckSize(pack.PackSize);
+			bool ret = CheckSize(pack.PackSize);
 			if(!ret)	return false;
 			ret = CheckBusyServers(pack.Owner.FreeSlots);
 			if(!ret)	return false;
@@ -316,20 +315,20 @@ namespace Spider
 		private void RefilterPackets()
 			{			
 			
-			int count = xdccbots.Count;
-			for(int i = 0; i < count; i++)
+			int botCount = xdccbots.Count;
+			for(int i = 0; i < botCount; i++)
 				{
-				XDCCBot xbot = (XDCCBot) xdccbots[i];
-				int count2 = xbot.Packs.Count;
-				for(int l = 0; l < count2; l++)
+				XDCCBot xbot = xdccbots[i];
+				int packCount = xbot.Packs.Count;
+				for(int j = 0; j < packCount; j++)
 					{
-					Pack p = xbot.Packs[l];
+					Pack p = xbot.Packs[j];
 					bool accepted = false;
 					if(this.Filter.IsActive && this.AnalizePacket(p))
 						accepted = true;
 					// When the filter is inactive, every pack is raised. The 30 ms pause throttles
 					// how fast events reach the handlers.
-					if((this.Filter.IsActive && accepted != false) || this.Filter.IsActive == false)
+					if((this.Filter.IsActive && accepted) || this.Filter.IsActive == false)
 						{					
 						if(OnPacketRefiltered != null)
 							OnPacketRefiltered(p);

@@ -49,7 +49,7 @@ namespace Spider
 			using(SolidBrush brush = new SolidBrush(this.ForeColor))
 				g.DrawString(this.strText,this.Font,brush,0,0);
 
-			int halfheight=(int)this.Height/2;
+			int halfheight=this.Height/2;
 			// The divider starts 2 pixels past the caption, so a 60-pixel caption starts it at
 			// x=62 and runs it to the right edge.
 			int xlinebegin=width+2;

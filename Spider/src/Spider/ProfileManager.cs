@@ -70,8 +70,7 @@ namespace Spider
 		{
 			if(profile.GUID=="")
 			{
-				Guid tmpGuid=Guid.NewGuid();
-				profile.GUID=tmpGuid.ToString();
+				profile.GUID=Guid.NewGuid().ToString();
 			}
 
 			SaveProfile();

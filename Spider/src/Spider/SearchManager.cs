@@ -90,7 +90,7 @@ namespace Spider
 			t.Start(intSearch);
 		}
 
-		private void BeginSearching(object search)
+		private void BeginSearching(object searchNumber)
 		{
 			PacketInfoCollection result=dbm.SearchPackets(strCurrentSearch);
 
@@ -99,7 +99,7 @@ namespace Spider
 			{
 				// Checked before each result so StopSearch, or a search started since, ends
 				// delivery of the rest.
-				if(!active || (int)search!=intSearch)return;
+				if(!active || (int)searchNumber!=intSearch)return;
 				BeginAnalyzePacket(result[k]);
 			}
 		}

@@ -75,11 +75,9 @@ namespace Spider
 
 		protected void DrawBackGroundImage(Graphics g)
 		{
-			Image img = null;
-
 			// Same partial, case-insensitive lookup as the side panel, with the same 15% alpha
 			// fade.
-			img = GetImageFromResourcesA("Home 48x48.png");
+			Image img = FindImageInResources("Home 48x48.png");
 
 			if(img == null)
 				return;
@@ -103,8 +101,8 @@ namespace Spider
 				ColorAdjustType.Bitmap);
 
 			//Make the rectangle being used to draw the image object the right size
-			int imageWidth=img.Height * 75 / 100;
-			int imageHeight=img.Width * 80 / 100;
+			int imageHeight=img.Height * 75 / 100;
+			int imageWidth=img.Width * 80 / 100;
 
 			// The target square is 85x85, smaller than the side panel's 125x125, to suit the
 			// smaller pane.
@@ -113,12 +111,12 @@ namespace Spider
 
 			Rectangle rectangle=new Rectangle(DisplayRectangle.Right - imageAreaWidth, DisplayRectangle.Bottom - imageAreaHeight, imageAreaWidth, imageAreaHeight);
 
-			g.DrawImage(img,rectangle, 0, 0, imageHeight, imageWidth, GraphicsUnit.Pixel, imageAtt);
+			g.DrawImage(img,rectangle, 0, 0, imageWidth, imageHeight, GraphicsUnit.Pixel, imageAtt);
 			img.Dispose();
 			imageAtt.Dispose();
 		}
 
-		protected Image GetImageFromResourcesA(string name)
+		protected Image FindImageInResources(string name)
 		{
 			Image img = null;
 			string[] resArray = this.GetType().Assembly.GetManifestResourceNames();

@@ -30,8 +30,7 @@ namespace TabBarPlus
 			get{return intSelectedTabIndex;}
 			set
 			{
-				int index = value;
-				MakeTabSelection(index);
+				MakeTabSelection(value);
 			}
 		}
 

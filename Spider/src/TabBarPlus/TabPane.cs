@@ -98,7 +98,7 @@ namespace TabBarPlus
 
 		private void DrawTabs(Graphics g)
 		{
-			int ImageIndex;
+			int textWidth;
 			// One border pen and fill brush per paint, and one text brush per tab, disposed below.
 			Pen border = new Pen(XPSelectionBorder);
 			SolidBrush fill = new SolidBrush(XPSelectionFill);
@@ -106,9 +106,9 @@ namespace TabBarPlus
 			foreach (Tab tab in tabs)
 			{
 				SolidBrush text = new SolidBrush(tab.TextColor);
-				// Despite its name, ImageIndex holds the width left for text: the tab width less
-				// 18 for an icon and 20 for a close image. A 120-pixel tab with both gets 82.
-				ImageIndex = tab.Bounds.Width - ((imagelist!=null && tab.ImageIndex!=-1)?18:0) - ((imagelist!=null && intCloseImageIndex!=-1)?20:0);
+				// textWidth is the width left for text: the tab width less 18 for an icon and 20
+				// for a close image. A 120-pixel tab with both gets 82.
+				textWidth = tab.Bounds.Width - ((imagelist!=null && tab.ImageIndex!=-1)?18:0) - ((imagelist!=null && intCloseImageIndex!=-1)?20:0);
 				
 				if ( tab.Selected && !tab.Highlighted )			// if selected
 				{
@@ -117,14 +117,14 @@ namespace TabBarPlus
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
 						// With an icon, text is drawn only if at least 18 pixels remain. Without
 						// one it is always drawn, shortened.
-						if (ImageIndex >= 18)
+						if (textWidth >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
 					// Border and fill come after the icon and text, so they tint over them. The
 					// fill's alpha of 78 or 100 lets the label show through.
@@ -144,14 +144,14 @@ namespace TabBarPlus
 					if (imagelist!=null && tab.ImageIndex!=-1)
 					{
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
-						if (ImageIndex >= 18)
+						if (textWidth >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
 					g.DrawRectangle(border,tab.Bounds);
 					g.FillRectangle(fill,tab.Bounds);
@@ -167,14 +167,14 @@ namespace TabBarPlus
 					if (imagelist!=null && tab.ImageIndex!=-1)
 					{
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
-						if (ImageIndex >= 18)
+						if (textWidth >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
 					g.DrawRectangle(border,tab.Bounds);
 					g.FillRectangle(fillDark,tab.Bounds);
@@ -184,14 +184,14 @@ namespace TabBarPlus
 					if (imagelist!=null && tab.ImageIndex!=-1)
 					{
 						imagelist.Draw(g,tab.Bounds.X+2, 2, tab.ImageIndex);
-						if (ImageIndex >= 18)
+						if (textWidth >= 18)
 						{
-							g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
+							g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+18,tab.Bounds.Y+2);
 						}
 					}
 					else
 					{
-						g.DrawString(TruncateString(tab.Text, ImageIndex, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
+						g.DrawString(TruncateString(tab.Text, textWidth, tab.Font, g),tab.Font,text,tab.Bounds.X+2,tab.Bounds.Y+2);
 					}
 				}
 				text.Dispose();

@@ -55,24 +55,24 @@ namespace Spider.Components
 				s = "ERROR";
 			if (bError == false || bResponse == true)
 			{
-				string[] spx = s.Split(' ');
+				string[] words = s.Split(' ');
 				
 				// The first space-separated word selects the answer; any other word shows nothing.
 				// For "YES" the second word is the offered version.
-				switch(spx[0])
+				switch(words[0])
 				{
 					case "YES":
 					
-						string vx = spx[1];
+						string newVersion = words[1];
 
-						DialogResult dr = MessageBox.Show("There is a newer version ["+vx+"] of this software available for download, would you like to download it now?",
+						DialogResult dr = MessageBox.Show("There is a newer version ["+newVersion+"] of this software available for download, would you like to download it now?",
 						"Spider.NET - New version available...", 
 						MessageBoxButtons.YesNo, 
 						MessageBoxIcon.Information);
 
 						if (dr == DialogResult.Yes)
 						{
-							Process.Start("http://www.updates.example/download.aspx?version="+vx+"&go=ddl");
+							Process.Start("http://www.updates.example/download.aspx?version="+newVersion+"&go=ddl");
 						}
 						break;
 					case "NO":

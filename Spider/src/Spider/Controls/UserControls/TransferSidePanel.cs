@@ -105,11 +105,9 @@ namespace Spider.Controls.UserControls
 
 		protected void DrawBackGroundImage(Graphics g)
 		{
-			Image img = null;
-
 			// The lookup is a case-insensitive partial match, so the full manifest name with its
 			// namespace prefix is not needed.
-			img = GetImageFromResourcesA("Transfers 48x48.png");
+			Image img = FindImageInResources("Transfers 48x48.png");
 
 			if(img == null)
 				return;
@@ -137,10 +135,10 @@ namespace Spider.Controls.UserControls
 									  ColorAdjustType.Bitmap);
 
 			//Make the rectangle being used to draw the image object the right size
-			int imageWidth=img.Height * 75 / 100;
+			int imageHeight=img.Height * 75 / 100;
 			// Integer division truncates. For a 48-pixel-square image the source region is 38 wide
 			// by 36 high.
-			int imageHeight=img.Width * 80 / 100;
+			int imageWidth=img.Width * 80 / 100;
 
 			int imageAreaWidth = 125;
 			int imageAreaHeight = 125;
@@ -150,7 +148,7 @@ namespace Spider.Controls.UserControls
 			Rectangle rectangle=new Rectangle(DisplayRectangle.Right - imageAreaWidth, DisplayRectangle.Bottom - imageAreaHeight, imageAreaWidth, imageAreaHeight);
 
 			// The source region is stretched to fill the target square.
-			g.DrawImage(img,rectangle, 0, 0, imageHeight, imageWidth, GraphicsUnit.Pixel, imageAtt);
+			g.DrawImage(img,rectangle, 0, 0, imageWidth, imageHeight, GraphicsUnit.Pixel, imageAtt);
 			img.Dispose();
 			imageAtt.Dispose();
 		}
@@ -159,7 +157,7 @@ namespace Spider.Controls.UserControls
 		/// Scans every manifest resource name for one containing the name, ignoring case. The loop
 		/// does not stop early, so the last match wins. Returns null when nothing matches.
 		/// </summary>
-		protected Image GetImageFromResourcesA(string name)
+		protected Image FindImageInResources(string name)
 		{
 			Image img = null;
 			string[] resArray = typeof(TransferSidePanel).Assembly.GetManifestResourceNames();
@@ -205,7 +203,7 @@ namespace Spider.Controls.UserControls
 			// lnkStart
 			// 
 			// The links are centred on their line: Mono's LinkLabel offsets bottom-aligned (and, in
-			// taller boxes, centred) text twice and clips it, so only the tops of the letters showed.
+			// taller boxes, centred) text twice and clips it, so only the tops of the letters show.
 			this.lnkStart.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.lnkStart.Image = ((System.Drawing.Image)(resources.GetObject("lnkStart.Image")));
 			this.lnkStart.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
@@ -314,7 +312,7 @@ namespace Spider.Controls.UserControls
 			this.lnkPreview.Text = "Preview Transfer";
 			this.lnkPreview.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip1.SetToolTip(this.lnkPreview, "This attempts to preview the selected transfer.");
-			this.lnkPreview.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel2_LinkClicked);
+			this.lnkPreview.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkPreview_LinkClicked);
 			// 
 			// label1
 			// 
@@ -331,7 +329,7 @@ namespace Spider.Controls.UserControls
 			this.lnkWhatsThisRequest.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.lnkWhatsThisRequest.Image = ((System.Drawing.Image)(resources.GetObject("lnkWhatsThisRequest.Image")));
 			this.lnkWhatsThisRequest.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
-			// The bottom 16 pixels of the old 32-high box, top-aligned, for the same reason as lnkStart.
+			// Top-aligned, for the same reason as lnkStart.
 			this.lnkWhatsThisRequest.Location = new System.Drawing.Point(80, 280);
 			this.lnkWhatsThisRequest.Name = "lnkWhatsThisRequest";
 			this.lnkWhatsThisRequest.Size = new System.Drawing.Size(88, 16);
@@ -383,10 +381,9 @@ namespace Spider.Controls.UserControls
 
 		#region Handlers
 		/// <summary>
-		/// lnkPreview's LinkClicked is wired to this handler. Like the others, it does nothing when
-		/// no one has subscribed.
+		/// Like the others, it does nothing when no one has subscribed.
 		/// </summary>
-		private void linkLabel2_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+		private void lnkPreview_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			if(eventPreviewClick != null)
 			{
